@@ -1,0 +1,22 @@
+using AC6Mod.Modules;
+using RoR2;
+using UnityEngine;
+
+namespace AC6Mod.Survivors.AC6Mech
+{
+    public static class AC6MechUnlockables
+    {
+        public static UnlockableDef characterUnlockableDef = null;
+        public static UnlockableDef masterySkinUnlockableDef = null;
+
+        public static void Init()
+        {
+            // Needs AC6MechSurvivor.instance and its asset bundle loaded first. The achievement
+            // token must match AC6MechTokens.
+            masterySkinUnlockableDef = Content.CreateAndAddUnlockbleDef(
+            "AC6_AC6MECH_masteryUnlockable",
+            Tokens.GetAchievementNameToken("AC6_AC6MECH_masteryAchievement"),
+            AC6MechSurvivor.instance.assetBundle.LoadAsset<Sprite>("texMasteryAchievement"));
+        }
+    }
+}
