@@ -8,6 +8,8 @@ using BepInEx.Configuration;
 using AC6Mod.Core;
 using AC6Mod.Mech;
 
+[assembly: HG.Reflection.SearchableAttribute.OptIn]
+
 namespace AC6Mod {
     [BepInDependency(R2API.R2API.PluginGUID, BepInDependency.DependencyFlags.HardDependency)]
     [BepInDependency(R2API.Prefab.PrefabAPI.PluginGUID, BepInDependency.DependencyFlags.HardDependency)]

@@ -24,9 +24,9 @@ namespace AC6Mod.Mech {
             assaultArmorHitboxDebug = Config.BindAndOptions(debugTab, "Assault Armor Hitbox", false, "Draw a red ring at the Assault Armor nova's exact hit radius from the charge until just after it goes off");
             verboseLogging = Config.BindAndOptions(debugTab, "Verbose Logging", false,
                 "Write per-spawn, per-stage and per-action Info lines (sound loops, thruster setup, stage tweaks) to LogOutput.log");
-            // Marked runtime, so it can be changed in game.
+            // No restart note: it can be changed in game.
             frameTimeSampler = Config.BindAndOptions(debugTab, "Frame Time Sampler", false,
-                $"In game, press {KeyCode.F8} to record the next {5f:0} seconds and log frame time + garbage stats (for performance baselines)", runtime: true);
+                $"In game, press {KeyCode.F8} to record the next {5f:0} seconds and log frame time + garbage stats (for performance baselines)");
             cameraTuning = Config.BindAndOptions(debugTab, "Camera Tuning", false,
                 "Enable the ac6_cam_* console commands (ac6_cam_offset, ac6_cam_clear, ac6_cam_hold, ac6_cam_catchup, ac6_cam_dump): live camera offsets on your own mech, printed as StaticValues lines");
         }

@@ -196,7 +196,7 @@ namespace AC6Mod.Mech
             }
             // a PileBunker clip with another frame count would not throw: the hit and VFX frames
             // would just be off
-            float bunkerLength = MechAnim.ClipLength(anim, "PileBunker");
+            float bunkerLength = MechAnim.ClipLength(anim, "PileBunker", 0f);
             // For example a clip of 2 seconds gives 2 * 30 + 1 = 61 frames.
             float bunkerFrames = bunkerLength * 30f + 1f; // 30 fps, both end frames counted
             // A zero length means no clip, which the clip loop has already reported; the 0.5

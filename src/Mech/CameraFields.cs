@@ -15,12 +15,4 @@ namespace AC6Mod.Mech
         /// </summary>
         All = Look | Control | Hud | Crosshair
     }
-
-    // Easing preset for a shot's interpolation.
-    public enum CameraEase
-    {
-        Linear,
-        Smooth,
-        Step
-    }
 }

@@ -3,6 +3,12 @@ using UnityEngine;
 
 namespace AC6Mod.Mech
 {
+    /// <summary>CameraTrack.Validate's problem count when nothing is wrong.</summary>
+    public static class Validation
+    {
+        public const int Ok = 0;
+    }
+
     /// <summary>
     /// A camera track: keyed CameraOffset deltas over an animation state's frame-time
     /// axis (0-based, 30 fps frames).

@@ -21,11 +21,11 @@ namespace AC6Mod.Mech.States
         public override void OnEnter()
         {
             base.OnEnter();
-            // The state machine named "Weapon3" drives the right hand; any other
-            // drives the left.
+            // The state machine named "Weapon3" drives the left hand; any other
+            // drives the right.
             Hand = outer != null && outer.customName == "Weapon3"
-                ? WeaponHand.Right
-                : WeaponHand.Left;
+                ? WeaponHand.Left
+                : WeaponHand.Right;
             // A weapon with no listed muzzles uses the generic hand muzzle. One with several
             // starts at index 1, and one with a single muzzle uses index 0.
             MuzzleName = Weapon.muzzles == 0

@@ -1,0 +1,66 @@
+// Stand-in for the mod loader's and the game's part of the start (not the real ones).
+using System;
+using System.Linq;
+using System.Reflection;
+using BepInEx;
+using RoR2;
+using UnityEngine;
+
+namespace Game
+{
+    public static class GameHost
+    {
+        // The loader: finds the [BepInPlugin] class, checks its hard dependencies against the GUIDs the
+        // loaded libraries declare, and creates it on a GameObject (AddComponent runs Awake). Then the game's
+        // load finishes.
+        public static void Start(string pluginPath)
+        {
+            Assembly assembly = Assembly.LoadFrom(Path(pluginPath));
+            foreach (Type type in assembly.GetTypes().Where(t => t.GetCustomAttribute<BepInPlugin>() != null))
+            {
+                BepInPlugin meta = type.GetCustomAttribute<BepInPlugin>();
+                string missing = string.Join(", ", type.GetCustomAttributes<BepInDependency>()
+                    .Where(d => d.Flags.HasFlag(BepInDependency.DependencyFlags.HardDependency) && !LoadedGuids().Contains(d.DependencyGUID))
+                    .Select(d => d.DependencyGUID));
+                if (missing.Length > 0)
+                {
+                    System.Console.Out.WriteLine($"[Error  :   BepInEx] Could not load [{meta.Name} {meta.Version}]: missing dependencies {missing}");
+                    continue;
+                }
+                System.Console.Out.WriteLine($"[Info   :   BepInEx] Loading [{meta.Name} {meta.Version}]");
+                GameObject holder = new GameObject(meta.GUID);
+                UnityEngine.Object.DontDestroyOnLoad(holder);
+                holder.AddComponent(type);
+            }
+            RoR2Application.HostLoad();
+        }
+
+        private static string Path(string p) => System.IO.Path.GetFullPath(p);
+
+        // The GUIDs of the libraries in the host (the PluginGUID constants of the R2API stand-in).
+        private static string[] LoadedGuids()
+        {
+            return typeof(BepInPlugin).Assembly.GetTypes()
+                .Select(t => t.GetField("PluginGUID", BindingFlags.Public | BindingFlags.Static))
+                .Where(f => f != null && f.IsLiteral)
+                .Select(f => (string)f.GetValue(null)).ToArray();
+        }
+
+        // One typed line: a host command, or a line for the game's console.
+        public static void Command(string line)
+        {
+            string[] parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return;
+            switch (parts[0])
+            {
+                case "tick":
+                    int frames = parts.Length > 1 ? int.Parse(parts[1]) : 1;
+                    for (int i = 0; i < frames; i++) HostFrame.Tick();
+                    break;
+                default:
+                    RoR2.Console.instance.SubmitCmd(null, line.Trim());
+                    break;
+            }
+        }
+    }
+}

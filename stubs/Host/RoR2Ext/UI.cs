@@ -1,0 +1,162 @@
+// Stand-in for the game's UI (RoR2.UI, not the real library): buttons, event systems, layers, the crosshair, skill icons and the loadout panel.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+namespace RoR2.UI
+{
+    public class MPButton : Button
+    {
+    }
+
+    public class HGButton : MPButton
+    {
+    }
+
+    public class MPEventSystem : MonoBehaviour
+    {
+        public enum InputSource
+        {
+            MouseAndKeyboard,
+            Gamepad
+        }
+
+        public LocalUser localUser;
+        public Rewired.Player player;
+        public InputSource currentInputSource = InputSource.MouseAndKeyboard;
+
+        public bool GetCursorPosition(out Vector2 position)
+        {
+            position = Input.mousePosition;
+            return currentInputSource == InputSource.MouseAndKeyboard;
+        }
+    }
+
+    public class MPEventSystemLocator : MonoBehaviour
+    {
+        public MPEventSystem eventSystem;
+    }
+
+    public class UILayer : ScriptableObject
+    {
+        public int priority;
+    }
+
+    public class UILayerKey : MonoBehaviour
+    {
+        public UILayer layer;
+        public UnityEvent onBeginRepresentTopLayer;
+        public UnityEvent onEndRepresentTopLayer;
+    }
+
+    public class HUD : MonoBehaviour
+    {
+    }
+
+    public class CrosshairManager : MonoBehaviour
+    {
+        public delegate void ShouldShowCrosshairDelegate(CrosshairManager crosshairManager, ref bool shouldShow);
+
+        public event ShouldShowCrosshairDelegate shouldShowCrosshairGlobal;
+
+        // Every handler may turn the crosshair off.
+        public bool ShouldShowCrosshair()
+        {
+            bool show = true;
+            shouldShowCrosshairGlobal?.Invoke(this, ref show);
+            return show;
+        }
+    }
+
+    public class LanguageTextMeshController : MonoBehaviour
+    {
+        public string token;
+    }
+
+    public class CharacterSelectController : MonoBehaviour
+    {
+        public MPButton readyButton;
+    }
+
+    public class SkillIcon : MonoBehaviour
+    {
+        public Image iconImage;
+        public GenericSkill targetSkill;
+
+        private void Update()
+        {
+            MonoMod.RuntimeDetour.Hook.Call(MethodBase.GetCurrentMethod(), (Action<SkillIcon>)(s => s.UpdateBody()), this);
+        }
+
+        // Shows the skill's current icon, greyed while it can't be used.
+        private void UpdateBody()
+        {
+            if (!iconImage || targetSkill == null || targetSkill.skillDef == null) return;
+            iconImage.sprite = targetSkill.skillDef.GetCurrentIcon(targetSkill);
+            iconImage.color = targetSkill.IsReady() ? Color.white : Color.gray;
+        }
+    }
+
+    public class LoadoutPanelController : MonoBehaviour
+    {
+        private BodyIndex bodyIndex = BodyIndex.None;
+
+        // The character select shows a body: the panel is rebuilt for it.
+        public void SetDisplayData(BodyIndex bodyIndex)
+        {
+            this.bodyIndex = bodyIndex;
+            Rebuild();
+        }
+
+        private void Rebuild()
+        {
+            MonoMod.RuntimeDetour.Hook.Call(MethodBase.GetCurrentMethod(), (Action<LoadoutPanelController>)(p => p.RebuildBody()), this);
+        }
+
+        // One row per skill slot, then the skin row: a "SlotLabel" with the row's title token and a
+        // "ButtonContainer" with one button per choice showing its icon.
+        private void RebuildBody()
+        {
+            for (int i = transform.childCount - 1; i >= 0; i--) DestroyImmediate(transform.GetChild(i).gameObject);
+            CharacterBody body = BodyCatalog.GetBodyPrefabBodyComponent(bodyIndex);
+            if (!body) return;
+            // The four skill slots are titled by slot; any extra skill by its own loadout title.
+            SkillLocator locator = body.GetComponent<SkillLocator>();
+            GenericSkill[] slots = locator ? new[] { locator.primary, locator.secondary, locator.utility, locator.special } : new GenericSkill[0];
+            string[] slotNames = { "PRIMARY", "SECONDARY", "UTILITY", "SPECIAL" };
+            foreach (GenericSkill skill in body.GetComponents<GenericSkill>())
+            {
+                if (skill.skillFamily == null) continue;
+                int slot = Array.IndexOf(slots, skill);
+                string title = slot >= 0 ? "LOADOUT_SKILL_" + slotNames[slot] : skill.loadoutTitleToken;
+                AddRow(title, skill.skillFamily.variants.Select(v => v.skillDef ? v.skillDef.icon : null));
+            }
+            ModelLocator modelLocator = body.GetComponent<ModelLocator>();
+            ModelSkinController skins = modelLocator && modelLocator.modelTransform ? modelLocator.modelTransform.GetComponent<ModelSkinController>() : null;
+            if (skins) AddRow("LOADOUT_SKIN", skins.skins.Select(s => s ? s.icon : null));
+        }
+
+        private void AddRow(string titleToken, IEnumerable<Sprite> icons)
+        {
+            Transform row = new GameObject("Row", typeof(RectTransform)).transform;
+            row.SetParent(transform, false);
+            GameObject label = new GameObject("SlotLabel", typeof(RectTransform));
+            label.transform.SetParent(row, false);
+            label.AddComponent<LanguageTextMeshController>().token = titleToken;
+            Transform container = new GameObject("ButtonContainer", typeof(RectTransform)).transform;
+            container.SetParent(row, false);
+            foreach (Sprite icon in icons)
+            {
+                GameObject buttonObject = new GameObject("Button", typeof(RectTransform));
+                buttonObject.transform.SetParent(container, false);
+                Image image = buttonObject.AddComponent<Image>();
+                image.sprite = icon;
+                buttonObject.AddComponent<HGButton>().targetGraphic = image;
+            }
+        }
+    }
+}
