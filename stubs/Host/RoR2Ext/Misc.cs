@@ -32,9 +32,8 @@ namespace RoR2.SurvivorMannequins
 
 namespace RoR2.Orbs
 {
-    // The plug-in only imports the namespace; orbs fired through OrbManager come in a later phase.
+    // The plug-in only imports the namespace; orbs come in a later phase.
     public class OrbManager : MonoBehaviour
     {
-        public static OrbManager instance;
     }
 }
