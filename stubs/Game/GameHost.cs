@@ -1,5 +1,6 @@
 // Stand-in for the mod loader's and the game's part of the start (not the real ones).
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using BepInEx;
@@ -54,8 +55,33 @@ namespace Game
             switch (parts[0])
             {
                 case "tick":
-                    int frames = parts.Length > 1 ? int.Parse(parts[1]) : 1;
-                    for (int i = 0; i < frames; i++) HostFrame.Tick();
+                    HostFrame.Tick(parts.Length > 1 ? int.Parse(parts[1]) : 1);
+                    break;
+                case "lobby":
+                    HostPlay.Lobby();
+                    break;
+                case "click":
+                    HostPlay.Click(string.Join(" ", parts.Skip(1)));
+                    break;
+                case "run":
+                    HostPlay.StartRun();
+                    break;
+                case "enemy":
+                    HostPlay.Enemy(float.Parse(parts[1], CultureInfo.InvariantCulture));
+                    break;
+                // press <input> holds it; with a frame count it is released after that many frames.
+                case "press":
+                    HostPlay.Press(parts[1], true);
+                    if (parts.Length < 3) break;
+                    HostFrame.Tick(int.Parse(parts[2]));
+                    HostPlay.Press(parts[1], false);
+                    break;
+                case "release":
+                    HostPlay.Press(parts[1], false);
+                    break;
+                case "aim":
+                    float[] p = parts.Skip(1).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                    HostPlay.Aim(new Vector3(p[0], p[1], p[2]));
                     break;
                 default:
                     RoR2.Console.instance.SubmitCmd(null, line.Trim());

@@ -48,7 +48,12 @@ namespace RoR2
 
     public static class Language
     {
-        private static readonly Dictionary<string, string> strings = new Dictionary<string, string>();
+        // The game's own strings the host shows; the plug-in adds its tokens.
+        private static readonly Dictionary<string, string> strings = new Dictionary<string, string>
+        {
+            { "LOADOUT_SKILL_PRIMARY", "Primary" }, { "LOADOUT_SKILL_SECONDARY", "Secondary" }, { "LOADOUT_SKILL_UTILITY", "Utility" },
+            { "LOADOUT_SKILL_SPECIAL", "Special" }, { "LOADOUT_SKIN", "Skin" }, { "DEFAULT_SKIN", "Default" }
+        };
 
         public static void SetStringByToken(string token, string text)
         {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using EntityStates;
+using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -169,8 +170,8 @@ namespace RoR2
             if (buffDef == null) return;
             int count = GetBuffCount(buffDef);
             buffs[buffDef] = buffDef.canStack || count == 0 ? count + 1 : count;
-            HostLog.Game("buff " + buffDef.name + " added to " + name + " (" + buffs[buffDef] + ")");
             RecalculateStats();
+            HostLog.Game("buff " + buffDef.name + " added to " + name + " (" + buffs[buffDef] + "), armor " + armor.ToString("0.##"));
         }
 
         public void RemoveBuff(BuffDef buffDef)
@@ -178,8 +179,8 @@ namespace RoR2
             int count = GetBuffCount(buffDef);
             if (count == 0) return;
             buffs[buffDef] = count - 1;
-            HostLog.Game("buff " + buffDef.name + " removed from " + name + " (" + (count - 1) + ")");
             RecalculateStats();
+            HostLog.Game("buff " + buffDef.name + " removed from " + name + " (" + (count - 1) + "), armor " + armor.ToString("0.##"));
         }
 
         // Stats from the base and per-level values, sprint, and the stats hook.
@@ -224,6 +225,7 @@ namespace RoR2
     {
         public GameObject bodyPrefab;
         public TeamIndex teamIndex = TeamIndex.Monster;
+        public readonly Loadout loadout = new Loadout();
         private CharacterBody body;
 
         public PlayerCharacterMasterController playerCharacterMasterController => GetComponent<PlayerCharacterMasterController>();
@@ -233,7 +235,8 @@ namespace RoR2
             return body;
         }
 
-        // Spawns the body prefab at the position and links it to this master.
+        // Spawns the body prefab at the position, links it to this master and gives each skill slot (by its
+        // place among the body's skills) the loadout's variant; the body starts at full health.
         public CharacterBody SpawnBody(Vector3 position, Quaternion rotation)
         {
             GameObject bodyObject = Instantiate(bodyPrefab, position, rotation);
@@ -241,14 +244,43 @@ namespace RoR2
             body.master = this;
             TeamComponent team = bodyObject.GetComponent<TeamComponent>();
             if (team != null) team.teamIndex = teamIndex;
+            GenericSkill[] skills = bodyObject.GetComponents<GenericSkill>();
+            for (int i = 0; i < skills.Length; i++)
+            {
+                SkillFamily.Variant[] variants = skills[i].skillFamily != null ? skills[i].skillFamily.variants : Array.Empty<SkillFamily.Variant>();
+                uint variant = loadout.bodyLoadoutManager.GetSkillVariant(body.bodyIndex, i);
+                if (variant < variants.Length) skills[i].SetBaseSkill(variants[variant].skillDef);
+            }
+            body.RecalculateStats();
+            body.healthComponent.health = body.maxHealth;
             body.SetBodyStateToPreferredInitialState();
             return body;
         }
     }
 
+    // Hands the local user's input to the body each fixed step: the buttons of its input player and the
+    // aim at the crosshair's point.
     public class PlayerCharacterMasterController : MonoBehaviour
     {
         public NetworkUser networkUser;
+        public Vector3? aimPoint;
+
+        private void FixedUpdate()
+        {
+            CharacterBody body = GetComponent<CharacterMaster>().GetBody();
+            Rewired.Player input = networkUser != null && networkUser.localUser != null ? networkUser.localUser.inputPlayer : null;
+            InputBankTest bank = body ? body.inputBank : null;
+            if (!bank || input == null) return;
+            bool Down(string action) => input.GetButton(HostPlay.ActionId(action));
+            bank.skill1.PushState(Down("skill1"));
+            bank.skill2.PushState(Down("skill2"));
+            bank.skill3.PushState(Down("skill3"));
+            bank.skill4.PushState(Down("skill4"));
+            bank.jump.PushState(Down("jump"));
+            bank.sprint.PushState(Down("sprint"));
+            bank.interact.PushState(Down("interact"));
+            if (aimPoint.HasValue) bank.aimDirection = aimPoint.Value - bank.aimOrigin;
+        }
     }
 
     public class CharacterMotor : MonoBehaviour

@@ -191,13 +191,13 @@ namespace RoR2
                     best = box;
                     bestDistance = along;
                 }
-                string shooter = owner != null ? owner.name : "nothing";
+                string shot = "bullet from " + (owner != null ? owner.name : "nothing") + " " + muzzleName + " (" + damage.ToString("0.##") + " " + damageType.damageSource + ")";
                 if (best == null)
                 {
-                    HostLog.Game("bullet from " + shooter + " (" + damage.ToString("0.##") + " damage) hit nothing");
+                    HostLog.Game(shot + " hit nothing");
                     continue;
                 }
-                HostLog.Game("bullet from " + shooter + " hit " + best.healthComponent.name);
+                HostLog.Game(shot + " hit " + best.healthComponent.name);
                 BulletHit hit = new BulletHit { direction = direction, point = origin + direction * bestDistance, distance = bestDistance, hitHurtBox = best, entityObject = best.healthComponent.gameObject };
                 DamageInfo info = new DamageInfo { damage = damage, crit = isCrit, attacker = owner, inflictor = weapon, position = hit.point, force = direction * force, procCoefficient = procCoefficient, damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask };
                 modifyOutgoingDamageCallback?.Invoke(this, ref hit, info);
@@ -368,6 +368,11 @@ namespace RoR2
         {
             if (effectPrefab == null || effectData == null) return;
             HostLog.Game("effect " + effectPrefab.name + " at " + effectData.origin);
+            Spawn(effectPrefab, effectData);
+        }
+
+        private static void Spawn(GameObject effectPrefab, EffectData effectData)
+        {
             GameObject effect = UnityEngine.Object.Instantiate(effectPrefab, effectData.origin, effectData.rotation);
             EffectComponent component = effect.GetComponent<EffectComponent>();
             if (component != null && component.applyScale) effect.transform.localScale = Vector3.one * effectData.scale;
@@ -385,7 +390,8 @@ namespace RoR2
             ModelLocator locator = obj.GetComponent<ModelLocator>();
             ChildLocator children = locator != null && locator.modelTransform != null ? locator.modelTransform.GetComponent<ChildLocator>() : null;
             Transform muzzle = children != null ? children.FindChild(muzzleName) : null;
-            SpawnEffect(effectPrefab, new EffectData { origin = muzzle != null ? muzzle.position : obj.transform.position, rootObject = obj }, transmit);
+            HostLog.Game("muzzle flash " + effectPrefab.name + " at " + muzzleName + " of " + obj.name);
+            Spawn(effectPrefab, new EffectData { origin = muzzle != null ? muzzle.position : obj.transform.position, rootObject = obj });
         }
 
         public static void SimpleImpactEffect(GameObject effectPrefab, Vector3 hitPos, Vector3 normal, bool transmit)

@@ -669,6 +669,7 @@ namespace RoR2
         {
             GameObject missile = Projectile("MissileProjectile", false);
             missile.AddComponent<MissileController>();
+            missile.AddComponent<ProjectileSingleTargetImpact>().impactEffect = Effect("MissileExplosionVFX");
             missile.AddComponent<AkGameObj>();
             missile.AddComponent<AkEvent>();
             return missile;

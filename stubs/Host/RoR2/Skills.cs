@@ -350,6 +350,7 @@ namespace RoR2
             newState.outer = this;
             if (state != null) state.OnExit();
             state = newState;
+            HostLog.Game(name + " " + customName + ": " + newState.GetType().Name);
             state.OnEnter();
         }
 

@@ -132,6 +132,7 @@ namespace RoR2
         public UserProfile userProfile = new UserProfile();
         public NetworkUser currentNetworkUser;
         public CameraRigController cameraRigController;
+        public Rewired.Player inputPlayer = new Rewired.Player();
 
         public CharacterBody cachedBody => currentNetworkUser != null ? currentNetworkUser.GetCurrentBody() : null;
     }

@@ -104,6 +104,8 @@ namespace RoR2.UI
     public class LoadoutPanelController : MonoBehaviour
     {
         private BodyIndex bodyIndex = BodyIndex.None;
+        // Each row's loadout slot: the skill's place among the body's skills, or -1 for the skin.
+        private readonly List<(Transform row, int slot)> rows = new List<(Transform, int)>();
 
         // The character select shows a body: the panel is rebuilt for it.
         public void SetDisplayData(BodyIndex bodyIndex)
@@ -118,44 +120,86 @@ namespace RoR2.UI
         }
 
         // One row per skill slot, then the skin row: a "SlotLabel" with the row's title token and a
-        // "ButtonContainer" with one button per choice showing its icon.
+        // "ButtonContainer" with one button per choice showing its icon, named by its name token's text.
+        // A click selects that choice in the local user's profile loadout.
         private void RebuildBody()
         {
             for (int i = transform.childCount - 1; i >= 0; i--) DestroyImmediate(transform.GetChild(i).gameObject);
+            rows.Clear();
             CharacterBody body = BodyCatalog.GetBodyPrefabBodyComponent(bodyIndex);
             if (!body) return;
             // The four skill slots are titled by slot; any extra skill by its own loadout title.
             SkillLocator locator = body.GetComponent<SkillLocator>();
             GenericSkill[] slots = locator ? new[] { locator.primary, locator.secondary, locator.utility, locator.special } : new GenericSkill[0];
             string[] slotNames = { "PRIMARY", "SECONDARY", "UTILITY", "SPECIAL" };
-            foreach (GenericSkill skill in body.GetComponents<GenericSkill>())
+            GenericSkill[] skills = body.GetComponents<GenericSkill>();
+            for (int s = 0; s < skills.Length; s++)
             {
+                GenericSkill skill = skills[s];
                 if (skill.skillFamily == null) continue;
                 int slot = Array.IndexOf(slots, skill);
                 string title = slot >= 0 ? "LOADOUT_SKILL_" + slotNames[slot] : skill.loadoutTitleToken;
-                AddRow(title, skill.skillFamily.variants.Select(v => v.skillDef ? v.skillDef.icon : null));
+                AddRow(title, s, skill.skillFamily.variants.Select(v => (v.skillDef ? v.skillDef.icon : null, v.skillDef ? v.skillDef.skillNameToken : "")));
             }
             ModelLocator modelLocator = body.GetComponent<ModelLocator>();
             ModelSkinController skins = modelLocator && modelLocator.modelTransform ? modelLocator.modelTransform.GetComponent<ModelSkinController>() : null;
-            if (skins) AddRow("LOADOUT_SKIN", skins.skins.Select(s => s ? s.icon : null));
+            if (skins) AddRow("LOADOUT_SKIN", -1, skins.skins.Select(s => (s ? s.icon : null, s ? s.nameToken : "")));
         }
 
-        private void AddRow(string titleToken, IEnumerable<Sprite> icons)
+        private void AddRow(string titleToken, int slot, IEnumerable<(Sprite icon, string nameToken)> choices)
         {
-            Transform row = new GameObject("Row", typeof(RectTransform)).transform;
+            Transform row = new GameObject(Language.GetString(titleToken), typeof(RectTransform)).transform;
             row.SetParent(transform, false);
+            rows.Add((row, slot));
             GameObject label = new GameObject("SlotLabel", typeof(RectTransform));
             label.transform.SetParent(row, false);
             label.AddComponent<LanguageTextMeshController>().token = titleToken;
             Transform container = new GameObject("ButtonContainer", typeof(RectTransform)).transform;
             container.SetParent(row, false);
-            foreach (Sprite icon in icons)
+            uint variant = 0;
+            foreach ((Sprite icon, string nameToken) in choices)
             {
-                GameObject buttonObject = new GameObject("Button", typeof(RectTransform));
+                GameObject buttonObject = new GameObject(Language.GetString(nameToken), typeof(RectTransform));
                 buttonObject.transform.SetParent(container, false);
                 Image image = buttonObject.AddComponent<Image>();
                 image.sprite = icon;
-                buttonObject.AddComponent<HGButton>().targetGraphic = image;
+                HGButton button = buttonObject.AddComponent<HGButton>();
+                button.targetGraphic = image;
+                uint choice = variant++;
+                button.onClick.AddListener(() => Select(slot, choice));
+            }
+        }
+
+        private UserProfile Profile()
+        {
+            MPEventSystemLocator locator = GetComponent<MPEventSystemLocator>();
+            LocalUser user = locator && locator.eventSystem ? locator.eventSystem.localUser : null;
+            return user != null ? user.userProfile : null;
+        }
+
+        private void Select(int slot, uint choice)
+        {
+            UserProfile profile = Profile();
+            if (profile == null) return;
+            Loadout loadout = new Loadout();
+            profile.CopyLoadout(loadout);
+            if (slot < 0) loadout.bodyLoadoutManager.SetSkinIndex(bodyIndex, choice);
+            else loadout.bodyLoadoutManager.SetSkillVariant(bodyIndex, slot, choice);
+            profile.SetLoadout(loadout);
+        }
+
+        // What the panel shows, a line per row: its choices, the profile's pick [bracketed], (greyed) ones.
+        public IEnumerable<string> HostLines()
+        {
+            UserProfile profile = Profile();
+            foreach ((Transform row, int slot) in rows)
+            {
+                if (!row) continue;
+                uint picked = profile == null ? 0u : slot < 0 ? profile.loadout.bodyLoadoutManager.GetSkinIndex(bodyIndex) : profile.loadout.bodyLoadoutManager.GetSkillVariant(bodyIndex, slot);
+                Transform container = row.Find("ButtonContainer");
+                IEnumerable<string> names = Enumerable.Range(0, container.childCount).Select(i => container.GetChild(i)).Select((b, i) =>
+                    (i == picked ? "[" + b.name + "]" : b.name) + (b.GetComponent<HGButton>().interactable ? "" : " (greyed)"));
+                yield return "loadout " + row.name + (row.gameObject.activeSelf ? "" : " (hidden)") + ": " + string.Join(", ", names);
             }
         }
     }
