@@ -57,6 +57,16 @@ namespace AC6Mod.Core
             return buffDef;
         }
 
+        internal static UnlockableDef CreateAndAddUnlockbleDef(string identifier, string nameToken, Sprite achievementIcon)
+        {
+            UnlockableDef unlockableDef = ScriptableObject.CreateInstance<UnlockableDef>();
+            unlockableDef.cachedName = identifier;
+            unlockableDef.nameToken = nameToken;
+            unlockableDef.achievementIcon = achievementIcon;
+            ContentPacks.unlockableDefs.Add(unlockableDef);
+            return unlockableDef;
+        }
+
         internal static EffectDef CreateAndAddEffectDef(GameObject effectPrefab)
         {
             EffectDef effectDef = new EffectDef(effectPrefab);

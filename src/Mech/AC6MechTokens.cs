@@ -39,6 +39,10 @@ namespace AC6Mod.Mech
             // take the character prefix.
             Add(SpawnPressHint, "Press E");
             Add(prefix + "CUSTOM_PAINT_SKIN_NAME", "Custom Paint");
+            // This achievement id must match the one AC6MechUnlockables passes to
+            // GetAchievementNameToken.
+            Add(Modules.Tokens.GetAchievementNameToken("AC6_AC6MECH_masteryAchievement"), "AC6Mech: Mastery");
+            Add(Modules.Tokens.GetAchievementDescriptionToken("AC6_AC6MECH_masteryAchievement"), $"As AC6Mech, beat the game or obliterate on Monsoon.");
 
             Add(prefix + "WEAPON_1820_NAME", "MG-014 LUDLOW");
             // The percentages in these descriptions are typed in by hand rather than read from

@@ -59,6 +59,7 @@ namespace AC6Mod.Mech
             AC6MechConfig.Init();
             RegisterStates();
             AC6MechTokens.Init();
+            Survivors.AC6Mech.AC6MechUnlockables.Init();
             // Assets are initialised with the bundle already loaded in Run, after the tokens and
             // config.
             AC6MechAssets.Init(Bundle);

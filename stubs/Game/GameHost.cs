@@ -60,8 +60,25 @@ namespace Game
                 case "lobby":
                     HostPlay.Lobby();
                     break;
+                // click alone is a mouse click where the mouse is (the UI's left-button action for a frame).
+                case "click" when parts.Length == 1:
+                    HostPlay.Press("UILMB", true);
+                    HostFrame.Tick();
+                    HostPlay.Press("UILMB", false);
+                    break;
                 case "click":
                     HostPlay.Click(string.Join(" ", parts.Skip(1)));
+                    break;
+                // mouse <x> <y> [scroll]: the pointer to that screen pixel (from the bottom left), the wheel turned
+                // that much over the next frame.
+                case "mouse":
+                    float[] m = parts.Skip(1).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                    Input.mousePosition = new Vector3(m[0], m[1], 0f);
+                    Input.mouseScrollDelta = new Vector2(0f, m.Length > 2 ? m[2] : 0f);
+                    break;
+                // What is on the screen: the lobby's layer and display, the UI, and what OnGUI drew last frame.
+                case "screen":
+                    foreach (string l in HostSelect.ScreenLines().Concat(UnityEngine.UI.HostUi.Lines()).Concat(HostGui.Drawn)) HostLog.Game("screen: " + l);
                     break;
                 case "run":
                     HostPlay.StartRun();
@@ -75,6 +92,15 @@ namespace Game
                     if (parts.Length < 3) break;
                     HostFrame.Tick(int.Parse(parts[2]));
                     HostPlay.Press(parts[1], false);
+                    break;
+                case "ai":
+                    HostPlay.Ai(parts.Length > 1 ? float.Parse(parts[1], CultureInfo.InvariantCulture) : 40f);
+                    break;
+                case "stage":
+                    HostPlay.Stage(parts[1]);
+                    break;
+                case "win":
+                    HostRunEnd.Win();
                     break;
                 case "release":
                     HostPlay.Press(parts[1], false);

@@ -1,3 +1,5 @@
+using AC6Mod.Core;
+using AC6Mod.Mech;
 using AC6Mod.Modules;
 using RoR2;
 using UnityEngine;
@@ -11,12 +13,11 @@ namespace AC6Mod.Survivors.AC6Mech
 
         public static void Init()
         {
-            // Needs AC6MechSurvivor.instance and its asset bundle loaded first. The achievement
-            // token must match AC6MechTokens.
+            // Needs MechSetup.Bundle loaded first. The achievement token must match AC6MechTokens.
             masterySkinUnlockableDef = Content.CreateAndAddUnlockbleDef(
             "AC6_AC6MECH_masteryUnlockable",
             Tokens.GetAchievementNameToken("AC6_AC6MECH_masteryAchievement"),
-            AC6MechSurvivor.instance.assetBundle.LoadAsset<Sprite>("texMasteryAchievement"));
+            MechSetup.Bundle.LoadAsset<Sprite>("texMasteryAchievement"));
         }
     }
 }

@@ -12,8 +12,14 @@ namespace Rewired
 
     public class ReInputMapping
     {
-        // The game's configured actions.
-        public readonly List<InputAction> actions = new List<InputAction>();
+        // The game's configured actions: the UI ones from the start (the ids the plug-in falls back to), others
+        // as the host first names them.
+        public readonly List<InputAction> actions = new List<InputAction>
+        {
+            new InputAction { id = 13, name = "UIVertical" }, new InputAction { id = 14, name = "UISubmit" },
+            new InputAction { id = 15, name = "UICancel" }, new InputAction { id = 16, name = "AimHorizontalStick" },
+            new InputAction { id = 17, name = "AimVerticalStick" }, new InputAction { id = 20, name = "UILMB" },
+        };
 
         public InputAction GetAction(string name)
         {

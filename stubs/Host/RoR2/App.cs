@@ -154,13 +154,14 @@ namespace RoR2
         {
             instance = this;
             onStageStartGlobal?.Invoke(this);
+            HostLog.Game("stage " + sceneDef.cachedName + " started: " + HostPlay.Interactables(gameObject));
         }
     }
 }
 
 namespace RoR2.CharacterAI
 {
-    public class BaseAI : MonoBehaviour
+    public partial class BaseAI : MonoBehaviour
     {
         public float aimVectorDampTime = 0.2f;
         public float aimVectorMaxSpeed = 180f;

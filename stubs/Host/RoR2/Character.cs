@@ -253,7 +253,8 @@ namespace RoR2
             }
             body.RecalculateStats();
             body.healthComponent.health = body.maxHealth;
-            body.SetBodyStateToPreferredInitialState();
+            // The preferred initial state is a player's entry; a monster starts in its machine's initial state.
+            if (playerCharacterMasterController) body.SetBodyStateToPreferredInitialState();
             return body;
         }
     }

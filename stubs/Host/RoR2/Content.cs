@@ -44,6 +44,7 @@ namespace RoR2
     {
         public string cachedName;
         public string nameToken;
+        public Sprite achievementIcon;
     }
 
     public class NetworkSoundEventDef : ScriptableObject

@@ -13,7 +13,15 @@ namespace RoR2
     public class Run : MonoBehaviour
     {
         public static Run instance { get; private set; }
+        public static event Action<Run, RunReport> onClientGameOverGlobal;
         public string difficulty;
+
+        public DifficultyIndex selectedDifficulty => DifficultyCatalog.FindDifficulty(difficulty);
+
+        internal void HostGameOver(RunReport report)
+        {
+            onClientGameOverGlobal?.Invoke(this, report);
+        }
 
         private void Awake()
         {
@@ -21,7 +29,7 @@ namespace RoR2
         }
     }
 
-    public static class HostPlay
+    public static partial class HostPlay
     {
         private static LocalUser user;
         private static GameObject characterSelect;
@@ -63,10 +71,15 @@ namespace RoR2
                 Transform difficulties = new GameObject("Difficulty", typeof(RectTransform)).transform;
                 difficulties.SetParent(characterSelect.transform, false);
                 foreach (string name in new[] { "Drizzle", "Rainstorm", "Monsoon" }) AddButton(difficulties, name, () => difficulty = name);
+                Transform survivors = new GameObject("Survivor", typeof(RectTransform)).transform;
+                survivors.SetParent(characterSelect.transform, false);
+                foreach (SurvivorDef survivor in SurvivorCatalog.allSurvivorDefs)
+                    AddButton(survivors, survivor.cachedName, () => networkUser.bodyIndexPreference = BodyCatalog.FindBodyIndex(survivor.bodyPrefab.name));
                 GameObject panelObject = new GameObject("LoadoutPanel", typeof(RectTransform));
                 panelObject.transform.SetParent(characterSelect.transform, false);
                 panelObject.AddComponent<MPEventSystemLocator>().eventSystem = events;
                 panelObject.AddComponent<LoadoutPanelController>().SetDisplayData(networkUser.bodyIndexPreference);
+                HostSelect.Build(characterSelect, events, networkUser);
             }
             CharacterBody body = BodyCatalog.GetBodyPrefabBodyComponent(networkUser.bodyIndexPreference);
             HostLog.Game("character select: " + Language.GetString(body.baseNameToken) + ", " + difficulty);
@@ -119,6 +132,7 @@ namespace RoR2
             scene.name = scene.cachedName = "golemplains";
             new GameObject("Stage").AddComponent<Stage>().sceneDef = scene;
             if (characterSelect) UnityEngine.Object.Destroy(characterSelect);
+            HostSelect.End();
             networkUser.PullLoadoutFromProfile();
             GameObject masterObject = new GameObject("PlayerMaster");
             CharacterMaster master = masterObject.AddComponent<CharacterMaster>();
@@ -128,6 +142,7 @@ namespace RoR2
             masterObject.AddComponent<PlayerCharacterMasterController>().networkUser = networkUser;
             networkUser.master = master;
             CharacterBody body = master.SpawnBody(Vector3.zero, Quaternion.identity);
+            HostSelect.Hud(body);
             HostLog.Game("run started (" + run.difficulty + ") on " + scene.cachedName + ": " + body.name + " as the player, level " + body.level
                 + ", health " + body.maxHealth + ", damage " + body.damage + ", armor " + body.armor + ", with "
                 + string.Join(", ", body.GetComponents<GenericSkill>().Select(s => s.skillName + " " + Language.GetString(s.skillDef ? s.skillDef.skillNameToken : "-"))));
@@ -151,7 +166,8 @@ namespace RoR2
             HostLog.Game("enemy " + body.name + " at " + body.transform.position + " (" + body.healthComponent.health.ToString("0.##") + " health)");
         }
 
-        // A key on the keyboard, or an input action of the local user's input player.
+        // A key on the keyboard, or an input action of the local user's input player (its axis full on, or full
+        // back with a leading "-": "-AimHorizontalStick").
         public static void Press(string input, bool down)
         {
             if (Enum.TryParse(input, true, out KeyCode key))
@@ -160,7 +176,9 @@ namespace RoR2
                 return;
             }
             User();
-            user.inputPlayer.SetButton(ActionId(input), down);
+            int id = ActionId(input.TrimStart('-'));
+            user.inputPlayer.SetButton(id, down);
+            user.inputPlayer.SetAxis(id, down ? (input.StartsWith("-") ? -1f : 1f) : 0f);
         }
 
         internal static int ActionId(string name)

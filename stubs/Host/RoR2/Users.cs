@@ -63,6 +63,8 @@ namespace RoR2
 
         public string name = "Player";
         public readonly Loadout loadout = new Loadout();
+        public readonly List<string> achievements = new List<string>();
+        public readonly List<UnlockableDef> unlockables = new List<UnlockableDef>();
 
         public void CopyLoadout(Loadout dest)
         {
@@ -151,6 +153,7 @@ namespace RoR2
         {
             LocalUser user = new LocalUser { userProfile = profile ?? new UserProfile() };
             localUsers.Add(user);
+            UserAchievementManager.AddUser(user);
             return user;
         }
     }

@@ -24,9 +24,25 @@ namespace RoR2.CameraModes
 
 namespace RoR2.SurvivorMannequins
 {
+    // A place on the character select that shows the display prefab of the survivor its user has picked.
     public class SurvivorMannequinSlotController : MonoBehaviour
     {
         public NetworkUser networkUser;
+        private SurvivorDef shown;
+        private GameObject display;
+
+        private void OnEnable() => Refresh();
+        private void Update() => Refresh();
+
+        private void Refresh()
+        {
+            GameObject body = networkUser ? BodyCatalog.GetBodyPrefab(networkUser.bodyIndexPreference) : null;
+            SurvivorDef survivor = body ? System.Linq.Enumerable.FirstOrDefault(SurvivorCatalog.allSurvivorDefs, s => s.bodyPrefab == body) : null;
+            if (survivor == shown) return;
+            shown = survivor;
+            if (display) Destroy(display);
+            display = survivor && survivor.displayPrefab ? Instantiate(survivor.displayPrefab, transform) : null;
+        }
     }
 }
 

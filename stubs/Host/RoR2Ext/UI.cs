@@ -11,6 +11,8 @@ namespace RoR2.UI
 {
     public class MPButton : Button
     {
+        // A button under a UI layer other than the top one takes no clicks.
+        public override bool IsInteractable() => base.IsInteractable() && UILayerKey.OnTopLayer(transform);
     }
 
     public class HGButton : MPButton
@@ -34,11 +36,43 @@ namespace RoR2.UI
             position = Input.mousePosition;
             return currentInputSource == InputSource.MouseAndKeyboard;
         }
+
+        private Vector3 lastMouse;
+
+        // The input source is the device used last: the mouse when it moved, scrolled or clicked, the gamepad
+        // when a stick moved or a UI button went down.
+        private void Update()
+        {
+            if (player == null) return;
+            int Id(string action) => Rewired.ReInput.mapping.GetAction(action)?.id ?? -1;
+            if (Input.mousePosition != lastMouse || Input.mouseScrollDelta != Vector2.zero || player.GetButtonDown(Id("UILMB")))
+                currentInputSource = InputSource.MouseAndKeyboard;
+            else if (new[] { "AimHorizontalStick", "AimVerticalStick", "UIVertical" }.Any(a => player.GetAxis(Id(a)) != 0f)
+                || player.GetButtonDown(Id("UISubmit")) || player.GetButtonDown(Id("UICancel")))
+                currentInputSource = InputSource.Gamepad;
+            lastMouse = Input.mousePosition;
+        }
     }
 
     public class MPEventSystemLocator : MonoBehaviour
     {
-        public MPEventSystem eventSystem;
+        private MPEventSystem assigned;
+
+        // The one set, or else the event system of the nearest parent that has one (or a locator that has one).
+        public MPEventSystem eventSystem
+        {
+            get
+            {
+                for (Transform t = transform.parent; !assigned && t; t = t.parent)
+                {
+                    MPEventSystemLocator locator = t.GetComponent<MPEventSystemLocator>();
+                    MPEventSystem found = t.GetComponent<MPEventSystem>() ?? (locator ? locator.eventSystem : null);
+                    if (found) return found;
+                }
+                return assigned;
+            }
+            set => assigned = value;
+        }
     }
 
     public class UILayer : ScriptableObject
@@ -46,11 +80,39 @@ namespace RoR2.UI
         public int priority;
     }
 
+    [RequireComponent(typeof(MPEventSystemLocator))]
     public class UILayerKey : MonoBehaviour
     {
+        private static readonly List<UILayerKey> held = new List<UILayerKey>();
+
         public UILayer layer;
         public UnityEvent onBeginRepresentTopLayer;
         public UnityEvent onEndRepresentTopLayer;
+
+        // The held layer of the highest priority (the later one among equals).
+        public static UILayerKey topLayerKey => held.OrderBy(k => k.layer ? k.layer.priority : 0).LastOrDefault();
+
+        // With no layer held, or inside the top layer's object.
+        public static bool OnTopLayer(Transform t)
+        {
+            UILayerKey top = topLayerKey;
+            while (t && top && t != top.transform) t = t.parent;
+            return !top || t;
+        }
+
+        private void OnEnable() => Hold(true);
+        private void OnDisable() => Hold(false);
+
+        private void Hold(bool on)
+        {
+            UILayerKey before = topLayerKey;
+            if (on) held.Add(this);
+            else held.Remove(this);
+            UILayerKey after = topLayerKey;
+            if (before == after) return;
+            if (before) before.onEndRepresentTopLayer?.Invoke();
+            if (after) after.onBeginRepresentTopLayer?.Invoke();
+        }
     }
 
     public class HUD : MonoBehaviour

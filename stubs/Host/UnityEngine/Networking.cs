@@ -191,11 +191,14 @@ namespace UnityEngine.Networking
         internal bool SendBytes(short msgType, byte[] bytes)
         {
             if (!isConnected || hostTargetHandlers == null || !hostTargetHandlers.TryGetValue(msgType, out var handler)) return false;
+            HostLog.Game($"message {msgType} to the {(hostTargetHandlers == NetworkServer.handlers ? "server" : "client")}: {Hex(bytes)}");
             handler(new NetworkMessage { msgType = msgType, conn = hostPeer, reader = new NetworkReader(bytes) });
             return true;
         }
 
         public override string ToString() => $"connection {connectionId} ({address})";
+
+        internal static string Hex(byte[] bytes) => BitConverter.ToString(bytes).Replace('-', ' ');
     }
 
     public static class NetworkServer
@@ -275,7 +278,9 @@ namespace UnityEngine.Networking
                     var writer = new NetworkWriter();
                     bool wrote = nb.OnSerialize(writer, false);
                     nb.ClearAllDirtyBits();
-                    if (wrote) nb.OnDeserialize(new NetworkReader(writer.ToArray()), false);
+                    if (!wrote) continue;
+                    HostLog.Game($"{nb.name} {nb.GetType().Name} state to the clients: {NetworkConnection.Hex(writer.ToArray())}");
+                    nb.OnDeserialize(new NetworkReader(writer.ToArray()), false);
                 }
             }
         }

@@ -1,3 +1,4 @@
+using AC6Mod.Mech;
 using AC6Mod.Modules.Achievements;
 using RoR2;
 
@@ -13,7 +14,7 @@ namespace AC6Mod.Survivors.AC6Mech.Achievements
         public const string identifier = "AC6_AC6MECH_masteryAchievement";
         public const string unlockableIdentifier = "AC6_AC6MECH_masteryUnlockable";
 
-        public override string RequiredCharacterBody => AC6MechSurvivor.instance.bodyName;
+        public override string RequiredCharacterBody => MechSetup.BodyName;
         /// <summary>
         /// Mastery requires clearing at difficulty coefficient 3 or above.
         /// </summary>
