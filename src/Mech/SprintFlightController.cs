@@ -201,8 +201,8 @@ namespace AC6Mod.Mech
             HoldMotor();
 
             // Flight speed always matches the current sprint speed, including any multipliers on
-            // the body.
-            float speed = body.moveSpeed * body.sprintingSpeedMultiplier;
+            // the body: the body is sprinting here, so moveSpeed already holds the sprint bonus.
+            float speed = body.moveSpeed;
             motor.velocity = flightDir * speed;
 
             // Drive the movement direction to our flight heading.

@@ -76,9 +76,9 @@ namespace Game
                     Input.mousePosition = new Vector3(m[0], m[1], 0f);
                     Input.mouseScrollDelta = new Vector2(0f, m.Length > 2 ? m[2] : 0f);
                     break;
-                // What is on the screen: the lobby's layer and display, the UI, and what OnGUI drew last frame.
+                // What is on the screen: the lobby's layer and display, the camera, the UI, and what OnGUI drew last frame.
                 case "screen":
-                    foreach (string l in HostSelect.ScreenLines().Concat(UnityEngine.UI.HostUi.Lines()).Concat(HostGui.Drawn)) HostLog.Game("screen: " + l);
+                    foreach (string l in HostSelect.ScreenLines().Concat(HostCamera.ScreenLines()).Concat(UnityEngine.UI.HostUi.Lines()).Concat(HostGui.Drawn)) HostLog.Game("screen: " + l);
                     break;
                 case "run":
                     HostPlay.StartRun();
@@ -104,6 +104,9 @@ namespace Game
                     break;
                 case "release":
                     HostPlay.Press(parts[1], false);
+                    break;
+                case "move":
+                    HostPlay.Move(float.Parse(parts[1], CultureInfo.InvariantCulture), float.Parse(parts[2], CultureInfo.InvariantCulture));
                     break;
                 case "aim":
                     float[] p = parts.Skip(1).Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();

@@ -63,7 +63,7 @@ namespace RoR2
         }
     }
 
-    public class CameraRigController : MonoBehaviour
+    public partial class CameraRigController : MonoBehaviour
     {
         private static readonly List<CameraRigController> instancesList = new List<CameraRigController>();
         public static readonly ReadOnlyCollection<CameraRigController> readOnlyInstancesList = instancesList.AsReadOnly();

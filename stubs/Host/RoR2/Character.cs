@@ -259,12 +259,13 @@ namespace RoR2
         }
     }
 
-    // Hands the local user's input to the body each fixed step: the buttons of its input player and the
-    // aim at the crosshair's point.
+    // Hands the local user's input to the body each fixed step: the buttons of its input player, the move
+    // input and the aim at the crosshair's point.
     public class PlayerCharacterMasterController : MonoBehaviour
     {
         public NetworkUser networkUser;
         public Vector3? aimPoint;
+        public Vector3 moveInput;
 
         private void FixedUpdate()
         {
@@ -281,6 +282,7 @@ namespace RoR2
             bank.sprint.PushState(Down("sprint"));
             bank.interact.PushState(Down("interact"));
             if (aimPoint.HasValue) bank.aimDirection = aimPoint.Value - bank.aimOrigin;
+            bank.moveVector = moveInput;
         }
     }
 
@@ -304,9 +306,21 @@ namespace RoR2
         public bool disableAirControlUntilCollision;
         public GravityParameters gravityParameters { get; set; }
 
-        // Without world geometry the ground is the plane y = 0.
-        public bool isGrounded => transform.position.y <= 0f && velocity.y <= 0f;
+        private bool wasMoving, wasAirborne;
+        private float highest;
 
+        // Without world geometry the ground is the plane y = 0; a forced unground keeps the body off it.
+        public bool isGrounded
+        {
+            get
+            {
+                KinematicCharacterController.KinematicCharacterMotor kcc = GetComponent<KinematicCharacterController.KinematicCharacterMotor>();
+                return transform.position.y <= 0f && velocity.y <= 0f && !(kcc && kcc.MustUnground);
+            }
+        }
+
+        // The flat velocity turns toward the wanted one at the body's acceleration (air control's share of
+        // it in the air), gravity pulls in the air, and the moves a person would see are printed.
         private void FixedUpdate()
         {
             float dt = Time.fixedDeltaTime;
@@ -316,12 +330,14 @@ namespace RoR2
             if (grounded || !disableAirControlUntilCollision)
             {
                 Vector3 target = moveDirection * speed;
-                float control = grounded ? 1f : airControl;
-                velocity.x = Mathf.Lerp(velocity.x, target.x, control);
-                velocity.z = Mathf.Lerp(velocity.z, target.z, control);
+                float step = (body != null ? body.acceleration : 0f) * dt * (grounded ? 1f : airControl);
+                Vector3 flat = Vector3.MoveTowards(new Vector3(velocity.x, 0f, velocity.z), new Vector3(target.x, 0f, target.z), step);
+                velocity.x = flat.x;
+                velocity.z = flat.z;
             }
             if (!grounded && gravityParameters.CheckShouldUseGravity()) velocity.y += Physics.gravity.y * dt;
-            Vector3 position = transform.position + velocity * dt;
+            Vector3 from = transform.position;
+            Vector3 position = from + velocity * dt;
             if (position.y < 0f && velocity.y <= 0f)
             {
                 position.y = 0f;
@@ -329,6 +345,13 @@ namespace RoR2
                 disableAirControlUntilCollision = false;
             }
             transform.position = position;
+            float flatSpeed = new Vector3(velocity.x, 0f, velocity.z).magnitude;
+            if (flatSpeed > 0.1f != wasMoving) HostLog.Game(name + (wasMoving ? " stopped at " + position : " moving at " + flatSpeed.ToString("0.##") + " m/s from " + from));
+            wasMoving = flatSpeed > 0.1f;
+            if (position.y > 0f && !wasAirborne) HostLog.Game(name + " left the ground at " + from);
+            highest = wasAirborne ? Mathf.Max(highest, position.y) : position.y;
+            if (position.y <= 0f && wasAirborne) HostLog.Game(name + " landed at " + position + " from " + highest.ToString("0.#") + " m up");
+            wasAirborne = position.y > 0f;
         }
     }
 

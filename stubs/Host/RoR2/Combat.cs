@@ -155,7 +155,7 @@ namespace RoR2
         public float force;
         public FalloffModel falloffModel = FalloffModel.DefaultBullet;
         public float maxDistance = 200f;
-        public LayerMask stopperMask;
+        public LayerMask stopperMask = LayerIndex.CommonMasks.bullet;
         public LayerMask hitMask;
         public float radius;
         public bool smartCollision;
@@ -173,36 +173,36 @@ namespace RoR2
         public GameObject hitEffectPrefab;
         public ModifyOutgoingDamageCallback modifyOutgoingDamageCallback;
 
-        // Each bullet hits the nearest hurtbox its ray passes within reach of (its radius plus one metre).
+        // Each bullet hits the nearest hurtbox its ray passes within reach of (its radius plus one metre); one
+        // whose stopper mask leaves out the hurtboxes' layer pierces and hits every one on its way.
         public void Fire()
         {
             TeamIndex team = TeamComponent.GetObjectTeam(owner);
+            bool pierces = (stopperMask & LayerIndex.entityPrecise.mask) == 0;
             for (uint i = 0; i < bulletCount; i++)
             {
                 Vector3 direction = aimVector.normalized;
-                HurtBox best = null;
-                float bestDistance = maxDistance;
+                List<(HurtBox box, float along)> inReach = new List<(HurtBox, float)>();
                 foreach (HurtBox box in Targets.Hittable(owner, team, false))
                 {
                     Vector3 to = box.transform.position - origin;
                     float along = Vector3.Dot(to, direction);
-                    if (along < 0f || along > bestDistance) continue;
+                    if (along < 0f || along > maxDistance) continue;
                     if ((to - direction * along).magnitude > radius + 1f) continue;
-                    best = box;
-                    bestDistance = along;
+                    inReach.Add((box, along));
                 }
+                inReach.Sort((a, b) => a.along.CompareTo(b.along));
                 string shot = "bullet from " + (owner != null ? owner.name : "nothing") + " " + muzzleName + " (" + damage.ToString("0.##") + " " + damageType.damageSource + ")";
-                if (best == null)
+                if (inReach.Count == 0) HostLog.Game(shot + " hit nothing");
+                foreach ((HurtBox best, float bestDistance) in inReach.Take(pierces ? inReach.Count : 1))
                 {
-                    HostLog.Game(shot + " hit nothing");
-                    continue;
+                    HostLog.Game(shot + " hit " + best.healthComponent.name);
+                    BulletHit hit = new BulletHit { direction = direction, point = origin + direction * bestDistance, distance = bestDistance, hitHurtBox = best, entityObject = best.healthComponent.gameObject };
+                    DamageInfo info = new DamageInfo { damage = damage, crit = isCrit, attacker = owner, inflictor = weapon, position = hit.point, force = direction * force, procCoefficient = procCoefficient, damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask };
+                    modifyOutgoingDamageCallback?.Invoke(this, ref hit, info);
+                    EffectManager.SimpleImpactEffect(hitEffectPrefab, hit.point, -direction, true);
+                    best.healthComponent.TakeDamage(info);
                 }
-                HostLog.Game(shot + " hit " + best.healthComponent.name);
-                BulletHit hit = new BulletHit { direction = direction, point = origin + direction * bestDistance, distance = bestDistance, hitHurtBox = best, entityObject = best.healthComponent.gameObject };
-                DamageInfo info = new DamageInfo { damage = damage, crit = isCrit, attacker = owner, inflictor = weapon, position = hit.point, force = direction * force, procCoefficient = procCoefficient, damageType = damageType, damageColorIndex = damageColorIndex, procChainMask = procChainMask };
-                modifyOutgoingDamageCallback?.Invoke(this, ref hit, info);
-                EffectManager.SimpleImpactEffect(hitEffectPrefab, hit.point, -direction, true);
-                best.healthComponent.TakeDamage(info);
             }
         }
     }

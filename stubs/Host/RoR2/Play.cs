@@ -143,6 +143,7 @@ namespace RoR2
             networkUser.master = master;
             CharacterBody body = master.SpawnBody(Vector3.zero, Quaternion.identity);
             HostSelect.Hud(body);
+            HostCamera.Rig(user, body);
             HostLog.Game("run started (" + run.difficulty + ") on " + scene.cachedName + ": " + body.name + " as the player, level " + body.level
                 + ", health " + body.maxHealth + ", damage " + body.damage + ", armor " + body.armor + ", with "
                 + string.Join(", ", body.GetComponents<GenericSkill>().Select(s => s.skillName + " " + Language.GetString(s.skillDef ? s.skillDef.skillNameToken : "-"))));
@@ -194,6 +195,13 @@ namespace RoR2
         public static void Aim(Vector3 point)
         {
             PlayerBody().master.playerCharacterMasterController.aimPoint = point;
+        }
+
+        // The move keys held toward a direction of the world (0 0 lets go).
+        public static void Move(float x, float z)
+        {
+            Vector3 move = new Vector3(x, 0f, z);
+            PlayerBody().master.playerCharacterMasterController.moveInput = move.sqrMagnitude > 1f ? move.normalized : move;
         }
     }
 }

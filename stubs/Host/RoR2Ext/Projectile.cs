@@ -5,7 +5,7 @@ using UnityEngine;
 namespace RoR2.Projectile
 {
     // Flies the projectile by its rigidbody's velocity (falling when it uses gravity) and tells its impact
-    // parts when it touches an enemy hurtbox (within its sphere's radius plus a metre) or the ground (y = 0).
+    // parts when it touches an enemy hurtbox (within its sphere's radius plus a metre) or goes into the ground (y < 0).
     public class ProjectileController : MonoBehaviour
     {
         public GameObject ghostPrefab;
@@ -33,7 +33,7 @@ namespace RoR2.Projectile
             TeamFilter filter = GetComponent<TeamFilter>();
             HurtBox hit = Targets.Hittable(owner, filter ? filter.teamIndex : TeamIndex.None, false)
                 .FirstOrDefault(b => (b.transform.position - transform.position).sqrMagnitude <= reach * reach);
-            if (!hit && transform.position.y > 0f) return;
+            if (!hit && transform.position.y >= 0f) return;
             foreach (IProjectileImpactBehavior impact in GetComponents<IProjectileImpactBehavior>())
                 impact.OnProjectileImpact(new ProjectileImpactInfo { hurtBox = hit, estimatedPointOfImpact = transform.position });
         }
