@@ -64,12 +64,15 @@ namespace Tests
         }
 
         [Fact]
-        public void AutoMissileIconIsTintedInManualMode()
+        public void AutoMissileIconIsTintedAndRenamedInManualMode()
         {
             string log = new GameRun().Play("lobby", "click Utility MISSILE OVERRIDE", "run", "press interact 1", "tick 200", "screen", "press skill3 1", "tick 70", "screen");
             // auto mode first; the key turns it to manual and the SkillIcon hook tints the icon
             Assert.StartsWith("HUD/Skill3/IconImage texAutoMissileIcon rgba(1, 1, 1, 1)", log.Substring(log.IndexOf("HUD/Skill3")));
             Assert.StartsWith("HUD/Skill3/IconImage texAutoMissileIcon rgba(1, 0.45, 0.45, 1)", log.Substring(log.LastIndexOf("HUD/Skill3")));
+            // its name token follows the mode too
+            int auto = log.IndexOf("[game] screen: skill Skill3: MISSILE: AUTO");
+            Assert.True(auto >= 0 && auto < log.IndexOf("[game] screen: skill Skill3: MISSILE: MANUAL"));
         }
 
         [Fact]

@@ -52,6 +52,7 @@ namespace RoR2
                     yield return "display " + display.name + " at " + display.localPosition + ", scale " + display.localScale + ", meshes: " + (meshes.Length > 0 ? meshes : "none");
                 }
             }
+            foreach (SkillIcon icon in Object.FindObjectsOfType<SkillIcon>()) yield return "skill " + icon.name + ": " + Language.GetString(icon.titleToken);
         }
 
         // The run's HUD: a skill icon for each skill slot of the player's body.

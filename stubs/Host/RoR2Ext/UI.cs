@@ -148,6 +148,8 @@ namespace RoR2.UI
     {
         public Image iconImage;
         public GenericSkill targetSkill;
+        // The icon's tooltip title: the skill's current name.
+        public string titleToken;
 
         private void Update()
         {
@@ -159,6 +161,7 @@ namespace RoR2.UI
         {
             if (!iconImage || targetSkill == null || targetSkill.skillDef == null) return;
             iconImage.sprite = targetSkill.skillDef.GetCurrentIcon(targetSkill);
+            titleToken = targetSkill.skillDef.GetCurrentNameToken(targetSkill);
             iconImage.color = targetSkill.IsReady() ? Color.white : Color.gray;
         }
     }
