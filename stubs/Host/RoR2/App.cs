@@ -219,24 +219,16 @@ namespace RoR2.CharacterAI
 
 namespace RoR2.Audio
 {
-    // A looping sound: its start and stop events.
+    // A looping sound (only its namespace is used).
     public class LoopSoundDef : ScriptableObject
     {
-        public string startSoundName;
-        public string stopSoundName;
     }
 }
 
 namespace RoR2.ConVar
 {
-    // A console variable: a named value the console can read and set.
+    // A console variable (only its namespace is used).
     public abstract class BaseConVar
     {
-        public string name;
-        public ConVarFlags flags;
-        public string helpText;
-
-        public abstract void SetString(string newValue);
-        public abstract string GetString();
     }
 }

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using EntityStates;
 using RoR2.Skills;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace RoR2
 {
@@ -419,10 +418,6 @@ namespace RoR2
         public struct RendererInfo
         {
             public Renderer renderer;
-            public Material defaultMaterial;
-            public ShadowCastingMode defaultShadowCastingMode;
-            public bool ignoreOverlays;
-            public bool hideOnDeath;
         }
 
         public CharacterBody body;
@@ -526,7 +521,6 @@ namespace RoR2
             public bool hasPressBeenClaimed;
 
             public bool justPressed => down && !wasDown;
-            public bool justReleased => !down && wasDown;
 
             public void PushState(bool newState)
             {
@@ -538,7 +532,7 @@ namespace RoR2
 
         public Vector3 moveVector;
         private Vector3 aim = Vector3.forward;
-        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, interact, activateEquipment, ping;
+        public ButtonState skill1, skill2, skill3, skill4, jump, sprint, interact, activateEquipment;
 
         public Vector3 aimDirection
         {

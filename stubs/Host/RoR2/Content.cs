@@ -83,7 +83,6 @@ namespace RoR2
         public string prefabName;
         public EffectComponent prefabEffectComponent;
         public VFXAttributes prefabVfxAttributes;
-        public string spawnSoundEventName;
 
         public GameObject prefab
         {
@@ -134,7 +133,6 @@ namespace RoR2
         public struct GameObjectActivation
         {
             public GameObject gameObject;
-            public bool shouldActivate;
         }
 
         [Serializable]
@@ -148,14 +146,11 @@ namespace RoR2
         public struct ProjectileGhostReplacement
         {
             public GameObject projectilePrefab;
-            public GameObject projectileGhostReplacementPrefab;
         }
 
         [Serializable]
         public struct MinionSkinReplacement
         {
-            public GameObject minionBodyPrefab;
-            public SkinDef minionSkin;
         }
 
         public CharacterModel.RendererInfo[] rendererInfos = Array.Empty<CharacterModel.RendererInfo>();
@@ -320,11 +315,6 @@ namespace RoR2
         public static GameObject GetProjectilePrefab(int projectileIndex)
         {
             return projectileIndex >= 0 && projectileIndex < projectilePrefabs.Length ? projectilePrefabs[projectileIndex] : null;
-        }
-
-        public static int GetProjectileIndex(GameObject projectileObject)
-        {
-            return projectileObject != null ? Array.FindIndex(projectilePrefabs, p => p.name == projectileObject.name) : -1;
         }
     }
 

@@ -100,11 +100,6 @@ namespace RoR2.Skills
         {
             return skillNameToken;
         }
-
-        public virtual string GetCurrentDescriptionToken(GenericSkill skillSlot)
-        {
-            return skillDescriptionToken;
-        }
     }
 
     public class SkillFamily : ScriptableObject

@@ -54,11 +54,6 @@ namespace UnityEngine.Networking
         }
         public void Write(byte[] buffer, int count) => w.Write(buffer, 0, count);
         public void Write(byte[] buffer, int offset, int count) => w.Write(buffer, offset, count);
-        public void WriteBytesAndSize(byte[] buffer, int count)
-        {
-            w.Write((ushort)count);
-            if (count > 0) w.Write(buffer, 0, count);
-        }
         public void Write(Vector2 v) { Write(v.x); Write(v.y); }
         public void Write(Vector3 v) { Write(v.x); Write(v.y); Write(v.z); }
         public void Write(Vector4 v) { Write(v.x); Write(v.y); Write(v.z); Write(v.w); }
@@ -70,11 +65,6 @@ namespace UnityEngine.Networking
 
         // Variable-length unsigned integers (7 bits a byte, high bit = more follows).
         public void WritePackedUInt32(uint v)
-        {
-            while (v >= 0x80) { w.Write((byte)(v | 0x80)); v >>= 7; }
-            w.Write((byte)v);
-        }
-        public void WritePackedUInt64(ulong v)
         {
             while (v >= 0x80) { w.Write((byte)(v | 0x80)); v >>= 7; }
             w.Write((byte)v);
@@ -108,22 +98,7 @@ namespace UnityEngine.Networking
         public ulong ReadUInt64() => r.ReadUInt64();
         public float ReadSingle() => r.ReadSingle();
         public double ReadDouble() => r.ReadDouble();
-        public string ReadString()
-        {
-            int n = r.ReadUInt16();
-            return n == 0 ? "" : Encoding.UTF8.GetString(r.ReadBytes(n));
-        }
-        public byte[] ReadBytes(int count) => r.ReadBytes(count);
-        public byte[] ReadBytesAndSize()
-        {
-            int n = r.ReadUInt16();
-            return n == 0 ? null : r.ReadBytes(n);
-        }
-        public Vector2 ReadVector2() => new Vector2(ReadSingle(), ReadSingle());
         public Vector3 ReadVector3() => new Vector3(ReadSingle(), ReadSingle(), ReadSingle());
-        public Vector4 ReadVector4() => new Vector4(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        public Quaternion ReadQuaternion() => new Quaternion(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
-        public Color ReadColor() => new Color(ReadSingle(), ReadSingle(), ReadSingle(), ReadSingle());
         public Color32 ReadColor32() => new Color32(ReadByte(), ReadByte(), ReadByte(), ReadByte());
         public NetworkInstanceId ReadNetworkId() => new NetworkInstanceId(ReadPackedUInt32());
         public T ReadMessage<T>() where T : MessageBase, new()
@@ -140,16 +115,6 @@ namespace UnityEngine.Networking
             {
                 byte b = r.ReadByte();
                 v |= (uint)(b & 0x7F) << shift;
-                if ((b & 0x80) == 0) return v;
-            }
-        }
-        public ulong ReadPackedUInt64()
-        {
-            ulong v = 0;
-            for (int shift = 0; ; shift += 7)
-            {
-                byte b = r.ReadByte();
-                v |= (ulong)(b & 0x7F) << shift;
                 if ((b & 0x80) == 0) return v;
             }
         }
@@ -225,22 +190,10 @@ namespace UnityEngine.Networking
             return true;
         }
 
-        public static void Shutdown()
-        {
-            active = false;
-            NetworkClient.active = false;
-            ClientScene.readyConnection = null;
-            local = null;
-            handlers.Clear();
-        }
-
         public static void RegisterHandler(short msgType, NetworkMessageDelegate handler) => handlers[msgType] = handler;
-        public static void UnregisterHandler(short msgType) => handlers.Remove(msgType);
 
         public static GameObject FindLocalObject(NetworkInstanceId netId) =>
             objects.TryGetValue(netId.Value, out var id) && id ? id.gameObject : null;
-
-        public static bool SendToAll(short msgType, MessageBase msg) => local != null && local.Send(msgType, msg);
 
         // Spawning: OnStartServer, then (local client) OnStartClient; the initial state goes through a writer and a reader.
         public static void Spawn(GameObject go)
@@ -392,8 +345,6 @@ namespace UnityEngine.Networking
             OnStartClient(client);
             return client;
         }
-
-        public virtual void StopHost() => NetworkServer.Shutdown();
 
         public virtual void OnStartServer() { }
         public virtual void OnStartClient(NetworkClient client) { }
