@@ -15,7 +15,9 @@ namespace Game
             while ((line = Console.In.ReadLine()) != null)
             {
                 if (line.Trim() == "quit") break;
-                GameHost.Command(line);
+                // A command typed out of order (say `enemy` before `run`) is reported, and the game goes on.
+                try { GameHost.Command(line); }
+                catch (Exception e) { Console.Out.WriteLine("[Error] " + line.Trim() + ": " + e.Message); }
             }
             return 0;
         }
