@@ -34,6 +34,7 @@ namespace Game
                 holder.AddComponent(type);
             }
             RoR2Application.HostLoad();
+            HostFrame.RunDestroys();
         }
 
         private static string Path(string p) => System.IO.Path.GetFullPath(p);
@@ -116,6 +117,7 @@ namespace Game
                     RoR2.Console.instance.SubmitCmd(null, line.Trim());
                     break;
             }
+            HostFrame.RunDestroys();
         }
     }
 }

@@ -78,6 +78,7 @@ namespace RoR2
         internal static void AddUser(LocalUser user)
         {
             UserAchievementManager manager = new GameObject("UserAchievementManager").AddComponent<UserAchievementManager>();
+            UnityEngine.Object.DontDestroyOnLoad(manager);
             manager.localUser = user;
             foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.IsDefined(typeof(HG.Reflection.SearchableAttribute.OptInAttribute), false)))
             {

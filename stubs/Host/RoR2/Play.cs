@@ -46,9 +46,11 @@ namespace RoR2
             playerPrefab.AddComponent<NetworkLoadout>();
             NetworkManagerSystem manager = new GameObject("NetworkManager").AddComponent<NetworkManagerSystem>();
             manager.Init(new NetworkManagerConfiguration { playerPrefab = playerPrefab });
+            UnityEngine.Object.DontDestroyOnLoad(manager);
             manager.StartHost();
             user = LocalUserManager.AddUser(null);
             GameObject player = UnityEngine.Object.Instantiate(manager.playerPrefab);
+            UnityEngine.Object.DontDestroyOnLoad(player);
             NetworkUser networkUser = player.GetComponent<NetworkUser>();
             networkUser.localUser = user;
             user.currentNetworkUser = networkUser;
@@ -122,16 +124,17 @@ namespace RoR2
             if (characterSelect && !Run.instance) PrintPanel();
         }
 
-        // A run on the first stage: the player's master takes the profile's loadout and spawns the body.
+        // A run on the first stage, a scene load (the lobby's and any earlier run's objects go): the player's
+        // master takes the profile's loadout and spawns the body.
         public static void StartRun()
         {
             NetworkUser networkUser = User();
+            HostFrame.LoadScene();
             Run run = new GameObject("Run").AddComponent<Run>();
             run.difficulty = difficulty;
             SceneDef scene = ScriptableObject.CreateInstance<SceneDef>();
             scene.name = scene.cachedName = "golemplains";
             new GameObject("Stage").AddComponent<Stage>().sceneDef = scene;
-            if (characterSelect) UnityEngine.Object.Destroy(characterSelect);
             HostSelect.End();
             networkUser.PullLoadoutFromProfile();
             GameObject masterObject = new GameObject("PlayerMaster");

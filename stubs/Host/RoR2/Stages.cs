@@ -9,11 +9,11 @@ namespace RoR2
 {
     public static partial class HostPlay
     {
-        // The current stage goes; the new one holds its scene def and the scene's interactables (Stages.txt
+        // The current stage and its objects are gone at once; the new one holds its scene def and the scene's interactables (Stages.txt
         // lines "scene object nameToken x y z"). Its start event comes with the next frame.
         public static void Stage(string sceneName)
         {
-            if (RoR2.Stage.instance) UnityEngine.Object.Destroy(RoR2.Stage.instance.gameObject);
+            foreach (RoR2.Stage old in UnityEngine.Object.FindObjectsOfType<RoR2.Stage>()) UnityEngine.Object.DestroyImmediate(old.gameObject);
             SceneDef scene = ScriptableObject.CreateInstance<SceneDef>();
             scene.name = scene.cachedName = sceneName;
             GameObject stage = new GameObject("Stage");

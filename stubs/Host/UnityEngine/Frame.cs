@@ -33,6 +33,13 @@ namespace UnityEngine
             return copy;
         }
 
+        // A scene load: every scene object not kept with DontDestroyOnLoad is gone at once.
+        public static void LoadScene()
+        {
+            foreach (var go in GameObject.hostAll.ToArray())
+                if (go && go.hostTransform.hostParent == null && !go.HostIsAsset && !go.hostKeep) go.HostDestroyNow();
+        }
+
         // Runs one frame.
         public static void Tick()
         {
@@ -129,7 +136,8 @@ namespace UnityEngine
 
         internal static void QueueDestroy(Object obj, float delay) => destroys.Add((obj, Time.time + delay));
 
-        private static void RunDestroys()
+        // The frame's end for what runs outside a tick (the load, a typed command): the destroys it asked for.
+        public static void RunDestroys()
         {
             var due = destroys.Where(d => d.at <= Time.time + 1e-5f).ToList();
             destroys.RemoveAll(d => d.at <= Time.time + 1e-5f);

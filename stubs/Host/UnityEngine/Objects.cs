@@ -53,7 +53,12 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t) { if (obj) HostFrame.QueueDestroy(obj, t); }
         public static void DestroyImmediate(Object obj) { if (obj) obj.HostDestroyNow(); }
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => DestroyImmediate(obj);
-        public static void DontDestroyOnLoad(Object target) { }
+        // Kept through scene loads (HostFrame.LoadScene).
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go) go.hostKeep = true;
+        }
 
         public static T Instantiate<T>(T original) where T : Object => (T)HostClone.Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
@@ -96,7 +101,7 @@ namespace UnityEngine
         internal readonly List<Component> hostComponents = new List<Component>();
         internal Transform hostTransform;
         internal bool hostActiveSelf = true;
-        internal bool hostAssetRoot;
+        internal bool hostAssetRoot, hostKeep;
 
         public int layer;
 
@@ -306,7 +311,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        private bool hostEnabled = true;
+        internal bool hostEnabled = true;
         public bool enabled
         {
             get => hostEnabled;
@@ -374,8 +379,11 @@ namespace UnityEngine
         public DefaultExecutionOrder(int order) { this.order = order; }
     }
 
-    // Instantiate: copies the whole tree with its components (fields copied shallowly; references to objects
-    // inside the copied tree, also inside arrays, lists and structs, are pointed at the copies).
+    // Instantiate: copies the whole tree with its components. An engine component (Transform, collider, ...) is
+    // copied whole; a behaviour is a new instance whose field initializers run, taking the original's values of
+    // the fields the engine serializes only (public, not static, readonly or [NonSerialized], of a serializable
+    // type; [Serializable] classes and structs copied member by member). References to objects inside the
+    // copied tree, also inside arrays, lists and structs, are pointed at the copies.
     internal static class HostClone
     {
         public static Object Clone(Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
@@ -413,9 +421,9 @@ namespace UnityEngine
             foreach (var c in src.hostComponents)
             {
                 if (c is Transform || !c) continue;
-                var copy = (Component)c.HostShallowCopy();
+                var copy = c is MonoBehaviour ? (Component)Activator.CreateInstance(c.GetType(), true) : (Component)c.HostShallowCopy();
                 copy.hostGameObject = go;
-                if (copy is MonoBehaviour mb) { mb.hostAwoken = false; mb.hostEnabledCalled = false; mb.hostStarted = false; }
+                if (copy is MonoBehaviour mb) mb.hostEnabled = ((MonoBehaviour)c).hostEnabled;
                 go.hostComponents.Add(copy);
                 map[c] = copy;
             }
@@ -443,7 +451,58 @@ namespace UnityEngine
         internal static void RemapAll(Dictionary<Object, Object> map)
         {
             foreach (var pair in map)
-                if (pair.Value is Component c && !(c is Transform)) Remap(c, map);
+                if (pair.Value is MonoBehaviour mb) CopySerialized(pair.Key, mb, map, 0);
+                else if (pair.Value is Component c && !(c is Transform)) Remap(c, map);
+        }
+
+        private static readonly Dictionary<Type, FieldInfo[]> serializedCache = new Dictionary<Type, FieldInfo[]>();
+
+        private static void CopySerialized(object src, object dst, Dictionary<Object, Object> map, int depth)
+        {
+            var type = src.GetType();
+            if (!serializedCache.TryGetValue(type, out var fields))
+            {
+                var list = new List<FieldInfo>();
+                for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+                    list.AddRange(t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.DeclaredOnly)
+                        .Where(f => !f.IsInitOnly && !f.IsNotSerialized && Serialized(f.FieldType)));
+                serializedCache[type] = fields = list.ToArray();
+            }
+            foreach (var f in fields) f.SetValue(dst, SerializedValue(f.GetValue(src), map, depth));
+        }
+
+        private static bool Serialized(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(Object).IsAssignableFrom(t)) return true;
+            if (t.IsArray) return t.GetArrayRank() == 1 && Serialized(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Serialized(t.GetGenericArguments()[0]);
+            if (t.IsValueType && t.Namespace == "UnityEngine") return true;
+            return t.IsSerializable && !t.IsAbstract && !typeof(Delegate).IsAssignableFrom(t) && t.Namespace != "System.Collections.Generic";
+        }
+
+        private static object SerializedValue(object v, Dictionary<Object, Object> map, int depth)
+        {
+            if (v == null) return null;
+            if (v is Object o) return map.TryGetValue(o, out var n) ? n : v;
+            var type = v.GetType();
+            if (type.IsPrimitive || type.IsEnum || v is string || type.IsValueType && type.Namespace == "UnityEngine") return v;
+            if (v is Events.UnityEvent) return Activator.CreateInstance(type); // listeners added at run time aren't copied
+            if (v is Array arr)
+            {
+                var copy = Array.CreateInstance(type.GetElementType(), arr.Length);
+                for (int i = 0; i < arr.Length; i++) copy.SetValue(SerializedValue(arr.GetValue(i), map, depth), i);
+                return copy;
+            }
+            if (v is IList list)
+            {
+                var copy = (IList)Activator.CreateInstance(type);
+                foreach (var item in list) copy.Add(SerializedValue(item, map, depth));
+                return copy;
+            }
+            if (depth >= 10) return null; // the engine's nesting limit
+            var member = Activator.CreateInstance(type, true);
+            CopySerialized(v, member, map, depth + 1);
+            return member;
         }
 
         private static void Remap(object target, Dictionary<Object, Object> map)
