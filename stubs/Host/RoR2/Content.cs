@@ -571,6 +571,8 @@ namespace RoR2
             };
             HurtBoxGroup group = model.gameObject.AddComponent<HurtBoxGroup>();
             HurtBox box = hurtbox.gameObject.AddComponent<HurtBox>();
+            hurtbox.gameObject.layer = LayerIndex.entityPrecise.intVal;
+            hurtbox.gameObject.AddComponent<SphereCollider>().radius = 1f;
             box.healthComponent = health;
             box.isBullseye = true;
             box.hurtBoxGroup = group;
@@ -637,6 +639,7 @@ namespace RoR2
             projectile.AddComponent<TeamFilter>();
             projectile.AddComponent<Rigidbody>().useGravity = gravity;
             projectile.AddComponent<SphereCollider>();
+            projectile.layer = 14; // a layer of its own (the engine's projectile layer), which no cast here asks for
             projectile.AddComponent<ProjectileController>().ghostPrefab = Ghost(name + "Ghost");
             projectile.AddComponent<ProjectileDamage>();
             projectile.AddComponent<ProjectileNetworkTransform>();

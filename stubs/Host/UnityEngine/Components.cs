@@ -395,20 +395,54 @@ namespace UnityEngine
         public Transform transform => collider ? collider.transform : null;
     }
 
-    // There is no world geometry: every cast finds nothing.
+    // The world is flat ground at y 0 on the world layer; the only other shapes a cast meets are sphere
+    // colliders (the hurtboxes'). Hits come nearest first; a ray starting inside a sphere doesn't meet it.
     public static class Physics
     {
+        private const int WorldLayer = 11;
+        private static Collider ground;
+
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask,
             QueryTriggerInteraction queryTriggerInteraction)
         {
-            hit = default;
-            return false;
+            var hits = Cast(new Ray(origin, direction), maxDistance, layerMask);
+            hit = hits.FirstOrDefault();
+            return hits.Count > 0;
         }
 
         public static int RaycastNonAlloc(Ray ray, RaycastHit[] results, float maxDistance, int layerMask,
-            QueryTriggerInteraction queryTriggerInteraction) => 0;
+            QueryTriggerInteraction queryTriggerInteraction)
+        {
+            var hits = Cast(ray, maxDistance, layerMask);
+            int count = Math.Min(hits.Count, results.Length);
+            hits.CopyTo(0, results, 0, count);
+            return count;
+        }
+
+        private static List<RaycastHit> Cast(Ray ray, float maxDistance, int layerMask)
+        {
+            var hits = new List<RaycastHit>();
+            Vector3 o = ray.origin, d = ray.direction.normalized;
+            if ((layerMask & 1 << WorldLayer) != 0 && d.y < 0f && o.y >= 0f && -o.y / d.y <= maxDistance)
+            {
+                if (!ground) ground = new GameObject("Ground") { layer = WorldLayer }.AddComponent<Collider>();
+                hits.Add(new RaycastHit { point = o - d * (o.y / d.y), normal = Vector3.up, distance = -o.y / d.y, collider = ground });
+            }
+            foreach (var sphere in Object.FindObjectsOfType<SphereCollider>())
+            {
+                if (!sphere.enabled || (layerMask & 1 << sphere.gameObject.layer) == 0) continue;
+                Vector3 center = sphere.transform.position + sphere.center, to = center - o;
+                float along = Vector3.Dot(to, d), off = to.sqrMagnitude - along * along, r2 = sphere.radius * sphere.radius;
+                if (to.sqrMagnitude <= r2 || along < 0f || off > r2) continue;
+                float distance = along - Mathf.Sqrt(r2 - off);
+                if (distance <= maxDistance)
+                    hits.Add(new RaycastHit { point = o + d * distance, normal = (o + d * distance - center).normalized, distance = distance, collider = sphere });
+            }
+            hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+            return hits;
+        }
     }
 
     // Blank assets named after what was asked; a missing file gives null.
