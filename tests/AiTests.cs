@@ -17,17 +17,31 @@ namespace Tests
             });
         }
 
-        // The placeholder mech model has no hurtbox, so the player is the game's own Commando here.
+        // The placeholder mech model has no hurtbox, so the player is the game's own Commando here. The master's
+        // Commando drivers, which the load destroys, are gone when the AI spawns right after the run starts.
         [Fact]
         public void AiMechFiresItsBackWeaponThenItsMachineGunAtThePlayer()
         {
-            string log = new GameRun().Play("lobby", "click Commando", "run", "tick 60", "ai 40", "tick 120");
-            Assert.Contains("[game] AI AC6MechMonsterMaster(Clone) spawned AC6MechBody(Clone) at (0.00, 0.00, 40.00)", log);
+            string log = new GameRun().Play("lobby", "click Commando", "run", "ai 40", "tick 120");
+            Assert.Contains("[game] AI AC6MechMonsterMaster(Clone) spawned AC6MechBody(Clone) at (0.00, 0.00, 40.00) with AC6MechAssaultArmor (Utility)", log);
             Assert.Contains("[game] AC6MechBody(Clone) AI: AC6MechBackBML (Special)", log);
             Assert.Contains("[game] AC6MechBody(Clone) Weapon2: FireBackWeapon", log);
             Assert.Contains("[game] AC6MechBody(Clone) AI: AC6MechWeapon1820_R (Primary)", log);
             Assert.Contains("bullet from AC6MechBody(Clone) MuzzleGun (10.8 Primary) hit CommandoBody(Clone)", log);
             Assert.Contains("CommandoBody(Clone) took 10.8 damage from AC6MechBody(Clone) (99.2 left)", log);
+        }
+
+        // Issue 10: each copy of the mech keeps its own launchers: the AI's volley leaves the AI, and a volley
+        // cut short by a new run doesn't go on from the new run's mech.
+        [Fact]
+        public void EachMechKeepsItsOwnVolley()
+        {
+            string log = new GameRun().Play("run", "press interact 1", "tick 200", "ai 30", "tick 120");
+            Assert.Contains("[game] projectile AC6MechMissileProjectile flying at (0.00, 5.83, 30.00)", log);
+            Assert.DoesNotContain("flying at (0.00, 5.83, -0.00)", log);
+            log = new GameRun().Play("run", "press interact 1", "tick 200", "press skill4 30", "tick 3",
+                "run", "press interact 1", "tick 200", "press skill4 30", "tick 60");
+            Assert.True(log.IndexOf("projectile AC6MechMissileProjectile fired") > log.LastIndexOf("Weapon2: FireBackWeapon"));
         }
 
         [Fact]
@@ -64,10 +78,11 @@ namespace Tests
         [Fact]
         public void DampCavesLegendaryChestIsMovedWhenTheStageStarts()
         {
-            string log = WithConfig("Verbose Logging = true").Play("stage dampcavesimple", "tick 1");
+            string log = WithConfig("Verbose Logging = true").Play("stage dampcavesimple", "tick 1", "stage dampcavesimple", "tick 1");
             Assert.Contains("[game] stage dampcavesimple: GoldChest (GOLDCHEST_NAME) at (-61.50, -140.20, -95.80), Chest1", log);
             Assert.Contains("[AC6] moved the Abyssal Depths legendary chest.", log);
-            Assert.Contains("[game] stage dampcavesimple started: GoldChest (GOLDCHEST_NAME) at (104.42, -178.76, -135.26), Chest1 (CHEST1_NAME) at (20.30, -152.00, -60.70)", log);
+            // every visit: the old stage's chest is gone before the new one starts
+            Assert.Equal(2, log.Split("[game] stage dampcavesimple started: GoldChest (GOLDCHEST_NAME) at (104.42, -178.76, -135.26), Chest1 (CHEST1_NAME) at (20.30, -152.00, -60.70)").Length - 1);
         }
 
         [Fact]

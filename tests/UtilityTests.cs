@@ -75,7 +75,8 @@ namespace Tests
         [Fact]
         public void TruenoNeedlesPierceEveryEnemyOnTheirLine()
         {
-            string log = Play(new[] { "Special TRUENO" }, "enemy 30", "enemy 45", "aim 0 4 30", "press skill4 1", "tick 60");
+            // aimed at the nearer enemy: the reticle lies on its hurtbox
+            string log = Play(new[] { "Special TRUENO" }, "enemy 30", "enemy 45", "aim 0 1 30", "press skill4 1", "tick 60");
             Assert.Equal(2, Count(log, "bullet from AC6MechBody(Clone) MuzzleTruenoL_Outer (72 Special) hit CommandoBody(Clone)"));
             Assert.Equal(2, Count(log, "bullet from AC6MechBody(Clone) MuzzleTruenoL_Inner (72 Special) hit CommandoBody(Clone)"));
             Assert.Equal(2, Count(log, "CommandoBody(Clone) died"));
