@@ -9,8 +9,8 @@ namespace RoR2
 {
     public static partial class HostPlay
     {
-        // The current stage and its objects are gone at once; the new one holds its scene def and the scene's interactables (Stages.txt
-        // lines "scene object nameToken x y z"). Its start event comes with the next frame.
+        // The current stage and its objects are gone at once; the new one holds its scene def and the scene's
+        // interactables (Stages.txt lines "scene object nameToken x y z"). Its start event comes with the next frame.
         public static void Stage(string sceneName)
         {
             foreach (RoR2.Stage old in UnityEngine.Object.FindObjectsOfType<RoR2.Stage>()) UnityEngine.Object.DestroyImmediate(old.gameObject);
