@@ -17,6 +17,8 @@ namespace Tests
             Assert.Contains("game content (must match every other player's in multiplayer): bodies", log);
             Assert.Contains("AC6MechBody", log);
             Assert.DoesNotContain("NOT loaded", log);
+            // the body takes a copy of the bundle's model: the engine refuses to move the prefab itself
+            Assert.DoesNotContain("resides in a Prefab Asset", log);
         }
 
         [Fact]

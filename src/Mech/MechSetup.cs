@@ -118,12 +118,12 @@ namespace AC6Mod.Mech
             // at once and shrinks childCount, so counting upward would skip every other child.
             for (int i = BodyPrefab.transform.childCount - 1; i >= 0; i--) UnityEngine.Object.DestroyImmediate(BodyPrefab.transform.GetChild(i).gameObject);
             PrefabBody = BodyPrefab.GetComponent<CharacterBody>();
-            modelTransform = model.transform;       // the model prefab's root
+            modelTransform = UnityEngine.Object.Instantiate(model).transform;  // a copy: an asset can't be reparented
 
             SetStats();
             Transform modelBase = AttachModel();
             ModelLocator locator = BodyPrefab.GetComponent<ModelLocator>();
-            // The locator is pointed at the bundle model's root, which is now parented under
+            // The locator is pointed at the bundle model's copy, which is now parented under
             // ModelBase.
             locator.modelTransform = modelTransform;
             locator.modelBaseTransform = modelBase;

@@ -467,9 +467,9 @@ namespace UnityEngine
         // A blank object of the asked type (a GameObject asset for GameObject or a component type).
         public static Object Blank(Type type, string name)
         {
-            if (type == typeof(GameObject) || type == typeof(Object)) return HostFrame.NewAsset(name);
+            if (type == typeof(GameObject) || type == typeof(Object)) return BundleAsset(name);
             if (typeof(Component).IsAssignableFrom(type))
-                return HostFrame.NewAsset(name).AddComponent(type);
+                return BundleAsset(name).AddComponent(type);
             if (typeof(ScriptableObject).IsAssignableFrom(type))
             {
                 var so = ScriptableObject.CreateInstance(type);
@@ -485,6 +485,14 @@ namespace UnityEngine
             else obj = (Object)Activator.CreateInstance(type, true);
             obj.name = name;
             return obj;
+        }
+
+        // A prefab asset as a bundle holds it: its transforms can't be moved to another parent.
+        private static GameObject BundleAsset(string name)
+        {
+            var go = HostFrame.NewAsset(name);
+            go.hostBundleAsset = true;
+            return go;
         }
     }
 }

@@ -101,7 +101,7 @@ namespace UnityEngine
         internal readonly List<Component> hostComponents = new List<Component>();
         internal Transform hostTransform;
         internal bool hostActiveSelf = true;
-        internal bool hostAssetRoot, hostKeep;
+        internal bool hostAssetRoot, hostKeep, hostBundleAsset;
 
         public int layer;
 

@@ -59,6 +59,11 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == hostParent) return;
+            if (root.gameObject != null && root.gameObject.hostBundleAsset)
+            {
+                Debug.LogError("Setting the parent of a transform which resides in a Prefab Asset is disabled to prevent data corruption (GameObject: '" + name + "').");
+                return;
+            }
             Vector3 wp = position, ws = lossyScale;
             Quaternion wr = rotation;
             HostDetach();
