@@ -51,7 +51,7 @@ namespace AC6Mod.Mech
             foreach ( var h in hands )
                 if ( !h.Weapon.fullBody && h.Weapon.mustKeyPress ) Use( master, h.Slot, h.Def, h.Weapon.aiRange, h.Weapon.aiCloseIn );
             foreach ( var h in hands )
-                if ( !h.Weapon.mustKeyPress ) Use( master, h.Slot, h.Def, h.Weapon.aiRange, h.Weapon.aiCloseIn ).buttonPressType
+                if ( !h.Weapon.fullBody && !h.Weapon.mustKeyPress ) Use( master, h.Slot, h.Def, h.Weapon.aiRange, h.Weapon.aiCloseIn ).buttonPressType
                     = AISkillDriver.ButtonPressType.Hold;
 
             // Boost dodge toward the target while it is farther than 30m, once per selection.

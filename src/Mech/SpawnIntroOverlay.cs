@@ -45,7 +45,7 @@ namespace AC6Mod.Mech
                 material = new Material(shader);
                 material.SetColor("_Color", AC6MechStaticValues.spawnIntroVideoTint);
 
-                host = new GameObject("AC6 spawn intro overlay");
+                if (host == null) host = new GameObject("AC6 spawn intro overlay"); // Play may have made it for the sound
                 Object.DontDestroyOnLoad(host);
                 player = host.AddComponent<VideoPlayer>();
                 player.playOnAwake = false;

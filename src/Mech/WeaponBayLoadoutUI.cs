@@ -44,6 +44,7 @@ namespace AC6Mod.Mech {
         /// ends or the component is destroyed.
         /// </summary>
         private MPButton blockedReadyButton;
+        private ColorBlock readyButtonColors; // its colours before the grey-out
 
         private static void WarnOnce(string message) {
             if (warned.Add(message)) Log.Warning("[AC6] weapon bay loadout UI: " + message);
@@ -137,15 +138,15 @@ namespace AC6Mod.Mech {
 
         /// <summary>Gives the ready button back when this component goes away.</summary>
         private void OnDestroy() {
-            if (blockedReadyButton != null) blockedReadyButton.interactable = true;
+            if (blockedReadyButton != null) { blockedReadyButton.interactable = true; blockedReadyButton.colors = readyButtonColors; }
         }
 
         /// <summary>Greys out START with the weapon bay blocked colour as the disabled colour and
-        /// makes it non-interactable; when no longer blocked, the button that was greyed is made
-        /// interactable again.</summary>
+        /// makes it non-interactable; when no longer blocked, the button that was greyed gets its
+        /// colours back and is made interactable again.</summary>
         private void SetStartBlocked(bool blocked) {
             if (!blocked) {
-                if (blockedReadyButton != null) blockedReadyButton.interactable = true;
+                if (blockedReadyButton != null) { blockedReadyButton.interactable = true; blockedReadyButton.colors = readyButtonColors; }
                 blockedReadyButton = null;
                 return;
             }
@@ -158,6 +159,7 @@ namespace AC6Mod.Mech {
                 WarnLookupOnce("the character select ready button");
                 return;
             }
+            if (blockedReadyButton != button) readyButtonColors = button.colors;
             var colors = button.colors;
             colors.disabledColor = AC6MechStaticValues.weaponBayLoadoutBlockedColor;
             button.colors = colors;

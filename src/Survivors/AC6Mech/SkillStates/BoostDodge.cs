@@ -40,13 +40,16 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
                 return;
             }
             base.characterBody.GetComponent<SprintFlightController>()?.Interrupt();
-            if ((bool)base.inputBank && (bool)base.characterDirection) {
-                // A zero move input falls back to facing, so the dodge always has a direction.
-                dodgeDir = (base.inputBank.moveVector == Vector3.zero
-                    ? base.characterDirection.forward
-                    : base.inputBank.moveVector).normalized;
-            } else {
-                dodgeDir = base.characterDirection ? base.characterDirection.forward : Vector3.forward;
+            // Only the authority picks the direction; other peers got it through OnDeserialize.
+            if (base.isAuthority) {
+                if ((bool)base.inputBank && (bool)base.characterDirection) {
+                    // A zero move input falls back to facing, so the dodge always has a direction.
+                    dodgeDir = (base.inputBank.moveVector == Vector3.zero
+                        ? base.characterDirection.forward
+                        : base.inputBank.moveVector).normalized;
+                } else {
+                    dodgeDir = base.characterDirection ? base.characterDirection.forward : Vector3.forward;
+                }
             }
 
             dodgeSpeed = base.moveSpeedStat * speedCoefficient;

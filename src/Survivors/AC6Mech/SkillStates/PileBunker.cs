@@ -49,6 +49,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
         private EntityStateMachine weaponSM;
         private EntityStateMachine weapon2SM;
         private GameObject debugSphere;
+        private Material debugMaterial;
 
         public override void OnEnter()
         {
@@ -127,7 +128,9 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
             LockWeaponMachine(weaponSM);
             LockWeaponMachine(weapon2SM);
 
-            if (fixedAge >= hitStartFraction * duration && fixedAge <= hitEndFraction * duration)
+            // A window shorter than one fixed step (very high attack speed) still gets the first
+            // tick past its start.
+            if (fixedAge >= hitStartFraction * duration && (fixedAge <= hitEndFraction * duration || !windowEntered))
             {
                 // One-shot effects fire once, on the first tick inside the window.
                 if (!windowEntered)
@@ -156,6 +159,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
             if (moveLock != null) moveLock.End(characterMotor);
             AC6MechBuffs.SetWindupArmor(base.characterBody, false);
             if (debugSphere) Destroy(debugSphere);
+            if (debugMaterial) Destroy(debugMaterial);
             debugSphere = null;
             base.OnExit();
         }
@@ -270,7 +274,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
             // attack search.
             if (col) Destroy(col);
 
-            Material mat = MakeDebugMaterial();
+            Material mat = debugMaterial = MakeDebugMaterial();
             if (mat)
             {
                 Renderer r = debugSphere.GetComponent<Renderer>();
