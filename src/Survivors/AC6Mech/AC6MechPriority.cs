@@ -2,6 +2,10 @@ using EntityStates;
 
 namespace AC6Mod.Survivors.AC6Mech
 {
+    /// <summary>
+    /// Maps each mech action to the InterruptPriority used while it runs; anything not listed falls
+    /// back to Any, so a new action is freely interruptible until a case is added here.
+    /// </summary>
     public static class AC6MechPriority
     {
         /// <summary>

@@ -2,6 +2,10 @@ using AC6Mod.Modules;
 
 namespace AC6Mod.Survivors.AC6Mech
 {
+    /// <summary>
+    /// Registers each skill state type with the content pack; a state that is missing here cannot
+    /// be entered from a skill.
+    /// </summary>
     public static class AC6MechStates
     {
         /// <summary>

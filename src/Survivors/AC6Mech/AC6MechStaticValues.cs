@@ -4,6 +4,10 @@ using AC6Mod.Modules;
 
 namespace AC6Mod.Survivors.AC6Mech
 {
+    /// <summary>
+    /// Central tuning table; several texts in AC6MechTokens print these values, so changing one
+    /// changes the matching description.
+    /// </summary>
     public static class AC6MechStaticValues
     {   
         // As you add more skill states, weapons, and interactions to AC6MechSurvivor.cs, add more values here to make things easier to change later.
@@ -14,6 +18,7 @@ namespace AC6Mod.Survivors.AC6Mech
         public const float baseMaxHealth = 110f;
         public const float baseHealthRegen = 1.5f;
         public const float baseArmor = 12f;
+        public const float windupArmor = 80f;
 
         public const float baseMoveSpeed = 20f;
         public const float baseAcceleration = 80f;
@@ -300,5 +305,12 @@ namespace AC6Mod.Survivors.AC6Mech
         public const float bombDamageCoefficient = 16f;
 
         public const float baseFov = 60f;
+
+        public const string abyssalChestScene = "dampcavesimple";
+        /// <summary>
+        /// Position and yaw in the named scene where the chest is placed.
+        /// </summary>
+        public static readonly Vector3 abyssalChestPosition = new Vector3(104.42f, -178.765f, -135.259f);
+        public const float abyssalChestYaw = 4.77f;
     }
 }

@@ -2,6 +2,10 @@ using AC6Mod.Modules;
 
 namespace AC6Mod.Survivors.AC6Mech
 {
+    /// <summary>
+    /// Registers the display texts. Every key is built from the same prefix, so these keys must
+    /// match the tokens the skills and the weapon catalogue look up.
+    /// </summary>
     public static class AC6MechTokens
     {
         public static void Init()

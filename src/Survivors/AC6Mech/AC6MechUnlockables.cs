@@ -6,6 +6,10 @@ using UnityEngine;
 
 namespace AC6Mod.Survivors.AC6Mech
 {
+    /// <summary>
+    /// characterUnlockableDef is never assigned here and stays null; only the mastery skin gets an
+    /// unlockable.
+    /// </summary>
     public static class AC6MechUnlockables
     {
         public static UnlockableDef characterUnlockableDef = null;

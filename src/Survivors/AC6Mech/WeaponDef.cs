@@ -6,6 +6,10 @@ using UnityEngine;
 
 namespace AC6Mod.Survivors.AC6Mech
 {
+    /// <summary>
+    /// Describes one equippable weapon: its skill tokens, the hands it may be held in, its mesh
+    /// children, and the stock rules that are copied onto its SkillDef.
+    /// </summary>
     public class WeaponDef
     {
         public string id;
