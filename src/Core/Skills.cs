@@ -14,9 +14,9 @@ namespace AC6Mod.Core
     {
         internal static void ClearGenericSkills(GameObject bodyPrefab)
         {
-            foreach (GenericSkill obj in bodyPrefab.GetComponentsInChildren<GenericSkill>())
+            foreach (GenericSkill genericSkill in bodyPrefab.GetComponentsInChildren<GenericSkill>())
             {
-                UnityEngine.Object.DestroyImmediate(obj);
+                UnityEngine.Object.DestroyImmediate(genericSkill);
             }
         }
 
