@@ -15,10 +15,10 @@ namespace AC6Mod.Core
         // candidate method on the type throws only for this hook.
         internal static Hook Install(string typeName, string[] methodNames, Type handlerOwner, string handlerName, bool manualApply = false)
         {
-            // @short is the text after the last dot, or the whole name when there is no dot. label
+            // shortTypeName is the text after the last dot, or the whole name when there is no dot. label
             // is set before the try so a failure can still be reported under it.
-            string @short = typeName.Substring(typeName.LastIndexOf('.') + 1);
-            string label = @short + "." + string.Join("/", methodNames);
+            string shortTypeName = typeName.Substring(typeName.LastIndexOf('.') + 1);
+            string label = shortTypeName + "." + string.Join("/", methodNames);
             try
             {
                 Type type = FindType(typeName) ?? throw new Exception("type " + typeName + " not found");
@@ -41,7 +41,7 @@ namespace AC6Mod.Core
                 if (original == null) throw new Exception(string.Format("no {0}({1} args) on {2}", string.Join(" / ", methodNames), argTypes.Length, type.Name));
                 // Narrowed to the name that actually matched, so the log names the method really
                 // hooked.
-                label = @short + "." + original.Name;
+                label = shortTypeName + "." + original.Name;
                 // With manualApply true the hook is created but not applied until the caller
                 // applies it.
                 Hook hook = new(original, handler, new HookConfig { ManualApply = manualApply });
