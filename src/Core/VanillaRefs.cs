@@ -139,7 +139,7 @@ namespace AC6Mod.Core
         {
             T asset = default;
             // WaitForCompletion blocks until the load finishes.
-            try { asset = Addressables.LoadAssetAsync<T>((object)key).WaitForCompletion(); } catch (Exception) { }
+            try { asset = Addressables.LoadAssetAsync<T>(key).WaitForCompletion(); } catch (Exception) { }
             return Track(g, asset, key);
         }
 
@@ -148,7 +148,7 @@ namespace AC6Mod.Core
             GameObject value = null;
             try
             {
-                EntityStateConfiguration config = Addressables.LoadAssetAsync<EntityStateConfiguration>((object)key).WaitForCompletion();
+                EntityStateConfiguration config = Addressables.LoadAssetAsync<EntityStateConfiguration>(key).WaitForCompletion();
                 // If the field name appears more than once, the last one wins. A value that isn't
                 // a GameObject ends as null and counts as missing.
                 if (config != null)
