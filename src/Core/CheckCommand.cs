@@ -13,7 +13,7 @@ namespace AC6Mod.Core
         [ConCommand(commandName = "ac6_check", flags = ConVarFlags.None, helpText = "AC6_Raven: print the multiplayer content lines and the load checks (hooks, vanilla refs), re-run the weapon + animator validation, and print a summary.")]
         private static void CCCheck(ConCommandArgs args)
         {
-            Print("[AC6] check: AC6_Raven 1.1.0 on RoR2 " + RoR2Application.GetBuildId());
+            Print("[AC6] check: " + AC6MechPlugin.MODNAME + " " + AC6MechPlugin.MODVERSION + " on RoR2 " + RoR2Application.GetBuildId());
             Print("[AC6] content " + ContentCheck.OwnSummary);
             Print("[AC6] " + ContentCheck.GameSummary());
             // When the mech didn't load, only the version and content lines print.
@@ -40,7 +40,7 @@ namespace AC6Mod.Core
         // Any spawned AC6MechBody's model animator, to exercise the state machine.
         private static Animator SpawnedMechAnimator()
         {
-            BodyIndex index = BodyCatalog.FindBodyIndex("AC6MechBody");
+            BodyIndex index = BodyCatalog.FindBodyIndex(MechSetup.BodyName);
             // The body isn't catalogued, so the animator validation is skipped.
             if (index == BodyIndex.None)
             {
