@@ -16,13 +16,13 @@ namespace AC6Mod.Mech.States
         /// 52 animation frames at 30 per second, about 1.733 s; the timing fractions below scale
         /// against this.
         /// </summary>
-        private static float Duration => 52f / 30f;
+        private static float Duration => AC6Names.PileBunkerClipFrames / AC6Names.ClipFps;
 
         /// <summary>
         /// Maps an animation frame to a share of the swing, e.g. frame 40 gives 0.769, so about
         /// 1.333 s into the 1.733 s swing.
         /// </summary>
-        private static float Fraction(float frame) => frame / 52f;
+        private static float Fraction(float frame) => frame / AC6Names.PileBunkerClipFrames;
 
         private float duration;
         private bool windowEntered;
