@@ -24,7 +24,7 @@ namespace AC6Mod.Mech.States
             var ctx = MechContext.Of(gameObject);
             bay = ctx != null ? ctx.Bay : null;
             // Without a weapon bay, the swap takes 8 frames at 30 fps, about 0.267 s.
-            swapTime = bay != null ? bay.SwapSeconds(hand) : (1f / 30f) * 8;
+            swapTime = bay != null ? bay.SwapSeconds(hand) : (1f / AC6Names.ClipFps) * AC6MechStaticValues.weaponBaySwapFallbackFrame;
             if (bay != null) bay.OnSwapStarted(hand);
             var anim = GetModelAnimator();
             if (anim != null)
@@ -32,7 +32,7 @@ namespace AC6Mod.Mech.States
                 int layer = anim.GetLayerIndex(AC6Names.Layer.Swap(hand));
                 // GetLayerIndex returns -1 for a layer the animator lacks, and that layer's
                 // animation is then skipped.
-                if (layer >= 0) anim.CrossFadeInFixedTime(AC6Names.State.Swap(hand), 0.05f, layer);
+                if (layer >= 0) anim.CrossFadeInFixedTime(AC6Names.State.Swap(hand), AC6MechStaticValues.weaponBaySwapCrossfade, layer);
                 int rail = anim.GetLayerIndex(AC6Names.Layer.LoaderRail(hand));
                 if (rail >= 0) anim.PlayInFixedTime("Extend", rail, 0f);
             }
