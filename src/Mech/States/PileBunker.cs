@@ -52,7 +52,7 @@ namespace AC6Mod.Mech.States
             {
                 moveLock = ctx.MoveLock;
                 // Movement stays locked until frame 40, the moment the blast window opens.
-                moveLock.Begin(this, Fraction(40f) * duration);
+                moveLock.Begin(this, Fraction(AC6MechStaticValues.pileBunkerStopFrame) * duration);
             }
             facingDir = characterDirection ? characterDirection.forward : transform.forward;
             facingDir.y = 0f;
@@ -86,7 +86,8 @@ namespace AC6Mod.Mech.States
             }
             // The window runs from frame 40 to 43, about 1.333 s to 1.433 s. The flag below makes
             // the blast fire once even though several ticks fall inside it.
-            if (fixedAge >= Fraction(40f) * duration && fixedAge <= Fraction(43f) * duration)
+            if (fixedAge >= Fraction(AC6MechStaticValues.pileBunkerHitStartFrame) * duration
+                && fixedAge <= Fraction(AC6MechStaticValues.pileBunkerHitEndFrame) * duration)
             {
                 if (!windowEntered)
                 {
@@ -117,7 +118,7 @@ namespace AC6Mod.Mech.States
             characterDirection.moveVector = Vector3.zero;
             // The body can turn toward the aim only until frame 35, about 1.167 s; after that the
             // facing is fixed for the strike.
-            if (age < Fraction(35f) * duration)
+            if (age < Fraction(AC6MechStaticValues.pileBunkerRotateUntilFrame) * duration)
             {
                 Vector3 aim = GetAimRay().direction;
                 aim.y = 0f;
@@ -166,13 +167,13 @@ namespace AC6Mod.Mech.States
                 teamIndex = GetTeam(),
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = origin,
-                radius = 2.276f,
+                radius = AC6MechStaticValues.pileBunkerHitRadius,
                 falloffModel = BlastAttack.FalloffModel.None,
                 losType = BlastAttack.LoSType.None,
-                baseDamage = 45f * damageStat,
+                baseDamage = AC6MechStaticValues.pileBunkerDamageCoefficient * damageStat,
                 baseForce = 0f,
                 crit = isCrit,
-                procCoefficient = 4f,
+                procCoefficient = AC6MechStaticValues.pileBunkerProcCoefficient,
                 damageColorIndex = DamageColorIndex.Bleed,
                 damageType = DamageTypeCombo.GenericSecondary | (DamageTypeCombo)DamageType.IgniteOnHit | (DamageTypeCombo)DamageType.Stun1s,
                 modifyOutgoingBlastInfoCallback = (ref BlastAttack.BlastAttackDamageInfo info, BlastAttack.HitPoint hit) =>
@@ -181,7 +182,7 @@ namespace AC6Mod.Mech.States
                     info.damageType.damageType &= ~DamageType.AOE;
                     // Push is horizontal and away from the blast centre, with a force of 3000, in
                     // place of the zero base force.
-                    info.force = FlatPushDir(origin, hit.hitPosition, facing) * 3000f;
+                    info.force = FlatPushDir(origin, hit.hitPosition, facing) * AC6MechStaticValues.pileBunkerPushForce;
                 },
             };
             var result = attack.Fire();
@@ -230,7 +231,7 @@ namespace AC6Mod.Mech.States
             }
             UpdateHitboxDebug();
             // Log.Info runs after UpdateHitboxDebug, so the logged centre is the anchor position.
-            Log.Info($"[AC6] pile bunker hitbox wire: centre {debugSphere.transform.position}, radius {2.276f} m, shader {mat.shader.name}");
+            Log.Info($"[AC6] pile bunker hitbox wire: centre {debugSphere.transform.position}, radius {AC6MechStaticValues.pileBunkerHitRadius} m, shader {mat.shader.name}");
         }
 
         private void UpdateHitboxDebug()
@@ -244,7 +245,7 @@ namespace AC6Mod.Mech.States
             // The mesh is built once and shared by every instance. HideAndDontSave keeps it out of
             // the scene and stops it from being unloaded with the scene.
             if (wireMesh) return wireMesh;
-            float radius = 2.276f;
+            float radius = AC6MechStaticValues.pileBunkerHitRadius;
             float thickness = 0.08f;
 
             // A tube around a 2.276 m circle, with a tube radius of 0.08 m: 64 × 8 = 512 vertices
