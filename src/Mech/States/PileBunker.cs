@@ -175,7 +175,7 @@ namespace AC6Mod.Mech.States
                 crit = isCrit,
                 procCoefficient = AC6MechStaticValues.pileBunkerProcCoefficient,
                 damageColorIndex = DamageColorIndex.Bleed,
-                damageType = DamageTypeCombo.GenericSecondary | (DamageTypeCombo)DamageType.IgniteOnHit | (DamageTypeCombo)DamageType.Stun1s,
+                damageType = DamageTypeCombo.GenericSecondary | DamageType.IgniteOnHit | DamageType.Stun1s,
                 modifyOutgoingBlastInfoCallback = (ref BlastAttack.BlastAttackDamageInfo info, BlastAttack.HitPoint hit) =>
                 {
                     // Clears the AOE flag on each hit, so hits are not treated as area damage.
