@@ -29,7 +29,7 @@ namespace AC6Mod.Mech.States
             if (ctx != null && ctx.BackWeapons != null) ctx.BackWeapons.ForceExtend();
             PlayCrossfade("Assault Armor, Override", "AssaultArmorCharge", 0.1f);
             AC6MechBuffs.SetWindupArmor(characterBody, true);
-            novaRadius = 30f;
+            novaRadius = AC6MechStaticValues.assaultArmorRadius;
             float vanilla = VanillaRefs.NovaRadius;
             // Ratio of this burst's radius to the vanilla radius, e.g. 30 / 20 = 1.5, used to
             // scale effects and force.
@@ -39,7 +39,7 @@ namespace AC6Mod.Mech.States
             // The charge plays at 1.5x, so detonation is the vanilla charge time divided by 1.5,
             // capped at the 2 s hold. For example, a 2.25 s charge detonates at 1.5 s, and a 3.6 s
             // charge is capped at 2 s.
-            detonateTime = Mathf.Min(chargeDuration / 1.5f, HoldTime);
+            detonateTime = Mathf.Min(chargeDuration / AC6MechStaticValues.assaultArmorSpeed, HoldTime);
             if (isAuthority)
             {
                 moveLock = ctx != null ? ctx.MoveLock : null;
@@ -90,7 +90,7 @@ namespace AC6Mod.Mech.States
                 SyncIndicatorToDetonation(areaIndicator);
             }
             if (!string.IsNullOrEmpty(VanillaRefs.NovaChargeSound))
-                chargeSoundId = Util.PlayAttackSpeedSound(VanillaRefs.NovaChargeSound, gameObject, 1.5f);
+                chargeSoundId = Util.PlayAttackSpeedSound(VanillaRefs.NovaChargeSound, gameObject, AC6MechStaticValues.assaultArmorSpeed);
         }
 
         // Child particle systems in local scaling mode don't follow the root's
@@ -151,7 +151,7 @@ namespace AC6Mod.Mech.States
                 {
                     // The burst particles play at 1.5x.
                     var main = ps.main;
-                    main.simulationSpeed *= 1.5f;
+                    main.simulationSpeed *= AC6MechStaticValues.assaultArmorSpeed;
                 }
                 Object.Destroy(burst, 6f);
             }
@@ -166,10 +166,10 @@ namespace AC6Mod.Mech.States
                 attackerFiltering = AttackerFiltering.NeverHitSelf,
                 position = origin,
                 radius = novaRadius,
-                baseDamage = 8f * damageStat,
+                baseDamage = AC6MechStaticValues.assaultArmorDamageCoefficient * damageStat,
                 baseForce = VanillaRefs.NovaForce * vfxScale,
                 crit = RollCrit(),
-                procCoefficient = 1f,
+                procCoefficient = AC6MechStaticValues.assaultArmorProcCoefficient,
                 falloffModel = BlastAttack.FalloffModel.None,
                 losType = BlastAttack.LoSType.NearestHit,
                 damageColorIndex = DamageColorIndex.Default,
