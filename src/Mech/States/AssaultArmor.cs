@@ -30,10 +30,9 @@ namespace AC6Mod.Mech.States
             PlayCrossfade("Assault Armor, Override", "AssaultArmorCharge", 0.1f);
             AC6MechBuffs.SetWindupArmor(characterBody, true);
             novaRadius = AC6MechStaticValues.assaultArmorRadius;
-            float vanilla = VanillaRefs.NovaRadius;
             // Ratio of this burst's radius to the vanilla radius, e.g. 30 / 20 = 1.5, used to
             // scale effects and force.
-            vfxScale = novaRadius / vanilla;
+            vfxScale = novaRadius / VanillaRefs.NovaRadius;
 
             float chargeDuration = VanillaRefs.NovaChargeDuration;
             // The charge plays at 1.5x, so detonation is the vanilla charge time divided by 1.5,
