@@ -76,9 +76,9 @@ namespace AC6Mod.Mech.States
                 chargeEffect = Object.Instantiate(VanillaRefs.NovaChargeEffect, core, Quaternion.identity, transform);
                 chargeEffect.transform.localScale = Vector3.one * novaRadius;
                 ScaleLocalModeParticles(chargeEffect, vfxScale);
-                var simpleScale = chargeEffect.GetComponent<ScaleParticleSystemDuration>();
+                var durationScale = chargeEffect.GetComponent<ScaleParticleSystemDuration>();
                 // The charge particles are stretched to finish at detonateTime.
-                if (simpleScale) simpleScale.newDuration = detonateTime;
+                if (durationScale) durationScale.newDuration = detonateTime;
             }
             if (VanillaRefs.NovaAreaIndicator)
             {
