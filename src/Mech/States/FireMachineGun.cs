@@ -45,7 +45,7 @@ namespace AC6Mod.Mech.States
         {
             // Bloom, the flash and the sound run on every peer. Only the bullet itself is limited
             // to the authority.
-            characterBody.AddSpreadBloom(0.4f);
+            characterBody.AddSpreadBloom(AC6MechStaticValues.mgSpreadBloomPerShot);
             EffectManager.SimpleMuzzleFlash(VanillaRefs.PistolMuzzleFlash, gameObject, "MuzzleGun", false);
             Util.PlaySound("Play_commando_M1", gameObject);
 
@@ -60,22 +60,22 @@ namespace AC6Mod.Mech.States
                     bulletCount = 1u,
                     aimVector = aimRay.direction,
                     origin = aimRay.origin,
-                    damage = 0.9f * damageStat,
+                    damage = AC6MechStaticValues.mgDamageCoefficient * damageStat,
                     damageColorIndex = DamageColorIndex.Default,
                     damageType = DamageTypeCombo.GenericPrimary,
                     falloffModel = BulletAttack.FalloffModel.DefaultBullet,
-                    maxDistance = 256f,
-                    force = 120f,
+                    maxDistance = AC6MechStaticValues.mgRange,
+                    force = AC6MechStaticValues.mgForce,
                     hitMask = LayerIndex.CommonMasks.bullet,
                     minSpread = 0f,
-                    maxSpread = 0.5f,
+                    maxSpread = AC6MechStaticValues.mgSpread,
                     isCrit = RollCrit(),
                     owner = gameObject,
                     muzzleName = "MuzzleGun",
                     smartCollision = true,
                     procChainMask = default,
-                    procCoefficient = 0.8f,
-                    radius = 0.3f,
+                    procCoefficient = AC6MechStaticValues.mgProcCoefficient,
+                    radius = AC6MechStaticValues.mgBulletRadius,
                     sniper = false,
                     stopperMask = LayerIndex.CommonMasks.bullet,
                     weapon = null,
