@@ -18,7 +18,7 @@ namespace AC6Mod.Mech.States
             base.OnEnter();
             // At 1.5 attack speed the state lasts 0.367s and the blast comes at 12% of that, about
             // 0.044s.
-            duration = 0.55f / attackSpeedStat;
+            duration = AC6MechStaticValues.sweetSixteenDuration / attackSpeedStat;
             characterBody.SetAimTimer(3f);
             PlayCrossfade(ArmLayer, "FireMG", 0.05f);
         }
@@ -26,7 +26,7 @@ namespace AC6Mod.Mech.States
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (!fired && fixedAge >= duration * 0.12f)
+            if (!fired && fixedAge >= duration * AC6MechStaticValues.sweetSixteenFireFraction)
             {
                 fired = true;
                 Fire();
@@ -46,28 +46,28 @@ namespace AC6Mod.Mech.States
 
             var aimRay = GetAimRay();
             AddRecoil(AC6MechStaticValues.sweetSixteenRecoil);
-            characterBody.AddSpreadBloom(1.5f);
+            characterBody.AddSpreadBloom(AC6MechStaticValues.sweetSixteenSpreadBloom);
 
             new BulletAttack
             {
-                bulletCount = 13u,
+                bulletCount = AC6MechStaticValues.sweetSixteenPelletCount,
                 aimVector = aimRay.direction,
                 origin = aimRay.origin,
                 damage = 0.9230769f * damageStat,
                 damageColorIndex = DamageColorIndex.Default,
                 damageType = HandDamageType,
                 falloffModel = BulletAttack.FalloffModel.Buckshot,
-                maxDistance = 120f,
-                force = 250f,
+                maxDistance = AC6MechStaticValues.sweetSixteenRange,
+                force = AC6MechStaticValues.sweetSixteenForce,
                 hitMask = LayerIndex.CommonMasks.bullet,
                 minSpread = 0f,
-                maxSpread = 9f,
+                maxSpread = AC6MechStaticValues.sweetSixteenSpreadDegrees,
                 isCrit = RollCrit(),
                 owner = gameObject,
                 muzzleName = MuzzleName,
                 smartCollision = true,
-                procCoefficient = 0.9f,
-                radius = 0.3f,
+                procCoefficient = AC6MechStaticValues.sweetSixteenProcCoefficient,
+                radius = AC6MechStaticValues.sweetSixteenPelletRadius,
                 spreadPitchScale = 1f,
                 spreadYawScale = 1f,
                 tracerEffectPrefab = VanillaRefs.TracerGoldGat,
