@@ -73,7 +73,7 @@ namespace AC6Mod.Mech.States
 
             animEndTime = animStartTime + fireDur;
             // The charged ray goes off 0.333s into the clip, however long the clip is.
-            chargedFireTime = animStartTime + 0.333f;
+            chargedFireTime = animStartTime + AC6MechStaticValues.curtisChargedFireDelay;
         }
 
         public override void FixedUpdate()
@@ -87,10 +87,10 @@ namespace AC6Mod.Mech.States
                 {
                     // The normal shot waits 0.05s so the crossfade to the arm clip has started
                     // first.
-                    if (fixedAge >= 0.05f)
+                    if (fixedAge >= AC6MechStaticValues.curtisNormalFireDelay)
                     {
                         FireShot();
-                        recoverUntil = fixedAge + 0.3f;
+                        recoverUntil = fixedAge + AC6MechStaticValues.curtisNormalRecovery;
                     }
                 }
                 else if (fixedAge >= recoverUntil && isAuthority)
@@ -141,7 +141,7 @@ namespace AC6Mod.Mech.States
         float GetFireAnimDuration()
         {
             var len = MechAnim.ClipLength(GetModelAnimator(), AC6Names.Clip.CurtisFireFor(Hand), -1f);
-            return len >= 0f ? len / 0.5f : 1.2f;
+            return len >= 0f ? len / AC6Names.CurtisFireClipSpeed : AC6MechStaticValues.curtisFallbackFireAnimDuration;
         }
 
         void FireShot()
@@ -154,7 +154,7 @@ namespace AC6Mod.Mech.States
             Util.PlaySound(charged ? "Play_AC6CurtisChargedShot" : "Play_commando_M1", gameObject);
             if (!isAuthority) return;
             // A charged shot costs 10 stock and a normal one costs 1.
-            if (activatorSkillSlot != null) activatorSkillSlot.DeductStock(charged ? 10 : 1);
+            if (activatorSkillSlot != null) activatorSkillSlot.DeductStock(charged ? AC6MechStaticValues.curtisChargedStockCost : AC6MechStaticValues.curtisNormalStockCost);
 
             var aimRay = GetAimRay();
             AddRecoil(charged ? AC6MechStaticValues.curtisChargedRecoil : AC6MechStaticValues.curtisNormalRecoil);
@@ -164,12 +164,12 @@ namespace AC6Mod.Mech.States
                 bulletCount = 1u,
                 aimVector = aimRay.direction,
                 origin = aimRay.origin,
-                damage = (charged ? 16f : 2.25f) * damageStat,
+                damage = (charged ? AC6MechStaticValues.curtisChargedDamageCoefficient : AC6MechStaticValues.curtisNormalDamageCoefficient) * damageStat,
                 damageColorIndex = DamageColorIndex.Default,
                 damageType = HandDamageType,
                 falloffModel = BulletAttack.FalloffModel.None,
-                maxDistance = 600f,
-                force = charged ? 1600f : 400f,
+                maxDistance = AC6MechStaticValues.curtisRange,
+                force = charged ? AC6MechStaticValues.curtisChargedForce : AC6MechStaticValues.curtisNormalForce,
                 hitMask = LayerIndex.CommonMasks.bullet,
                 minSpread = 0f,
                 maxSpread = 0f,
@@ -177,8 +177,8 @@ namespace AC6Mod.Mech.States
                 owner = gameObject,
                 muzzleName = MuzzleName,
                 smartCollision = true,
-                procCoefficient = charged ? 3f : 1f,
-                radius = charged ? 1.4f : 0.4f,
+                procCoefficient = charged ? AC6MechStaticValues.curtisChargedProcCoefficient : AC6MechStaticValues.curtisNormalProcCoefficient,
+                radius = charged ? AC6MechStaticValues.curtisChargedBulletRadius : AC6MechStaticValues.curtisNormalBulletRadius,
                 tracerEffectPrefab = charged ? VanillaRefs.RebarTracer : VanillaRefs.TracerGoldGat,
                 hitEffectPrefab = charged ? VanillaRefs.RebarImpact : VanillaRefs.PistolHitEffect
             };
@@ -201,8 +201,8 @@ namespace AC6Mod.Mech.States
         {
             // Below 40m the multiplier is 1; from 80m on it is 0.5. At 60m it is 0.75. Force is
             // scaled by the same amount.
-            float falloff = Mathf.InverseLerp(40f, 80f, hitInfo.distance);
-            float mult = Mathf.Lerp(1f, 0.5f, falloff);
+            float falloff = Mathf.InverseLerp(AC6MechStaticValues.curtisNormalFalloffStart, AC6MechStaticValues.curtisNormalFalloffEnd, hitInfo.distance);
+            float mult = Mathf.Lerp(1f, AC6MechStaticValues.curtisNormalFalloffMinDamage, falloff);
             damageInfo.damage *= mult;
             damageInfo.force *= mult;
         }
