@@ -29,13 +29,13 @@ namespace AC6Mod.Mech.States {
             // Refreshed every step so the mech keeps aiming while fire is held.
             characterBody.SetAimTimer(2f);
 
-            if (!chargePlayed && fixedAge >= 1f) {
+            if (!chargePlayed && fixedAge >= AC6MechStaticValues.curtisChargeTime) {
                 chargePlayed = true;
                 PlayCrossfade(ArmLayer, "ChargeCurtis", 0.05f);
             }
             // The loop sound is started only once; a nonzero id means it is already playing.
-            if (chargeLoopId == 0 && fixedAge >= 1f
-                && activatorSkillSlot != null && activatorSkillSlot.stock >= 10) {
+            if (chargeLoopId == 0 && fixedAge >= AC6MechStaticValues.curtisChargeLoopStartTime
+                && activatorSkillSlot != null && activatorSkillSlot.stock >= AC6MechStaticValues.curtisChargedStockCost) {
                 chargeLoopId = Util.PlaySound("Play_AC6CurtisChargeLoop", gameObject);
             }
 
@@ -49,8 +49,8 @@ namespace AC6Mod.Mech.States {
 
             // Releasing before 1 s, or with fewer than 10 stock, still fires, just uncharged.
             if (FireButtonDown()) return; // keep holding, no commit
-            var armed = fixedAge >= 1f
-                        && activatorSkillSlot != null && activatorSkillSlot.stock >= 10;
+            var armed = fixedAge >= AC6MechStaticValues.curtisChargeTime
+                        && activatorSkillSlot != null && activatorSkillSlot.stock >= AC6MechStaticValues.curtisChargedStockCost;
             outer.SetNextState(new FireCurtisShot { activatorSkillSlot = activatorSkillSlot, charged = armed });
         }
 
