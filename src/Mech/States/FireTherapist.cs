@@ -25,12 +25,12 @@ namespace AC6Mod.Mech.States
         {
             base.FixedUpdate();
             // Effects play on every peer at 0.05s; the flag keeps it to one shot.
-            if (!fired && fixedAge >= 0.05f)
+            if (!fired && fixedAge >= AC6MechStaticValues.therapistFireDelay)
             {
                 fired = true;
                 Fire();
             }
-            if (fixedAge >= 0.4f && isAuthority)
+            if (fixedAge >= AC6MechStaticValues.therapistDuration && isAuthority)
                 outer.SetNextStateToMain();
         }
 
@@ -52,8 +52,8 @@ namespace AC6Mod.Mech.States
                 position = origin,
                 rotation = Quaternion.LookRotation(MechAim.DirectionFrom(characterBody, origin)),
                 owner = gameObject,
-                damage = 0.05f * damageStat,
-                force = 500f,
+                damage = AC6MechStaticValues.therapistDamageCoefficient * damageStat,
+                force = AC6MechStaticValues.therapistForce,
                 crit = RollCrit(),
                 damageColorIndex = DamageColorIndex.Default,
                 damageTypeOverride = HandDamageType | DamageType.Stun1s
