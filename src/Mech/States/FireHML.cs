@@ -17,7 +17,7 @@ namespace AC6Mod.Mech.States
         /// The number of targets that can be held, given as 4 and 4 to MissileTargeting. The salvo
         /// size below is also 4.
         /// </summary>
-        public static int LockTargets => MissileTargeting.LockCount(4, 4);
+        public static int LockTargets => MissileTargeting.LockCount(AC6MechStaticValues.hmlMissileCount, AC6MechStaticValues.hmlMissilesPerTarget);
 
         // Handed over by SkillDef activation before OnEnter runs.
         public List<HurtBox> LockedTargets { private get; set; }
@@ -65,7 +65,7 @@ namespace AC6Mod.Mech.States
             // One roll is shared by the whole salvo, so all missiles either
             // crit or none do.
             bool crit = RollCrit();
-            int missiles = 4;
+            int missiles = AC6MechStaticValues.hmlMissileCount;
 
             var context = MechContext.Of(characterBody);
             // Recorded before spawning, whether or not any target remains.
@@ -82,7 +82,7 @@ namespace AC6Mod.Mech.States
                 if (toReticle.sqrMagnitude < 1E-4f) toReticle = GetAimRay().direction;
                 // With fewer targets than missiles, TargetFor decides how the missiles share them.
                 // A null target launches the missile with no homing target.
-                var target = MissileTargeting.TargetFor(targets, i, 4);
+                var target = MissileTargeting.TargetFor(targets, i, AC6MechStaticValues.hmlMissilesPerTarget);
 
                 ProjectileManager.instance.FireProjectile(new FireProjectileInfo
                 {
@@ -90,8 +90,8 @@ namespace AC6Mod.Mech.States
                     position = origin,
                     rotation = Quaternion.LookRotation(toReticle.normalized),
                     owner = gameObject,
-                    damage = 1.5f * damageStat,
-                    force = 100f,
+                    damage = AC6MechStaticValues.hmlDamageCoefficient * damageStat,
+                    force = AC6MechStaticValues.hmlForce,
                     crit = crit,
                     target = target ? target.gameObject : null,
                     damageColorIndex = DamageColorIndex.Default,
