@@ -55,10 +55,10 @@ namespace AC6Mod.Mech.States
         // or at its full length.
         Vector3[] ResolveVolley()
         {
-            var bulletCount = 11;
+            var rayCount = 11;
             var spreadDegrees = 10f;
             // For 11 rays spaced 10° apart, the outer rays sit at ±50°.
-            var shotgunSpreadDegrees = (bulletCount - 1) * 0.5f * spreadDegrees;
+            var halfFanDegrees = (rayCount - 1) * 0.5f * spreadDegrees;
 
             // Every ray starts at tube 0 on the left hand. If that tube is missing, the aim ray
             // origin is used.
@@ -74,21 +74,21 @@ namespace AC6Mod.Mech.States
             var rotation = Quaternion.LookRotation(direction, Vector3.up);
             // The fan turns around the up axis of this rotation, so it spreads sideways, not up
             // and down.
-            var bodyUp = rotation * Vector3.up;
+            var aimUp = rotation * Vector3.up;
             var mask = LayerIndex.world.mask | LayerIndex.defaultLayer.mask;
 
-            var rays = new Vector3[bulletCount];
-            for (int i = 0; i < bulletCount; i++)
+            var rays = new Vector3[rayCount];
+            for (int i = 0; i < rayCount; i++)
             {
                 // Goes from +50° down to -50°; i = 5 is the centre ray.
-                var fanAngle = shotgunSpreadDegrees - i * spreadDegrees;
-                var raysDirection = Quaternion.AngleAxis(fanAngle, bodyUp) * direction;
+                var fanAngle = halfFanDegrees - i * spreadDegrees;
+                var rayDirection = Quaternion.AngleAxis(fanAngle, aimUp) * direction;
                 // Dividing by cos makes every ray reach 50m forward. The ±50° rays are about 77.8m
                 // long, so the ends lie on a straight line, not an arc.
                 var castDistance = 50f / Mathf.Cos(fanAngle * Mathf.Deg2Rad);
-                rays[i] = Physics.Raycast(origin, raysDirection, out var hit, castDistance, mask, QueryTriggerInteraction.Ignore)
+                rays[i] = Physics.Raycast(origin, rayDirection, out var hit, castDistance, mask, QueryTriggerInteraction.Ignore)
                     ? hit.point
-                    : origin + raysDirection * castDistance;
+                    : origin + rayDirection * castDistance;
             }
             return rays;
         }
