@@ -55,8 +55,8 @@ namespace AC6Mod.Mech.States
         // or at its full length.
         Vector3[] ResolveVolley()
         {
-            var rayCount = 11;
-            var spreadDegrees = 10f;
+            var rayCount = AC6MechStaticValues.taiYangRayCount;
+            var spreadDegrees = AC6MechStaticValues.taiYangRaySpreadDegrees;
             // For 11 rays spaced 10° apart, the outer rays sit at ±50°.
             var halfFanDegrees = (rayCount - 1) * 0.5f * spreadDegrees;
 
@@ -85,7 +85,7 @@ namespace AC6Mod.Mech.States
                 var rayDirection = Quaternion.AngleAxis(fanAngle, aimUp) * direction;
                 // Dividing by cos makes every ray reach 50m forward. The ±50° rays are about 77.8m
                 // long, so the ends lie on a straight line, not an arc.
-                var castDistance = 50f / Mathf.Cos(fanAngle * Mathf.Deg2Rad);
+                var castDistance = AC6MechStaticValues.taiYangRange / Mathf.Cos(fanAngle * Mathf.Deg2Rad);
                 rays[i] = Physics.Raycast(origin, rayDirection, out var hit, castDistance, mask, QueryTriggerInteraction.Ignore)
                     ? hit.point
                     : origin + rayDirection * castDistance;

@@ -22,7 +22,7 @@ namespace AC6Mod.Mech.States
             if (points != null && characterBody != null)
             {
                 TaiYangBlastRunner.Schedule(gameObject, characterBody.teamComponent.teamIndex,
-                    5f * damageStat, crit, points);
+                    AC6MechStaticValues.taiYangDamageCoefficient * damageStat, crit, points);
             }
         }
 
