@@ -60,7 +60,7 @@ namespace AC6Mod.Mech.States
 
             // Scales with the move speed stat. For example, 7 × 2.5 = 17.5 units/s, about 5.25
             // units over the 0.3 s dash.
-            dodgeSpeed = moveSpeedStat * 2.5f;
+            dodgeSpeed = moveSpeedStat * AC6MechStaticValues.boostDodgeSpeedCoefficient;
 
             if (isAuthority && characterMotor)
             {
@@ -90,7 +90,7 @@ namespace AC6Mod.Mech.States
                 curRight = modelAnimator.GetFloat(pRight);
             }
 
-            PlayCrossfade("Dodge, Override", PickDodgeState(), 0.15f);
+            PlayCrossfade("Dodge, Override", PickDodgeState(), AC6MechStaticValues.boostDodgeStartCrossfade);
         }
 
         // The dodge clip closest to the dash's actual direction, read
@@ -148,7 +148,7 @@ namespace AC6Mod.Mech.States
 
             Vector3 local = modelAnimator.transform.InverseTransformDirection(dodgeDir);
             // A 0.035 s smooth time settles well inside the 0.3 s dash.
-            const float smooth = 0.035f;
+            const float smooth = AC6MechStaticValues.boostDodgeDirectionalSmoothTime;
             curForward = Mathf.SmoothDamp(curForward, local.z, ref forwardVel, smooth);
             curRight = Mathf.SmoothDamp(curRight, local.x, ref rightVel, smooth);
             modelAnimator.SetFloat(pForward, curForward);
@@ -165,7 +165,7 @@ namespace AC6Mod.Mech.States
             }
 
             // Crossfading to "Empty" clears the override layer, so locomotion shows again.
-            PlayCrossfade("Dodge, Override", "Empty", 0.2f);
+            PlayCrossfade("Dodge, Override", "Empty", AC6MechStaticValues.boostDodgeExitCrossfade);
             base.OnExit();
         }
 
