@@ -338,8 +338,7 @@ namespace AC6Mod.Survivors.AC6Mech
 
         private SkillDef CreateBackWeaponSkillDef(BackWeaponDef w)
         {
-            // rechargeInterval is cast because the back-weapon field is not a float. The other
-            // fields copy straight from the def.
+            // rechargeInterval and the other fields copy straight from the def.
             return Skills.CreateSkillDef(new SkillDefInfo
             {
                 skillName = w.skillName,
@@ -349,7 +348,7 @@ namespace AC6Mod.Survivors.AC6Mech
                 activationState = new SerializableEntityStateType(w.fireStateType),
                 activationStateMachineName = w.activationStateMachine,
                 interruptPriority = w.interruptPriority,
-                baseRechargeInterval = (float)w.rechargeInterval,
+                baseRechargeInterval = w.rechargeInterval,
                 baseMaxStock = w.maxStock,
                 rechargeStock = w.rechargeStock,
                 requiredStock = w.requiredStock,
