@@ -26,12 +26,12 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
             base.OnEnter();
 
             // Stamina gates the dodge; a failed spend bails out and refunds the stock.
-            var stamina = (bool)base.characterBody ? base.characterBody.GetComponent<StaminaController>() : null;
+            var stamina = base.characterBody ? base.characterBody.GetComponent<StaminaController>() : null;
             // Only the authority spends stamina; with no StaminaController the dodge always goes
             // ahead.
             if (base.isAuthority && stamina != null && !stamina.TrySpend(staminaCost)) {
                 aborted = true;
-                if ((bool)base.activatorSkillSlot) {
+                if (base.activatorSkillSlot) {
                     // Keeps the stock when the dodge is refused.
                     base.activatorSkillSlot.AddOneStock(); // don't spend on a failed cast
                 }
@@ -42,7 +42,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
             base.characterBody.GetComponent<SprintFlightController>()?.Interrupt();
             // Only the authority picks the direction; other peers got it through OnDeserialize.
             if (base.isAuthority) {
-                if ((bool)base.inputBank && (bool)base.characterDirection) {
+                if (base.inputBank && base.characterDirection) {
                     // A zero move input falls back to facing, so the dodge always has a direction.
                     dodgeDir = (base.inputBank.moveVector == Vector3.zero
                         ? base.characterDirection.forward
