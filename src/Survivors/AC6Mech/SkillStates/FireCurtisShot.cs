@@ -153,7 +153,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
                 owner = gameObject,
                 muzzleName = MuzzleName,
                 smartCollision = true,
-                procCoefficient = charged ? 3f : 3f,
+                procCoefficient = 3f,
                 radius = charged ? FireCurtis.chargedBulletRadius : .4f,
                 tracerEffectPrefab = charged ? FireCurtis.ChargedTracer : FireCurtis.tracerEffectPrefab,
                 hitEffectPrefab = charged ? FireCurtis.ChargedHit : EntityStates.Commando.CommandoWeapon.FirePistol2.hitEffectPrefab
