@@ -252,8 +252,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
             const int PODS = 4;
             // One missile fires per tube, from muzzles numbered 1 to PODS after the weapon muzzle
             // name.
-            const int tubes = PODS;
-            for (int i = 0; i < tubes; i++)
+            for (int i = 0; i < PODS; i++)
             {
                 Transform muzzle = FindModelChild(MuzzleName + "_" + (i + 1));
                 // Without the tube muzzle, every missile starts from the aim ray origin.
