@@ -70,15 +70,14 @@ namespace AC6Mod.Survivors.AC6Mech.Components
         // their clips — those are mid-shot.
         public void ForceExtend()
         {
-            foreach ((Launch ls, bool left) pair in new[] { (left, true), (right, false) })
+            foreach ((Launch ls, bool isLeft) in new[] { (left, true), (right, false) })
             {
-                Launch ls = pair.Item1;
                 if (ls.active) continue;
                 if (ls.lastW == null || !ls.lastW.HasLauncherChain) continue;
                 // Clearing the hold also closes the refire window, so the next back press after a
                 // primary does a full windup.
                 ls.readyHoldUntil = 0f;
-                CrossFade(pair.Item2 ? ls.lastW.launcherLayerLeft : ls.lastW.launcherLayerRight, ls.lastW.launcherIdleState, 0.1f);
+                CrossFade(isLeft ? ls.lastW.launcherLayerLeft : ls.lastW.launcherLayerRight, ls.lastW.launcherIdleState, 0.1f);
             }
         }
 
