@@ -175,15 +175,15 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
             forward.y = 0f;
             if (forward.sqrMagnitude > 0.0001f) forward.Normalize();
 
-            // The cross product of up and forward points to the left of a left-handed Unity
+            // The cross product of up and forward points to the right of a left-handed Unity
             // forward, giving a small sideways offset of 0.2 m.
-            Vector3 left = Vector3.Cross(Vector3.up, forward);
-            if (left.sqrMagnitude > 0.0001f) left.Normalize();
+            Vector3 right = Vector3.Cross(Vector3.up, forward);
+            if (right.sqrMagnitude > 0.0001f) right.Normalize();
 
             return hitboxPos
                 + Vector3.up * 0.8f
                 + forward * 2.3f
-                + left * 0.2f;
+                + right * 0.2f;
         }
 
         private void FireSphere()
