@@ -290,11 +290,11 @@ namespace AC6Mod.Survivors.AC6Mech
                 // Only weapons allowed in the right hand become primary variants. A weapon allowed
                 // in both hands gets one def per hand.
                 if (!weapon.AllowsRight) continue;
-                var so = CreateWeaponSkillDef(weapon, WeaponHand.Right);
+                var skillDef = CreateWeaponSkillDef(weapon, WeaponHand.Right);
                 // Each def is registered with its weapon and hand so the def can be mapped back to
                 // both later.
-                AC6MechWeapons.RegisterSkillDef(so, weapon, WeaponHand.Right);
-                skillDefs.Add(so);
+                AC6MechWeapons.RegisterSkillDef(skillDef, weapon, WeaponHand.Right);
+                skillDefs.Add(skillDef);
             }
             // The variants follow the order of AC6MechWeapons.All.
             Skills.AddPrimarySkills(bodyPrefab, skillDefs.ToArray());
@@ -311,9 +311,9 @@ namespace AC6Mod.Survivors.AC6Mech
             {
                 // Same pattern as the primary slot, but for the left hand.
                 if (!weapon.AllowsLeft) continue;
-                var so = CreateWeaponSkillDef(weapon, WeaponHand.Left);
-                AC6MechWeapons.RegisterSkillDef(so, weapon, WeaponHand.Left);
-                skillDefs.Add(so);
+                var skillDef = CreateWeaponSkillDef(weapon, WeaponHand.Left);
+                AC6MechWeapons.RegisterSkillDef(skillDef, weapon, WeaponHand.Left);
+                skillDefs.Add(skillDef);
             }
             Skills.AddSecondarySkills(bodyPrefab, skillDefs.ToArray());
         }
@@ -329,9 +329,9 @@ namespace AC6Mod.Survivors.AC6Mech
             var skillDefs = new List<SkillDef>();
             foreach (var backWeapon in AC6MechBackWeapons.All)
             {
-                var so = CreateBackWeaponSkillDef(backWeapon);
-                AC6MechBackWeapons.RegisterSkillDef(so, backWeapon);
-                skillDefs.Add(so);
+                var skillDef = CreateBackWeaponSkillDef(backWeapon);
+                AC6MechBackWeapons.RegisterSkillDef(skillDef, backWeapon);
+                skillDefs.Add(skillDef);
             }
             Skills.AddSpecialSkills(bodyPrefab, skillDefs.ToArray());
         }
