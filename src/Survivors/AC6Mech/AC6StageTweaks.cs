@@ -21,7 +21,7 @@ namespace AC6Mod.Survivors.AC6Mech {
                 // match found.
                 if (chest.displayNameToken == LegendaryChestToken || chest.name.StartsWith("GoldChest")) {
                     // The rotation is a fixed 4.77 degrees about the vertical axis.
-                    chest.transform.SetPositionAndRotation(AC6MechStaticValues.abyssalChestPosition, Quaternion.Euler(0f, 4.77f, 0f));
+                    chest.transform.SetPositionAndRotation(AC6MechStaticValues.abyssalChestPosition, Quaternion.Euler(0f, AC6MechStaticValues.abyssalChestYaw, 0f));
                     Log.Info("[AC6] moved the Abyssal Depths legendary chest.");
                     return;
                 }
