@@ -40,7 +40,7 @@ namespace AC6Mod.Survivors.AC6Mech
             // Each id also names the skill AC6MechWeapon<id> and the mesh children WeaponR_<id>
             // and WeaponL_<id>, so ids should stay unique.
             All.Add(MachineGun("1820", p+"PRIMARY_MG_NAME", p+"PRIMARY_MG_DESCRIPTION", WeaponHand.Right, typeof(FireMachineGun), "texPrimaryIcon"));
-            All.Add(FullBodyMelee("0010", p+"SPECIAL_PILEBUNKER_NAME", p+"SPECIAL_PILEBUNKER_DESCRIPTION", WeaponHand.Left, typeof(PileBunker), 10f, "texSpecialIcon"));
+            All.Add(FullBodyMelee("0010", p+"SPECIAL_PILEBUNKER_NAME", p+"SPECIAL_PILEBUNKER_DESCRIPTION", WeaponHand.Left, typeof(PileBunker), AC6MechStaticValues.pileBunkerCooldown, "texSpecialIcon"));
             // Gun sets stockToConsume to 0, so weapons that spend stock set it again here.
             var sweetSixteen = Gun("1520", p+"WEAPON_1520_NAME", p+"WEAPON_1520_DESCRIPTION", WeaponHand.Both, typeof(FireShotgun), "texPrimaryIcon");
             sweetSixteen.maxStock = 1;
@@ -78,7 +78,7 @@ namespace AC6Mod.Survivors.AC6Mech
             All.Add(hml);
 
             // Left-hand full-body weapon with an 8 s cooldown and one stock.
-            All.Add(FullBodyMelee("0510", p+"WEAPON_0510_NAME", p+"WEAPON_0510_DESCRIPTION", WeaponHand.Left, typeof(FireTaiYang), 8f, "texPrimaryIcon"));
+            All.Add(FullBodyMelee("0510", p+"WEAPON_0510_NAME", p+"WEAPON_0510_DESCRIPTION", WeaponHand.Left, typeof(FireTaiYang), AC6MechStaticValues.taiYangRechargeInterval, "texPrimaryIcon"));
 
         }
 
