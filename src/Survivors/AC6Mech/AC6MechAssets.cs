@@ -81,7 +81,7 @@ namespace AC6Mod.Survivors.AC6Mech
             CreateTherapistProjectile();
 
             // Tai-Yang-Shou: the model's fireball effect scaled up, with the grenade explosion sound.
-            taiYangBlastEffect = CreateFireballEffect("AC6MechTaiYangBlast", 4.5f, "Play_commando_M2_grenade_explo");
+            taiYangBlastEffect = CreateFireballEffect("AC6MechTaiYangBlast", AC6MechStaticValues.taiYangFireballScale, "Play_commando_M2_grenade_explo");
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace AC6Mod.Survivors.AC6Mech
 
             var simple = therapistProjectilePrefab.GetComponent<ProjectileSimple>()
                       ?? therapistProjectilePrefab.AddComponent<ProjectileSimple>();
-            simple.desiredForwardSpeed = 120f;
+            simple.desiredForwardSpeed = AC6MechStaticValues.therapistProjectileSpeed;
             simple.lifetime = 5f;
 
             var oldExplosion = therapistProjectilePrefab.GetComponent<ProjectileImpactExplosion>();
@@ -114,7 +114,7 @@ namespace AC6Mod.Survivors.AC6Mech
             UnityEngine.Object.Destroy(oldExplosion);
 
             var explosion = therapistProjectilePrefab.AddComponent<ProjectileImpactExplosion>();
-            explosion.blastRadius = 25f;
+            explosion.blastRadius = AC6MechStaticValues.therapistBlastRadius;
             explosion.blastDamageCoefficient = 1f;
             explosion.blastProcCoefficient = 1f;
             // No falloff: every target inside the 25-unit radius takes the full blast coefficient.
@@ -154,14 +154,14 @@ namespace AC6Mod.Survivors.AC6Mech
 
             var simple = songbirdProjectilePrefab.GetComponent<ProjectileSimple>()
                       ?? songbirdProjectilePrefab.AddComponent<ProjectileSimple>();
-            simple.desiredForwardSpeed = 250f;
+            simple.desiredForwardSpeed = AC6MechStaticValues.songbirdProjectileSpeed;
             simple.lifetime = 4f;
 
             // The cloned explosion is replaced with a fresh one configured from scratch, not
             // edited.
             UnityEngine.Object.Destroy(songbirdProjectilePrefab.GetComponent<ProjectileImpactExplosion>());
             var explosion = songbirdProjectilePrefab.AddComponent<ProjectileImpactExplosion>();
-            explosion.blastRadius = 10f;
+            explosion.blastRadius = AC6MechStaticValues.songbirdBlastRadius;
             explosion.blastDamageCoefficient = 1f;
             explosion.falloffModel = RoR2.BlastAttack.FalloffModel.None;
             explosion.destroyOnEnemy = true;
@@ -171,7 +171,7 @@ namespace AC6Mod.Survivors.AC6Mech
             // Plays when the 4 s lifetime runs out without hitting anything.
             explosion.lifetimeExpiredSound = Content.CreateAndAddNetworkSoundEventDef("AC6MechSongbirdExplosion");
 
-            var fireball = CreateFireballEffect("AC6MechSongbirdFireball", 2.5f);
+            var fireball = CreateFireballEffect("AC6MechSongbirdFireball", AC6MechStaticValues.songbirdFireballScale);
             // On a null fireball the fresh explosion shows no effect.
             if (fireball != null)
             {
@@ -203,7 +203,7 @@ namespace AC6Mod.Survivors.AC6Mech
             var sphere = PrefabAPI.InstantiateClone(primitiveSphere, "AC6MechSongbirdSphereGhost", false);
             // Only the clone is kept; the temporary scene primitive is removed at once.
             UnityEngine.Object.DestroyImmediate(primitiveSphere);
-            sphere.transform.localScale = UnityEngine.Vector3.one * 0.8f;
+            sphere.transform.localScale = UnityEngine.Vector3.one * AC6MechStaticValues.songbirdGhostDiameter;
 
             // Falls back to the Standard shader when the mod's shader is not loaded.
             var material = new Material(AC6Mod.Modules.Materials.hotpoo != null ? AC6Mod.Modules.Materials.hotpoo : UnityEngine.Shader.Find("Standard"));
