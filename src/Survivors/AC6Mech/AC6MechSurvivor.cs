@@ -57,13 +57,13 @@ namespace AC6Mod.Survivors.AC6Mech
 
             //stats
             //https://risk-of-thunder.github.io/R2Wiki/Mod-Creation/Assets/Stats/
-            maxHealth = 110f,
-            healthRegen = 1.5f,
-            armor = 12f,
-            damage = 12f,
-            moveSpeed = 20f,
-            acceleration = 80f,
-            jumpPower = 15f,
+            maxHealth = AC6MechStaticValues.baseMaxHealth,
+            healthRegen = AC6MechStaticValues.baseHealthRegen,
+            armor = AC6MechStaticValues.baseArmor,
+            damage = AC6MechStaticValues.baseDamage,
+            moveSpeed = AC6MechStaticValues.baseMoveSpeed,
+            acceleration = AC6MechStaticValues.baseAcceleration,
+            jumpPower = AC6MechStaticValues.baseJumpPower,
             modelScale = 2.5f,
             modelBasePosition = new Vector3(0f, -0.81f, 0f),
             cameraParamsVerticalOffset = 1.4f,
@@ -115,7 +115,7 @@ namespace AC6Mod.Survivors.AC6Mech
                 return;
 
             // Setup display character body
-            displayPrefab.transform.localScale = Vector3.one * 1.9f;
+            displayPrefab.transform.localScale = Vector3.one * AC6MechStaticValues.cssModelScale;
 
             // Reuse an existing offset component so the prefab never carries two of them.
             var displayOffset = displayPrefab.GetComponent<CssDisplayOffset>();
@@ -187,7 +187,7 @@ namespace AC6Mod.Survivors.AC6Mech
             // Multiplies the base move speed while sprinting, e.g. 20 × 1.3 = 26.
             if (prefabCharacterBody)
             {
-                prefabCharacterBody.sprintingSpeedMultiplier = 1.3f;
+                prefabCharacterBody.sprintingSpeedMultiplier = AC6MechStaticValues.sprintSpeedMultiplier;
             }
 
             AddHitboxes();
@@ -381,7 +381,7 @@ namespace AC6Mod.Survivors.AC6Mech
                 activationState = new SerializableEntityStateType(typeof(BoostDodge)),
                 activationStateMachineName = "Body",
                 interruptPriority = AC6MechPriority.Activation(MechAction.BoostDodge),
-                baseRechargeInterval = 0.2f,
+                baseRechargeInterval = AC6MechStaticValues.boostDodgeCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -518,7 +518,7 @@ namespace AC6Mod.Survivors.AC6Mech
             {
                 // This adds flat armor. On the base 12 armor, this gives 92. Damage taken then
                 // falls by 92/(100+92) ≈ 48% instead of 12/112 ≈ 11%.
-                args.armorAdd += 80f;
+                args.armorAdd += AC6MechStaticValues.windupArmor;
             }
         }
     }
