@@ -42,7 +42,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
             // 50% larger than the ChargeMegaNova radius, and the charge runs 1.5x faster
             // (capped at the hold time).
             float baseRadius = EntityStates.VagrantMonster.ChargeMegaNova.novaRadius > 0f
-                ? EntityStates.VagrantMonster.ChargeMegaNova.novaRadius : 30f;
+                ? EntityStates.VagrantMonster.ChargeMegaNova.novaRadius : AC6MechStaticValues.assaultArmorFallbackNovaRadius;
             novaRadius = baseRadius * 1.5f;
             float baseDuration = EntityStates.VagrantMonster.ChargeMegaNova.baseDuration > 0f
                 ? EntityStates.VagrantMonster.ChargeMegaNova.baseDuration : 3f;
@@ -91,7 +91,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
             }
             // Removes the override only when ZoomCamera actually added one.
             if (cameraOverridden && base.cameraTargetParams) {
-                base.cameraTargetParams.RemoveParamsOverride(cameraHandle, 0.25f);
+                base.cameraTargetParams.RemoveParamsOverride(cameraHandle, AC6MechStaticValues.assaultArmorCameraBlend);
             }
             cameraOverridden = false;
             base.PlayCrossfade(Layer, "Empty", 0.2f);
@@ -105,10 +105,10 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
             // Pull back to double the ideal camera offset for the charge.
             var data = base.cameraTargetParams.cameraParams.data;
             // E.g. an ideal offset of (0, 0, -10) becomes (0, 0, -20).
-            data.idealLocalCameraPos = data.idealLocalCameraPos.value * 2f;
+            data.idealLocalCameraPos = data.idealLocalCameraPos.value * AC6MechStaticValues.assaultArmorCameraZoomOut;
             cameraHandle = base.cameraTargetParams.AddParamsOverride(
                 new RoR2.CameraTargetParams.CameraParamsOverrideRequest { cameraParamsData = data, priority = 1f },
-                0.25f);
+                AC6MechStaticValues.assaultArmorCameraBlend);
             cameraOverridden = true;
         }
 
@@ -184,7 +184,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
                 attackerFiltering = RoR2.AttackerFiltering.NeverHitSelf,
                 position = center,
                 radius = novaRadius,
-                baseDamage = 20f * damageStat,
+                baseDamage = AC6MechStaticValues.assaultArmorDamageCoefficient * damageStat,
                 baseForce = EntityStates.VagrantMonster.FireMegaNova.novaForce * 1.5f,
                 crit = base.RollCrit(),
                 procCoefficient = 4f,
