@@ -73,7 +73,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
                 curForward = modelAnimator.GetFloat("forwardSpeed");
                 curRight = modelAnimator.GetFloat("rightSpeed");
             }
-            base.PlayCrossfade("Dodge, Override", PickDodgeState(), 0.15f);
+            base.PlayCrossfade("Dodge, Override", PickDodgeState(), AC6MechStaticValues.boostDodgeStartCrossfade);
         }
 
         // Picks the authored dodge animation that best matches where the player is pushing.
@@ -101,13 +101,13 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
             if (base.cameraTargetParams) {
                 // Eases the FOV back toward 60 over the dodge; past duration the lerp clamps at
                 // 60.
-                base.cameraTargetParams.fovOverride = Mathf.Lerp(dodgeFOV, 60f, base.fixedAge / duration);
+                base.cameraTargetParams.fovOverride = Mathf.Lerp(dodgeFOV, AC6MechStaticValues.baseFov, base.fixedAge / duration);
             }
 
             UpdateDirectionalLean();
 
             // Holds the state 0.1 s past the dodge duration before returning to main.
-            if (base.isAuthority && base.fixedAge >= duration + 0.1f) {
+            if (base.isAuthority && base.fixedAge >= duration + AC6MechStaticValues.boostDodgePoseHold) {
                 outer.SetNextStateToMain();
             }
         }
@@ -118,7 +118,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
             }
             Vector3 local = modelAnimator.transform.InverseTransformDirection(dodgeDir);
             // Short smoothing time so the lean reaches the dodge direction within the 0.2 s dodge.
-            float leanTime = 0.035f;
+            float leanTime = AC6MechStaticValues.boostDodgeDirectionalSmoothTime;
             curForward = Mathf.SmoothDamp(curForward, local.z, ref forwardVel, leanTime);
             curRight = Mathf.SmoothDamp(curRight, local.x, ref rightVel, leanTime);
             modelAnimator.SetFloat("forwardSpeed", curForward);
@@ -133,7 +133,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates {
                 if (base.characterMotor) {
                     base.characterMotor.disableAirControlUntilCollision = false;
                 }
-                base.PlayCrossfade("Dodge, Override", "Empty", 0.2f);
+                base.PlayCrossfade("Dodge, Override", "Empty", AC6MechStaticValues.boostDodgeExitCrossfade);
             }
             base.OnExit();
         }
