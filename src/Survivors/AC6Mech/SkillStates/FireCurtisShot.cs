@@ -111,7 +111,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
                 {
                     if (clip == null) continue;
                     if (isLeftHand ? clip.name.EndsWith("Curtis Fire L") : (clip.name.EndsWith("Curtis Fire") && !clip.name.EndsWith("Curtis Fire L")))
-                        return clip.length / 0.5f;
+                        return clip.length / FireCurtis.ClipSpeed;
                 }
             }
             // Used when no animator or matching clip is found, so the queue still gets a finite
@@ -154,7 +154,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
                 muzzleName = MuzzleName,
                 smartCollision = true,
                 procCoefficient = 3f,
-                radius = charged ? FireCurtis.chargedBulletRadius : .4f,
+                radius = charged ? FireCurtis.chargedBulletRadius : AC6MechStaticValues.curtisNormalBulletRadius,
                 tracerEffectPrefab = charged ? FireCurtis.ChargedTracer : FireCurtis.tracerEffectPrefab,
                 hitEffectPrefab = charged ? FireCurtis.ChargedHit : EntityStates.Commando.CommandoWeapon.FirePistol2.hitEffectPrefab
             };
@@ -175,8 +175,8 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
         {
             // Full damage up to 40 m, then a linear drop to half at 80 m and beyond. At 60 m, t is
             // 0.5 and the multiplier is 0.75.
-            float t = Mathf.InverseLerp(40f, 80f, hitInfo.distance);
-            float mult = Mathf.Lerp(1f, 0.5f, t);
+            float t = Mathf.InverseLerp(AC6MechStaticValues.curtisNormalFalloffStart, AC6MechStaticValues.curtisNormalFalloffEnd, hitInfo.distance);
+            float mult = Mathf.Lerp(1f, AC6MechStaticValues.curtisNormalFalloffMinDamage, t);
             damageInfo.damage *= mult;
             damageInfo.force *= mult;
         }
@@ -269,7 +269,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
                     rotation = Quaternion.LookRotation(dir.normalized),
                     owner = gameObject,
                     damage = 2.5f * damageStat,
-                    force = 100f,
+                    force = AC6MechStaticValues.hmlForce,
                     crit = crit,
                     target = lockTarget ? lockTarget.gameObject : null,
                     damageColorIndex = DamageColorIndex.Default
@@ -331,7 +331,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
 
         private void FireOneRound()
         {
-            characterBody.AddSpreadBloom(0.4f);
+            characterBody.AddSpreadBloom(AC6MechStaticValues.mgSpreadBloomPerShot);
             EffectManager.SimpleMuzzleFlash(EntityStates.Commando.CommandoWeapon.FirePistol2.muzzleEffectPrefab, gameObject, MuzzleName, false);
             Util.PlaySound("Play_commando_M1", gameObject);
             if (!isAuthority) return;
@@ -357,7 +357,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
                 smartCollision = true,
                 procChainMask = default,
                 procCoefficient = procCoefficient,
-                radius = 0.3f,
+                radius = AC6MechStaticValues.mgBulletRadius,
                 sniper = false,
                 stopperMask = LayerIndex.CommonMasks.bullet,
                 weapon = null,
@@ -528,7 +528,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
                 Vector3 dir = Quaternion.AngleAxis(angle, axis) * forward;
                 // Dividing by the cosine puts unobstructed endpoints on a plane 50 units ahead
                 // rather than on an arc. At ±50 degrees the ray reaches about 77.8 units.
-                float distance = 50f / Mathf.Cos(angle * Mathf.Deg2Rad);
+                float distance = AC6MechStaticValues.taiYangRange / Mathf.Cos(angle * Mathf.Deg2Rad);
                 // A ray that hits world or default-layer geometry stops at the surface. A miss
                 // uses the full distance.
                 points[i] = Physics.Raycast(origin, dir, out RaycastHit hit, distance, mask, QueryTriggerInteraction.Ignore) ? hit.point : origin + dir * distance;
@@ -640,13 +640,13 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
         public override void FixedUpdate()
         {
             base.FixedUpdate();
-            if (!fired && fixedAge >= 0.05f)
+            if (!fired && fixedAge >= AC6MechStaticValues.therapistFireDelay)
             {
                 fired = true;
                 Fire();
             }
             // The projectile fires at 0.05 s and the state ends at 0.4 s.
-            if (fixedAge >= 0.4f && isAuthority) outer.SetNextStateToMain();
+            if (fixedAge >= AC6MechStaticValues.therapistDuration && isAuthority) outer.SetNextStateToMain();
         }
 
         private void Fire()
@@ -668,7 +668,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
                 rotation = Quaternion.LookRotation(dir.normalized),
                 owner = gameObject,
                 damage = 0.05f * damageStat,
-                force = 500f,
+                force = AC6MechStaticValues.therapistForce,
                 crit = RollCrit(),
                 damageColorIndex = DamageColorIndex.Default,
                 damageTypeOverride = (isLeftHand ? DamageTypeCombo.GenericSecondary : DamageTypeCombo.GenericPrimary) | DamageType.Stun1s
