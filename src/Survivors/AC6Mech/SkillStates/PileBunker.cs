@@ -19,7 +19,7 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
         /// Timings are expressed in 30 fps animation frames; 52 frames gives about 1.73 s at attack
         /// speed 1, and about 0.87 s at attack speed 2.
         /// </summary>
-        public static float baseDuration = 52f / 30f;
+        public static float baseDuration = AC6MechStaticValues.pileBunkerClipFrames / AC6Names.ClipFps;
         public static float damageCoefficient = 45f;
         public static float procCoefficient = 4f;
         public static float pushForce = 3000f;
@@ -181,20 +181,19 @@ namespace AC6Mod.Survivors.AC6Mech.SkillStates
             if (right.sqrMagnitude > 0.0001f) right.Normalize();
 
             return hitboxPos
-                + Vector3.up * 0.8f
-                + forward * 2.3f
-                + right * 0.2f;
+                + Vector3.up * AC6MechStaticValues.pileBunkerHitHeightOffset
+                + forward * AC6MechStaticValues.pileBunkerHitForwardOffset
+                + right * AC6MechStaticValues.pileBunkerHitRightOffset;
         }
 
         private void FireSphere()
         {
             Vector3 origin = GetSphereOrigin();
-            float radius = 3f;
 
             var search = new SphereSearch
             {
                 origin = origin,
-                radius = radius,
+                radius = AC6MechStaticValues.pileBunkerHitRadius,
                 mask = LayerIndex.entityPrecise.mask,
                 queryTriggerInteraction = QueryTriggerInteraction.UseGlobal
             };
