@@ -25,7 +25,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
         {
             _body  = GetComponent<CharacterBody>();
             _motor = GetComponent<CharacterMotor>();
-            MaxStamina = 100f;
+            MaxStamina = AC6MechStaticValues.maxStamina;
             CurrentStamina = MaxStamina;
         }
 
@@ -89,12 +89,12 @@ namespace AC6Mod.Survivors.AC6Mech.Components
 
             // Sizes are authored for a 2160-pixel-high screen and scaled. At 1080p the bar is 700
             // by 5 pixels.
-            float s = Screen.height / 2160f;
-            float w = 1400f * s;
-            float h = 10f * s;
+            float s = Screen.height / AC6MechStaticValues.staminaBarReferenceHeight;
+            float w = AC6MechStaticValues.staminaBarWidth * s;
+            float h = AC6MechStaticValues.staminaBarHeight * s;
             float border = 2f * s;
-            float x = Screen.width * 0.5f - w * 0.5f;
-            float y = Screen.height * 0.97f - h * 0.5f;
+            float x = Screen.width * AC6MechStaticValues.staminaBarAnchorX - w * 0.5f;
+            float y = Screen.height * AC6MechStaticValues.staminaBarAnchorY - h * 0.5f;
             float fraction = Fraction;
             Texture2D tex = White();
             Color prev = GUI.color;
@@ -105,7 +105,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             GUI.color = AC6MechStaticValues.staminaBarBackgroundColor;
             GUI.DrawTexture(new Rect(x, y, w, h), tex);
 
-            GUI.color = fraction < 0.25f ? AC6MechStaticValues.staminaBarLowColor : AC6MechStaticValues.staminaBarFillColor;
+            GUI.color = fraction < AC6MechStaticValues.staminaBarLowThreshold ? AC6MechStaticValues.staminaBarLowColor : AC6MechStaticValues.staminaBarFillColor;
             GUI.DrawTexture(new Rect(x, y, w * fraction, h), tex);
 
             GUI.color = prev;
@@ -114,7 +114,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
         /// <summary>
         /// Any spending delays regeneration by 2.5 s of scaled game time.
         /// </summary>
-        void SuppressRegen() => _regenSuppressedUntil = Time.time + 2.5f;
+        void SuppressRegen() => _regenSuppressedUntil = Time.time + AC6MechStaticValues.staminaRegenDelay;
 
         void FixedUpdate()
         {
@@ -122,8 +122,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             if (Time.time < _regenSuppressedUntil) return;
             // At 90 per second, a full refill from empty takes about 1.1 s once the delay runs
             // out.
-            float rate = 90f;
-            CurrentStamina = Mathf.Min(MaxStamina, CurrentStamina + rate * Time.fixedDeltaTime);
+            CurrentStamina = Mathf.Min(MaxStamina, CurrentStamina + AC6MechStaticValues.staminaRegenPerSecond * Time.fixedDeltaTime);
         }
     }
 }
