@@ -47,7 +47,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             bool grounded = motor.isGrounded;
             // Leaving the ground with jump held starts a 0.5 s grace window in which thrust is
             // free, so the jump takeoff itself costs no stamina.
-            if (wasGrounded && !grounded && inputBank.jump.down) jumpGrace = 0.5f;
+            if (wasGrounded && !grounded && inputBank.jump.down) jumpGrace = AC6MechStaticValues.jumpJetpackGraceSeconds;
             if (grounded)
                 jumpGrace = 0f;
             else if (jumpGrace > 0f)
@@ -60,7 +60,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             // disableAirControlUntilCollision, so the jet stays out of both.
             if (!(inAir && jumpDown) || body.isSprinting || motor.disableAirControlUntilCollision || depleted) return;
 
-            if (jumpGrace <= 0f && stamina != null && !stamina.TryDrainThisTick(40f))
+            if (jumpGrace <= 0f && stamina != null && !stamina.TryDrainThisTick(AC6MechStaticValues.jetpackStaminaPerSecond))
             {
                 depleted = true;
                 return;
@@ -69,10 +69,10 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             Vector3 v = motor.velocity;
             // Adds 100 units/s² of lift. At a 0.02 s step that is +2 per tick, until vertical
             // speed reaches 20.
-            float rising = v.y + 100f * Time.fixedDeltaTime;
+            float rising = v.y + AC6MechStaticValues.jetpackAcceleration * Time.fixedDeltaTime;
             // If the body is already rising faster than 20, that speed is kept rather than cut
             // down to 20.
-            float cap = Mathf.Max(20f, v.y);
+            float cap = Mathf.Max(AC6MechStaticValues.jetpackMaxRiseSpeed, v.y);
             v.y = Mathf.Min(rising, cap);
             motor.velocity = v;
 
