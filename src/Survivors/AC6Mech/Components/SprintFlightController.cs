@@ -44,7 +44,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
         void FixedUpdate()
         {
             // After running out, flight stays locked out until stamina refills to 10%.
-            if (depleted && stamina != null && stamina.Fraction >= 0.1f)
+            if (depleted && stamina != null && stamina.Fraction >= AC6MechStaticValues.boostResumeStaminaFraction)
                 depleted = false;
 
             if (interrupted)
@@ -66,7 +66,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
 
             // Below 5% stamina a new flight cannot start, and sprint itself is cancelled. A flight
             // already underway is allowed to drain to empty.
-            if (sprintFlight && !flying && stamina != null && stamina.Fraction < 0.05f)
+            if (sprintFlight && !flying && stamina != null && stamina.Fraction < AC6MechStaticValues.assaultBoostMinStaminaFraction)
             {
                 if (body.hasEffectiveAuthority) body.isSprinting = false;
                 sprintFlight = false;
@@ -94,7 +94,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
         void Update()
         {
             // Keeps the run animation off while sprint is blocked for low stamina.
-            if (!flying && stamina != null && stamina.Fraction < 0.05f)
+            if (!flying && stamina != null && stamina.Fraction < AC6MechStaticValues.assaultBoostMinStaminaFraction)
             {
                 Animator noRun = ModelAnimator();
                 if (noRun != null) noRun.SetBool("isSprinting", false);
@@ -124,10 +124,10 @@ namespace AC6Mod.Survivors.AC6Mech.Components
                 Vector3 right = Vector3.Cross(Vector3.up, f);
                 // Banking follows how far the aim sits to the side of the flight path, with gain
                 // 2.5. A sideways component of 0.4 or more gives full bank.
-                target = Mathf.Clamp(Vector3.Dot(l, right) * 2.5f, -1f, 1f);
+                target = Mathf.Clamp(Vector3.Dot(l, right) * AC6MechStaticValues.assaultBoostBankGain, -1f, 1f);
             }
 
-            bank = Mathf.SmoothDamp(bank, target, ref bankVel, 0.12f);
+            bank = Mathf.SmoothDamp(bank, target, ref bankVel, AC6MechStaticValues.assaultBoostBankSmoothTime);
             anim.SetFloat("rightSpeed", bank);
         }
 
@@ -196,7 +196,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             Vector3 desired = (inputBank.aimDirection.sqrMagnitude > 0.01f) ? inputBank.aimDirection.normalized : flightDir;
             // Steering is capped at 30° per second, so the flight path bends gradually toward the
             // aim.
-            float maxTurn = 30f * Mathf.Deg2Rad * Time.fixedDeltaTime;
+            float maxTurn = AC6MechStaticValues.sprintTurnRateDegrees * Mathf.Deg2Rad * Time.fixedDeltaTime;
             flightDir = Vector3.RotateTowards(flightDir, desired, maxTurn, 0f).normalized;
 
             // Unground is forced every tick so the kinematic motor does not snap back onto the
