@@ -75,7 +75,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             bool pointCached = false;
             // Frame-rate independent smoothing. At 60 fps alpha is about 0.21, so the tilt closes
             // a fifth of the gap each frame.
-            float alpha = 1f - Mathf.Exp(-14f * Time.deltaTime);
+            float alpha = 1f - Mathf.Exp(-AC6MechStaticValues.songbirdAimSmoothing * Time.deltaTime);
 
             foreach (Side s in sides)
             {
@@ -144,7 +144,8 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             float sign = Vector3.Dot(Vector3.Cross(axis, restDir.normalized), Vector3.up) >= 0f ? 1f : -1f;
             // A fixed 15° bias is added, then the result is clamped to -15..35° in the side's own
             // sign convention. For example, a raw angle of 10 becomes 25.
-            return Mathf.Clamp(signed * sign + 15f, -15f, 35f) * sign;
+            return Mathf.Clamp(signed * sign + AC6MechStaticValues.songbirdAimPitchOffset,
+                -AC6MechStaticValues.songbirdAimDownLimit, AC6MechStaticValues.songbirdAimUpLimit) * sign;
         }
 
         /// <summary>
