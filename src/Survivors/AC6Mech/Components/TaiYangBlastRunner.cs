@@ -110,12 +110,12 @@ namespace AC6Mod.Survivors.AC6Mech.Components
             bomb.attackerFiltering = AttackerFiltering.NeverHitSelf;
             bomb.position = pos;
             // Radius 10 matches the 20-unit diameter of the debug sphere.
-            bomb.radius = 10f;
+            bomb.radius = AC6MechStaticValues.taiYangBlastRadius;
             bomb.falloffModel = BlastAttack.FalloffModel.None;
             bomb.baseDamage = vol.damage;
             bomb.baseForce = 300f;
             bomb.crit = vol.crit;
-            bomb.procCoefficient = 1f;
+            bomb.procCoefficient = AC6MechStaticValues.taiYangProcCoefficient;
             bomb.damageColorIndex = DamageColorIndex.Default;
             bomb.damageType = DamageTypeCombo.GenericSecondary;
             bomb.losType = BlastAttack.LoSType.None;
