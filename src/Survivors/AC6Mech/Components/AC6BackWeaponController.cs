@@ -114,7 +114,7 @@ namespace AC6Mod.Survivors.AC6Mech.Components
                     int frame = w.launcherShotFrames != null && i < w.launcherShotFrames.Length ? w.launcherShotFrames[i] : 1;
                     // Frames are 1-based: frame 1 fires at the clip start, and frame 7 fires 0.2 s
                     // into its clip.
-                    ls.shotTimes[i] = t + Mathf.Max(0, frame - 1) / 30f;
+                    ls.shotTimes[i] = t + Mathf.Max(0, frame - 1) / AC6Names.ClipFps;
                     t += ClipLength(goLeft, w, w.launcherShotStates[i]);
                 }
                 if (w.launcherTailStates != null)
