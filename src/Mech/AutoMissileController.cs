@@ -60,7 +60,7 @@ namespace AC6Mod.Mech {
             hud = ctx.Hud;
         }
 
-        // Auto is on whenever the component is enabled (#29).
+        // Auto is on whenever the component is enabled.
         void OnEnable() { auto = true; }
 
         /// <summary>Flips auto mode, unless still inside the toggle lockout.</summary>

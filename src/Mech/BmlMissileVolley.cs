@@ -8,7 +8,7 @@ namespace AC6Mod.Mech
 {
     /// <summary>
     /// The standalone BML's volley: missiles from this hand's four launchers,
-    /// two per shared lock (#34).
+    /// two per shared lock.
     /// </summary>
     public class BmlMissileVolley : IBackWeaponVolley
     {

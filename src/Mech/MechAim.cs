@@ -6,7 +6,7 @@ namespace AC6Mod.Mech
 {
     /// <summary>
     /// Where the player is actually aiming: the reticle, not a straight line
-    /// through the mech (#5).
+    /// through the mech.
     /// </summary>
     public static class MechAim
     {

@@ -26,7 +26,7 @@ namespace AC6Mod.Mech
             input != null && Button(input, slot).down;
 
         /// <summary>
-        /// True exactly on the frame the slot's key went down (#9).
+        /// True exactly on the frame the slot's key went down.
         /// </summary>
         public static bool SlotJustPressed(InputBankTest input, SkillSlot slot) =>
             input != null && Button(input, slot).justPressed;

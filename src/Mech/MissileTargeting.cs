@@ -9,7 +9,7 @@ namespace AC6Mod.Mech
     /// <summary>
     /// Sight-line target acquisition for missile salvos, shared by the
     /// missile-launcher backweapon launches, the <see cref="AutoMissileController"/>
-    /// dot preview, and the standalone BML volley (#34): one BullseyeSearch per
+    /// dot preview, and the standalone BML volley: one BullseyeSearch per
     /// salvo along the actual aim ray. <see cref="LockCount"/> picks how many
     /// boxes to lock and <see cref="TargetFor"/> spreads the fires round-robin
     /// over them.
