@@ -164,7 +164,7 @@ namespace AC6Mod.Mech
                     // The frame number is 1-based, so frame 1 fires at the shot clip's start.
                     // Example: frame 7 fires 6/30 = 0.2 s after its clip begins.
                     int wf = (w.launcherShotFrames != null && i < w.launcherShotFrames.Length) ? w.launcherShotFrames[i] : 1;
-                    ls.shotTimes[i] = cursor + Mathf.Max(0, wf - 1) / 30f;  // shot animations are authored at 30 FPS
+                    ls.shotTimes[i] = cursor + Mathf.Max(0, wf - 1) / AC6Names.ClipFps;  // shot animations are authored at 30 FPS
                     cursor += ClipLength(goLeft, w, w.launcherShotStates[i]);
                 }
                 if (w.launcherTailStates != null)

@@ -198,7 +198,7 @@ namespace AC6Mod.Mech
             // would just be off
             float bunkerLength = MechAnim.ClipLength(anim, "PileBunker", 0f);
             // For example a clip of 2 seconds gives 2 * 30 + 1 = 61 frames.
-            float bunkerFrames = bunkerLength * 30f + 1f; // 30 fps, both end frames counted
+            float bunkerFrames = bunkerLength * AC6Names.ClipFps + 1f; // 30 fps, both end frames counted
             // A zero length means no clip, which the clip loop has already reported; the 0.5
             // tolerance absorbs float rounding.
             if (bunkerLength > 0f && Mathf.Abs(bunkerFrames - AC6Names.PileBunkerClipFrames) > 0.5f)

@@ -48,7 +48,7 @@ namespace AC6Mod.Mech
             float len = MechAnim.ClipLength(anim, clip, -1f);
             // Frames are 0-based and inclusive. A 1 s clip at 30 fps spans frames 0 to 30, which
             // is 31 frames.
-            return len < 0f ? 0f : len * 30f + 1f;
+            return len < 0f ? 0f : len * AC6Names.ClipFps + 1f;
         }
 
         public CameraOffset Evaluate(float frame)
@@ -99,8 +99,8 @@ namespace AC6Mod.Mech
 
             float len = MechAnim.ClipLength(anim, clip, -1f);
             if (len < 0f) Warn("clip '" + clip + "' missing");
-            else if (frameCount > 0f && Mathf.Abs(len * 30f + 1f - frameCount) > 0.5f)
-                Warn("frame count " + frameCount.ToString("0.#") + ", but clip '" + clip + "' has " + (len * 30f + 1f).ToString("0.#")
+            else if (frameCount > 0f && Mathf.Abs(len * AC6Names.ClipFps + 1f - frameCount) > 0.5f)
+                Warn("frame count " + frameCount.ToString("0.#") + ", but clip '" + clip + "' has " + (len * AC6Names.ClipFps + 1f).ToString("0.#")
                     + " frames (its keys would be off)");
 
             for (int i = 1; i < keys.Length; i++)

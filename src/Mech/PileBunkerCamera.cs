@@ -4,7 +4,7 @@ namespace AC6Mod.Mech
     {
         public static readonly CameraTrack Track = new CameraTrack(
             "pile bunker", "FullBody, Override", "PileBunker", "PileBunker",
-            AC6MechStaticValues.pileBunkerCameraTrack, 52f, -1f);
+            AC6MechStaticValues.pileBunkerCameraTrack, AC6Names.PileBunkerClipFrames, -1f);
 
         public PileBunkerCamera(MechCamera camera) : base(camera) { }
 
