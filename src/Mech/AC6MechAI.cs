@@ -12,8 +12,8 @@ namespace AC6Mod.Mech
         {
             var ai = master.GetComponent< BaseAI >();
             // A short damp time and a high turn rate let the mech aim close to instantly.
-            ai.aimVectorDampTime = 0.1f;
-            ai.aimVectorMaxSpeed = 360f;
+            ai.aimVectorDampTime = AC6MechStaticValues.aiAimDampTime;
+            ai.aimVectorMaxSpeed = AC6MechStaticValues.aiAimMaxSpeed;
 
             var skills = MechSetup.BodyPrefab.GetComponent< SkillLocator >();
             var hands = HandWeapons( skills );
@@ -21,7 +21,7 @@ namespace AC6Mod.Mech
             // Assault Armor first, so it outranks all drivers behind it.
             if ( MechSetup.AssaultArmorSkill != null )
             {
-                var armor = Use( master, SkillSlot.Utility, MechSetup.AssaultArmorSkill, 25f );
+                var armor = Use( master, SkillSlot.Utility, MechSetup.AssaultArmorSkill, AC6MechStaticValues.assaultArmorAiRange );
                 // Fires without sight or aim, as it needs neither.
                 armor.selectionRequiresTargetLoS = false;
                 armor.activationRequiresAimConfirmation = false;
@@ -59,7 +59,7 @@ namespace AC6Mod.Mech
             {
                 // No upper range, so only minDistance limits when it is picked.
                 var dodge = Use( master, SkillSlot.Utility, MechSetup.BoostDodgeSkill, float.PositiveInfinity, closeIn: true );
-                dodge.minDistance = 30f;
+                dodge.minDistance = AC6MechStaticValues.boostDodgeAiMinRange;
                 dodge.selectionRequiresTargetLoS = false;
                 dodge.activationRequiresAimConfirmation = false;
                 dodge.noRepeat = true;
@@ -72,7 +72,7 @@ namespace AC6Mod.Mech
             // Without an enemy to chase, follow the leader while farther than 20m.
             var follow = Move( master, "Follow owner", AISkillDriver.TargetType.CurrentLeader );
             follow.movementType = AISkillDriver.MovementType.ChaseMoveTarget;
-            follow.minDistance = 20f;
+            follow.minDistance = AC6MechStaticValues.aiFollowOwnerDistance;
         }
 
         private struct HandWeaponList

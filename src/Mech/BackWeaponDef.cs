@@ -54,7 +54,7 @@ namespace AC6Mod.Mech {
 		public int singleLauncherRechargeStock = 1;
 		public bool isMissileLauncher;
 		public int missileLockTargets;
-		public float aiRange = 40f;
+		public float aiRange = AC6MechStaticValues.aiDefaultRange;
 		public int requiredStock = 1;
 		public int stockToConsume = 1;
 		public bool mustKeyPress = true;

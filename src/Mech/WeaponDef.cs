@@ -26,7 +26,7 @@ namespace AC6Mod.Mech {
 		public bool isCombatSkill = true;
 		public bool isMissileLauncher;
 		public int missileLockTargets;
-		public float aiRange = 40f;
+		public float aiRange = AC6MechStaticValues.aiDefaultRange;
 		public bool aiCloseIn;
 
 		/// <summary>
