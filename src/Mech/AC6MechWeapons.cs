@@ -30,48 +30,48 @@ namespace AC6Mod.Mech {
 			if (All.Count > 0) return;
 
 			var ludlow = MachineGun(AC6Names.Weapons.Ludlow, typeof(FireMachineGun), "texWeapon1820Icon");
-			ludlow.aiRange = 60f;
+			ludlow.aiRange = AC6MechStaticValues.mgAiRange;
 			All.Add(ludlow);
 
-			var ashmead = FullBody(AC6Names.Weapons.Ashmead, typeof(PileBunker), 10f, "texWeapon0010Icon");
-			ashmead.aiRange = 6f;
+			var ashmead = FullBody(AC6Names.Weapons.Ashmead, typeof(PileBunker), AC6MechStaticValues.pileBunkerCooldown, "texWeapon0010Icon");
+			ashmead.aiRange = AC6MechStaticValues.pileBunkerAiRange;
 			ashmead.aiCloseIn = true;
 			All.Add(ashmead);
 
 			var sixteen = Gun(AC6Names.Weapons.SweetSixteen, typeof(FireShotgun), "texWeapon1520Icon");
-			sixteen.maxStock = 1;
-			sixteen.rechargeInterval = 2f;
+			sixteen.maxStock = AC6MechStaticValues.sweetSixteenMaxCharges;
+			sixteen.rechargeInterval = AC6MechStaticValues.sweetSixteenRechargeInterval;
 			sixteen.stockToConsume = 1;
-			sixteen.aiRange = 20f;
+			sixteen.aiRange = AC6MechStaticValues.sweetSixteenAiRange;
 			sixteen.aiCloseIn = true;
 			All.Add(sixteen);
 
 			var curtis = Gun(AC6Names.Weapons.Curtis, typeof(FireCurtis), "texWeapon1620Icon");
-			curtis.maxStock = 10;
-			curtis.rechargeInterval = 1f;
+			curtis.maxStock = AC6MechStaticValues.curtisMaxCharges;
+			curtis.rechargeInterval = AC6MechStaticValues.curtisRechargeInterval;
 			// Zero stockToConsume lets it fire without spending stock, so the 10 stocks refill at
 			// one per second without limiting fire.
 			curtis.stockToConsume = 0;
-			curtis.aiRange = 80f;
+			curtis.aiRange = AC6MechStaticValues.curtisAiRange;
 			All.Add(curtis);
 
 			var therapist = Gun(AC6Names.Weapons.Therapist, typeof(FireTherapist), "texWeapon2130Icon");
-			therapist.maxStock = 1;
-			therapist.rechargeInterval = 3f;
+			therapist.maxStock = AC6MechStaticValues.therapistMaxCharges;
+			therapist.rechargeInterval = AC6MechStaticValues.therapistRechargeInterval;
 			therapist.stockToConsume = 1;
-			therapist.aiRange = 60f;
+			therapist.aiRange = AC6MechStaticValues.therapistAiRange;
 			All.Add(therapist);
 
 			var hml = Gun(AC6Names.Weapons.Hml, typeof(FireHML), "texWeapon2210Icon");
-			hml.rechargeInterval = 3f;
+			hml.rechargeInterval = AC6MechStaticValues.hmlRechargeInterval;
 			hml.stockToConsume = 1;
 			hml.isMissileLauncher = true;
 			hml.missileLockTargets = FireHML.LockTargets;
-			hml.aiRange = 100f;
+			hml.aiRange = AC6MechStaticValues.hmlAiRange;
 			All.Add(hml);
 
-			var taiyang = FullBody(AC6Names.Weapons.TaiYang, typeof(FireTaiYang), 4f, "texWeapon0510Icon");
-			taiyang.aiRange = 50f;
+			var taiyang = FullBody(AC6Names.Weapons.TaiYang, typeof(FireTaiYang), AC6MechStaticValues.taiYangRechargeInterval, "texWeapon0510Icon");
+			taiyang.aiRange = AC6MechStaticValues.taiYangAiRange;
 			All.Add(taiyang);
 		}
 
