@@ -28,30 +28,30 @@ namespace AC6Mod.Mech {
             var right = WeaponHand.Right;
 
             BackWeaponDef bml = Def(AC6Names.Weapons.Bml, "AC6MechBackBML", "texWeapon4251Icon");
-            bml.rechargeInterval = 6.0f;
-            bml.maxStock = 2;
-            bml.rechargeStock = 2;
-            bml.shots = 4;
-            bml.shotInterval = 0.1f;
+            bml.rechargeInterval = AC6MechStaticValues.missileRechargeInterval;
+            bml.maxStock = AC6MechStaticValues.missileMaxCharges;
+            bml.rechargeStock = AC6MechStaticValues.missileRechargeStock;
+            bml.shots = AC6MechStaticValues.missilesPerLauncher;
+            bml.shotInterval = AC6MechStaticValues.missileInterval;
             // A fire start delay of 0.13333334 s matches four frames at 30 fps.
             bml.fireStartDelay = 0.13333334f;
-            bml.volleyDuration = 1.0f;
+            bml.volleyDuration = AC6MechStaticValues.missileVolleyDuration;
             bml.animLayerLeft = "BML Doors L, Override";
             bml.animLayerRight = "BML Doors R, Override";
             bml.animStateLeft = "BMLFireDoorsL";
             bml.animStateRight = "BMLFireDoorsR";
             bml.shotSounds = new string[] { "Play_AC6Missile" };
-            bml.shotSoundNode = 0;
+            bml.shotSoundNode = AC6MechStaticValues.missileLaunchSoundNode;
             bml.createVolley = () => new BmlMissileVolley();
             bml.isMissileLauncher = true;
             bml.missileLockTargets = BmlMissileVolley.LockTargets;
-            bml.aiRange = 100f;
+            bml.aiRange = AC6MechStaticValues.missileAiRange;
             All.Add(bml);
 
             BackWeaponDef songbird = Def(AC6Names.Weapons.Songbird, "AC6MechBackSongbird", "texWeapon4410Icon");
-            songbird.rechargeInterval = 8.0f;
-            songbird.maxStock = 2;
-            songbird.rechargeStock = 2;
+            songbird.rechargeInterval = AC6MechStaticValues.songbirdRechargeInterval;
+            songbird.maxStock = AC6MechStaticValues.songbirdMaxCharges;
+            songbird.rechargeStock = AC6MechStaticValues.songbirdRechargeStock;
             songbird.shots = 2;
             songbird.committed = true;
             songbird.animLayerLeft = "Songbird L, Override";
@@ -70,20 +70,20 @@ namespace AC6Mod.Mech {
             // Fallback seconds are per launcher state name and must use the same names as the
             // start, shot and tail states.
             songbird.launcherFallbackSeconds = new Dictionary<string, float> {
-                { "ExtendToReady", 0.2f },
-                { "Fire1", 0.4f },
-                { "Fire2", 0.77f }
+                { "ExtendToReady", AC6MechStaticValues.songbirdFallbackExtendToReady },
+                { "Fire1", AC6MechStaticValues.songbirdFallbackFire1 },
+                { "Fire2", AC6MechStaticValues.songbirdFallbackFire2 }
             };
             songbird.readyHoldSeconds = 1f;
             songbird.shotSounds = AC6MechStaticValues.songbirdShotSounds;
             songbird.createVolley = () => new SongbirdVolley();
-            songbird.aiRange = 100f;
+            songbird.aiRange = AC6MechStaticValues.songbirdAiRange;
             All.Add(songbird);
 
             BackWeaponDef trueno = Def(AC6Names.Weapons.Trueno, "AC6MechBackTrueno", "texWeapon4330Icon");
-            trueno.rechargeInterval = 8.0f;
-            trueno.maxStock = 2;
-            trueno.rechargeStock = 2;
+            trueno.rechargeInterval = AC6MechStaticValues.truenoRechargeInterval;
+            trueno.maxStock = AC6MechStaticValues.truenoMaxCharges;
+            trueno.rechargeStock = AC6MechStaticValues.truenoRechargeStock;
             trueno.shots = 2;
             trueno.launcherLayerLeft = "Trueno Launcher L";
             trueno.launcherLayerRight = "Trueno Launcher R";
@@ -92,20 +92,20 @@ namespace AC6Mod.Mech {
             trueno.launcherStartState = "RestToFire";
             trueno.launcherShotStates = new string[] { "Fire1", "Fire2" };
             // Trueno's second shot lands on frame 2, while Songbird fires both on frame 1.
-            trueno.launcherShotFrames = new int[] { 1, 2 };
+            trueno.launcherShotFrames = new int[] { AC6MechStaticValues.truenoFire1ShotFrame, AC6MechStaticValues.truenoFire2ShotFrame };
             trueno.launcherTailStates = new string[] { "FireToRest" };
             trueno.launcherIdleState = "Rest";
             trueno.launcherFallbackSeconds = new Dictionary<string, float> {
-                { "RestToFire", 0.23333333f },
-                { "Fire1", 0.23333333f },
-                { "Fire2", 0.76666665f },
-                { "FireToRest", 1.3666667f }
+                { "RestToFire", AC6MechStaticValues.truenoFallbackRestToFire },
+                { "Fire1", AC6MechStaticValues.truenoFallbackFire1 },
+                { "Fire2", AC6MechStaticValues.truenoFallbackFire2 },
+                { "FireToRest", AC6MechStaticValues.truenoFallbackFireToRest }
             };
             // Zero means no ready hold; Songbird holds for one second.
             trueno.readyHoldSeconds = 0f;
             trueno.shotSounds = AC6MechStaticValues.truenoShotSounds;
             trueno.createVolley = () => new TruenoVolley();
-            trueno.aiRange = 150f;
+            trueno.aiRange = AC6MechStaticValues.truenoAiRange;
             All.Add(trueno);
         }
 

@@ -50,8 +50,8 @@ namespace AC6Mod.Mech {
 		public string launcherIdleState;
 		public Dictionary<string, float> launcherFallbackSeconds;
 		public float readyHoldSeconds;
-		public int singleLauncherMaxStock = 1;
-		public int singleLauncherRechargeStock = 1;
+		public int singleLauncherMaxStock = AC6MechStaticValues.weaponBaySingleLauncherMaxStock;
+		public int singleLauncherRechargeStock = AC6MechStaticValues.weaponBaySingleLauncherRechargeStock;
 		public bool isMissileLauncher;
 		public int missileLockTargets;
 		public float aiRange = AC6MechStaticValues.aiDefaultRange;
