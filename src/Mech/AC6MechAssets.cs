@@ -122,7 +122,7 @@ namespace AC6Mod.Mech
             CreateTherapistProjectile();
             // Sound plays through the effect's EffectComponent; the 4.5 scale multiplies the
             // fireball's own world scale.
-            taiYangBlastEffect = CreateFireballEffect("AC6MechTaiYangBlast", 4.5f, "Play_commando_M2_grenade_explo");
+            taiYangBlastEffect = CreateFireballEffect("AC6MechTaiYangBlast", AC6MechStaticValues.taiYangFireballScale, "Play_commando_M2_grenade_explo");
         }
 
         //THERAPIST: straight flight without gravity, splash on impact
@@ -148,14 +148,14 @@ namespace AC6Mod.Mech
             {
                 simple = therapistProjectilePrefab.AddComponent<ProjectileSimple>();
             }
-            simple.desiredForwardSpeed = 120f;
-            simple.lifetime = 5f;
+            simple.desiredForwardSpeed = AC6MechStaticValues.therapistProjectileSpeed;
+            simple.lifetime = AC6MechStaticValues.therapistProjectileLifetime;
 
             // The inherited explosion is replaced instead of edited, so no grenade setting
             // (falloff, timers, child effects) leaks into THERAPIST.
             Object.Destroy(therapistProjectilePrefab.GetComponent<ProjectileImpactExplosion>());
             ProjectileImpactExplosion expl = therapistProjectilePrefab.AddComponent<ProjectileImpactExplosion>();
-            expl.blastRadius = 25f;
+            expl.blastRadius = AC6MechStaticValues.therapistBlastRadius;
             expl.blastDamageCoefficient = 1f;
             expl.blastProcCoefficient = 1f;
             expl.falloffModel = BlastAttack.FalloffModel.None; //splash: whole radius takes full damage
@@ -164,7 +164,7 @@ namespace AC6Mod.Mech
             // With timerAfterImpact off, the projectile detonates on contact rather than after a
             // fuse; lifetime 5 matches ProjectileSimple so an unhit shot expires at the same time.
             expl.timerAfterImpact = false;
-            expl.lifetime = 5f;
+            expl.lifetime = AC6MechStaticValues.therapistProjectileLifetime;
             //the THERAPIST impact: an additive flash sphere
             expl.explosionEffect = CreateTherapistFlash();
 
@@ -173,7 +173,7 @@ namespace AC6Mod.Mech
             ProjectileController pc = therapistProjectilePrefab.GetComponent<ProjectileController>();
             // A coefficient of 5 makes on-hit items trigger far more strongly than a normal hit of
             // 1.
-            pc.procCoefficient = 5f;
+            pc.procCoefficient = AC6MechStaticValues.therapistProcCoefficient;
             Content.AddProjectilePrefab(therapistProjectilePrefab);
         }
 
@@ -204,10 +204,10 @@ namespace AC6Mod.Mech
                 visualRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                 visualRenderer.receiveShadows = false;
                 FlashFade fade = sphere.AddComponent<FlashFade>();
-                fade.startIntensity = 1f;
+                fade.startIntensity = AC6MechStaticValues.therapistFlashBrightness;
                 // The fade and the DestroyOnTimer below both last 0.3 seconds, so the sphere is
                 // gone just as it reaches zero intensity.
-                fade.duration = 0.3f;
+                fade.duration = AC6MechStaticValues.therapistFlashDuration;
             }
             else
             {
@@ -225,7 +225,7 @@ namespace AC6Mod.Mech
             VFXAttributes vfx = sphere.AddComponent<VFXAttributes>();
             vfx.vfxPriority = VFXAttributes.VFXPriority.Always;
             DestroyOnTimer kill = sphere.AddComponent<DestroyOnTimer>();
-            kill.duration = 0.3f;
+            kill.duration = AC6MechStaticValues.therapistFlashDuration;
             Content.CreateAndAddEffectDef(sphere);
             return sphere;
         }
@@ -253,21 +253,21 @@ namespace AC6Mod.Mech
             }
             // At 250 units per second over a 4 second lifetime the shell reaches about 1000 units
             // before expiring.
-            songbirdSimple.desiredForwardSpeed = 250f;
-            songbirdSimple.lifetime = 4f;
+            songbirdSimple.desiredForwardSpeed = AC6MechStaticValues.songbirdProjectileSpeed;
+            songbirdSimple.lifetime = AC6MechStaticValues.songbirdProjectileLifetime;
 
             Object.Destroy(songbirdProjectilePrefab.GetComponent<ProjectileImpactExplosion>());
             ProjectileImpactExplosion impactExplosion = songbirdProjectilePrefab.AddComponent<ProjectileImpactExplosion>();
-            impactExplosion.blastRadius = 10f;
+            impactExplosion.blastRadius = AC6MechStaticValues.songbirdBlastRadius;
             impactExplosion.blastDamageCoefficient = 1f;
             impactExplosion.falloffModel = BlastAttack.FalloffModel.None; //splash: whole radius takes full damage
             impactExplosion.destroyOnEnemy = true;
             impactExplosion.destroyOnWorld = true;
             impactExplosion.timerAfterImpact = false;
-            impactExplosion.lifetime = 4f;
+            impactExplosion.lifetime = AC6MechStaticValues.songbirdProjectileLifetime;
 
             //the bundled fireball as the impact burst
-            GameObject projectileExplosion = CreateFireballEffect("AC6MechSongbirdFireball", 2.5f, null);
+            GameObject projectileExplosion = CreateFireballEffect("AC6MechSongbirdFireball", AC6MechStaticValues.songbirdFireballScale, null);
 
             // With no fireball found the explosion has no visual; the blast still deals damage.
             if (projectileExplosion != null)
@@ -283,7 +283,7 @@ namespace AC6Mod.Mech
             {
                 controller.ghostPrefab = songbirdGhost;
             }
-            controller.procCoefficient = 1f;
+            controller.procCoefficient = AC6MechStaticValues.songbirdProcCoefficient;
             //fired rounds stay silent
             controller.startSound = "";
             Content.AddProjectilePrefab(songbirdProjectilePrefab);
@@ -296,7 +296,7 @@ namespace AC6Mod.Mech
             Object.DestroyImmediate(primitive.GetComponent<Collider>());
             GameObject ghost = PrefabAPI.InstantiateClone(primitive, "AC6MechSongbirdSphereGhost", false);
             Object.DestroyImmediate(primitive); //donor only, keep it out of the active prefab
-            ghost.transform.localScale = Vector3.one * 0.8f;
+            ghost.transform.localScale = Vector3.one * AC6MechStaticValues.songbirdGhostDiameter;
             // Falls back to the engine Standard shader when the game shader reference is not
             // available.
             Material material = new Material(VanillaRefs.HGStandard != null ? VanillaRefs.HGStandard : Shader.Find("Standard"))
@@ -373,7 +373,7 @@ namespace AC6Mod.Mech
             
             // Both missile types share one setup; differing values should go through
             // SetupMissile's parameters.
-            SetupMissile(missileProjectilePrefab, 0.75f);
+            SetupMissile(missileProjectilePrefab, AC6MechStaticValues.missileProcCoefficient);
             Content.AddProjectilePrefab(missileProjectilePrefab);
         }
 
@@ -385,7 +385,7 @@ namespace AC6Mod.Mech
                 Log.Error("could not clone MissileProjectile for HML-G2");
                 return;
             }
-            SetupMissile(hmlProjectilePrefab, 0.75f);
+            SetupMissile(hmlProjectilePrefab, AC6MechStaticValues.hmlProcCoefficient);
             Content.AddProjectilePrefab(hmlProjectilePrefab);
         }
 
@@ -404,7 +404,7 @@ namespace AC6Mod.Mech
             if (net)
             {
                 // 1/15 seconds is about 0.067 seconds between position updates.
-                net.positionTransmitInterval = 1f / 15f; //15 updates per second
+                net.positionTransmitInterval = AC6MechStaticValues.missileNetSendInterval; //15 updates per second
             }
             SetMissileLifetime(prefab);
             StripProjectileSound(prefab);
@@ -443,10 +443,10 @@ namespace AC6Mod.Mech
                 Log.Warning($"{prefab.name}: no MissileController, lifetime unchanged");
                 return;
             }
-            missile.deathTimer = 7f;
+            missile.deathTimer = AC6MechStaticValues.missileLifetime;
             // Min keeps a shorter inherited give-up time; only a longer one is cut down to 7
             // seconds.
-            missile.giveupTimer = Mathf.Min(missile.giveupTimer, 7f);
+            missile.giveupTimer = Mathf.Min(missile.giveupTimer, AC6MechStaticValues.missileLifetime);
         }
     }
 }
