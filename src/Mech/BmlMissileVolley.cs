@@ -13,7 +13,7 @@ namespace AC6Mod.Mech
     public class BmlMissileVolley : IBackWeaponVolley
     {
         // Four launchers per hand, two per lock.
-        public static int LockTargets => MissileTargeting.LockCount(4, 2);
+        public static int LockTargets => MissileTargeting.LockCount(AC6MechStaticValues.missilesPerLauncher, AC6MechStaticValues.missilesPerTarget);
         /// <summary>
         /// Locks taken at Begin, shared by every shot of this volley.
         /// </summary>
@@ -40,7 +40,7 @@ namespace AC6Mod.Mech
             Vector3 origin = muzzle ? muzzle.position : body.corePosition;
             // Indices 0-1 take lock 0, 2-3 take lock 1; with one lock, all four take it.
             var target = MissileTargeting.TargetFor(targets, index,
-                perTarget: 2);           // two launchers (one hand) per lock
+                perTarget: AC6MechStaticValues.missilesPerTarget);           // two launchers (one hand) per lock
 
             // The rotation below points straight up, so missiles launch vertically and steer
             // toward target; no reticle aim is used.
@@ -50,8 +50,8 @@ namespace AC6Mod.Mech
                 position = origin,
                 rotation = Quaternion.LookRotation(Vector3.up, Vector3.forward),
                 owner = body.gameObject,
-                damage = 1.25f * body.damage,
-                force = 100f,
+                damage = AC6MechStaticValues.missileDamageCoefficient * body.damage,
+                force = AC6MechStaticValues.missileForce,
                 crit = Util.CheckRoll(body.crit, body.master),
                 target = target ? target.gameObject : null,
                 procChainMask = default,

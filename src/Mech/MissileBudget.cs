@@ -19,7 +19,7 @@ namespace AC6Mod.Mech
         /// nothing when it's false.</summary>
         public bool HasRoom {
             // Prunes first, so the 80-missile count holds only launches from the last 7s.
-            get { Prune(); return fireTimes.Count < 80; }
+            get { Prune(); return fireTimes.Count < AC6MechStaticValues.missileLiveCap; }
         }
 
         /// <summary>Record launcher shots that actually launched.</summary>
@@ -30,7 +30,7 @@ namespace AC6Mod.Mech
         }
 
         void Prune() {
-            float cutoff = Time.fixedTime - 7f;
+            float cutoff = Time.fixedTime - AC6MechStaticValues.missileLifetime;
             // Times are enqueued in order, so pruning stops at the first one still inside the
             // window.
             while (fireTimes.Count > 0 && fireTimes.Peek() <= cutoff)

@@ -32,8 +32,8 @@ namespace AC6Mod.Mech
                 searchOrigin = ray.origin,
                 searchDirection = ray.direction,
                 sortMode = BullseyeSearch.SortMode.DistanceAndAngle,
-                maxDistanceFilter = 150f,
-                maxAngleFilter = 40f,
+                maxDistanceFilter = AC6MechStaticValues.missileSearchRange,
+                maxAngleFilter = AC6MechStaticValues.missileSearchAngle,
             };
             search.RefreshCandidates();
 

@@ -34,7 +34,7 @@ namespace AC6Mod.Mech
                 // Aim at the reticle, not the gun's own bearing.
                 rotation = Quaternion.LookRotation(MechAim.DirectionFrom(body, origin)),
                 owner = body.gameObject,
-                damage = 4.5f * body.damage,
+                damage = AC6MechStaticValues.songbirdDamageCoefficient * body.damage,
                 force = 0f,
                 crit = Util.CheckRoll(body.crit, body.master),
                 procChainMask = default,
