@@ -100,7 +100,7 @@ namespace AC6Mod.Mech
         private static void AddWindupArmor(CharacterBody sender, RecalculateStatsAPI.StatHookEventArgs args)
         {
             // The armor buff adds 60 armor on top of the base 10, for 70 while it lasts.
-            if (sender.HasBuff(AC6MechBuffs.armorBuff)) args.armorAdd += 60f;
+            if (sender.HasBuff(AC6MechBuffs.armorBuff)) args.armorAdd += AC6MechStaticValues.windupArmor;
         }
 
         // ---------------------------------------------------------------- body ----------------------------------------------------------------
@@ -152,18 +152,18 @@ namespace AC6Mod.Mech
             body.hideCrosshair = false;
             body.preferredPodPrefab = null;
             body.preferredInitialStateType = new SerializableEntityStateType(typeof(States.MechSpawnIntro));
-            body.baseMaxHealth = 110f;      // Commando's 110
-            body.baseRegen = 1.5f;
-            body.baseArmor = 10f;           // mechs are tanky
+            body.baseMaxHealth = AC6MechStaticValues.baseMaxHealth;      // Commando's 110
+            body.baseRegen = AC6MechStaticValues.baseHealthRegen;
+            body.baseArmor = AC6MechStaticValues.baseArmor;           // mechs are tanky
             body.baseMaxShield = 0f;
-            body.baseDamage = 12f;
-            body.baseAttackSpeed = 1f;
-            body.baseCrit = 1f;
-            body.baseMoveSpeed = 24f;
-            body.baseJumpPower = 15f;
-            body.baseAcceleration = 80f;
-            body.baseJumpCount = 1;
-            body.sprintingSpeedMultiplier = 1.3f;
+            body.baseDamage = AC6MechStaticValues.baseDamage;
+            body.baseAttackSpeed = AC6MechStaticValues.baseAttackSpeed;
+            body.baseCrit = AC6MechStaticValues.baseCrit;
+            body.baseMoveSpeed = AC6MechStaticValues.baseMoveSpeed;
+            body.baseJumpPower = AC6MechStaticValues.baseJumpPower;
+            body.baseAcceleration = AC6MechStaticValues.baseAcceleration;
+            body.baseJumpCount = AC6MechStaticValues.baseJumpCount;
+            body.sprintingSpeedMultiplier = AC6MechStaticValues.sprintSpeedMultiplier;
             body.autoCalculateLevelStats = true;
             // Per-level gains are derived from the base stats: health rounds 110 × 0.3 to 33,
             // shield stays 0, regen is 1.5 × 0.2 = 0.3, and damage is 12 × 0.2 = 2.4.
@@ -183,7 +183,7 @@ namespace AC6Mod.Mech
             Interactor interactor = BodyPrefab.GetComponent<Interactor>();
             // The interaction reach is scaled by 2.5, the same factor as the model. This is
             // skipped if the body has no Interactor.
-            if (interactor != null) interactor.maxInteractionDistance *= 2.5f;
+            if (interactor != null) interactor.maxInteractionDistance *= AC6MechStaticValues.modelScale;
         }
 
         // transform layout: the mech sits under a ModelBase scaled 2.5x, next to the camera pivot
@@ -194,9 +194,9 @@ namespace AC6Mod.Mech
             modelBase.parent = BodyPrefab.transform;
             // Every offset is multiplied by the same 2.5 as the ModelBase scale. For example, a
             // static position of (0, 1, 0) ends up at (0, 2.5, 0).
-            modelBase.localPosition = AC6MechStaticValues.modelBasePosition * 2.5f;
+            modelBase.localPosition = AC6MechStaticValues.modelBasePosition * AC6MechStaticValues.modelScale;
             modelBase.localRotation = Quaternion.identity;
-            modelBase.localScale = Vector3.one * 2.5f;
+            modelBase.localScale = Vector3.one * AC6MechStaticValues.modelScale;
             // Assigning Transform.parent keeps the world transform, which changes localScale under
             // the 2.5x ModelBase. The prefab's own scale is saved here and restored after
             // reparenting.
@@ -208,11 +208,11 @@ namespace AC6Mod.Mech
 
             Transform pivot = new GameObject("CameraPivot").transform;
             pivot.parent = BodyPrefab.transform;
-            pivot.localPosition = AC6MechStaticValues.cameraPivotPosition * 2.5f;
+            pivot.localPosition = AC6MechStaticValues.cameraPivotPosition * AC6MechStaticValues.modelScale;
             pivot.localRotation = Quaternion.identity;
             Transform aim = new GameObject("AimOrigin").transform;
             aim.parent = BodyPrefab.transform;
-            aim.localPosition = AC6MechStaticValues.aimOriginPosition * 2.5f;
+            aim.localPosition = AC6MechStaticValues.aimOriginPosition * AC6MechStaticValues.modelScale;
             aim.localRotation = Quaternion.identity;
             PrefabBody.aimOriginTransform = aim;
 
@@ -230,7 +230,7 @@ namespace AC6Mod.Mech
             // The model base is turned directly at 720 degrees per second, with no root-motion
             // rotation and no animator forward override.
             direction.driveFromRootRotation = false;
-            direction.turnSpeed = 720f;
+            direction.turnSpeed = AC6MechStaticValues.characterTurnSpeed;
         }
 
         // a fresh CharacterCameraParams instance on Commando's CameraTargetParams
@@ -270,7 +270,7 @@ namespace AC6Mod.Mech
             // The display gets a CharacterModel with no renderer infos, so BuildSkins can find it
             // with GetComponentInChildren.
             display.AddComponent<CharacterModel>().baseRendererInfos = Array.Empty<CharacterModel.RendererInfo>();
-            display.transform.localScale = Vector3.one * 1.9f;
+            display.transform.localScale = Vector3.one * AC6MechStaticValues.cssModelScale;
             CssDisplayOffset offset = display.AddComponent<CssDisplayOffset>();
             offset.offset = AC6MechStaticValues.cssModelLocalPosition;
             offset.eulerOffset = AC6MechStaticValues.cssModelLocalEulerAngles;
@@ -549,7 +549,7 @@ namespace AC6Mod.Mech
                 activationState = new SerializableEntityStateType(typeof(States.BoostDodge)),
                 activationStateMachineName = "Body",
                 interruptPriority = AC6MechPriority.Activation(MechAction.BoostDodge),
-                baseRechargeInterval = 0.2f,
+                baseRechargeInterval = AC6MechStaticValues.boostDodgeCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
@@ -566,7 +566,7 @@ namespace AC6Mod.Mech
             });
             // Each dodge also needs 30 stamina on top of its one stock, which recharges every 0.2
             // s.
-            Dodge.staminaCost = 30f;
+            Dodge.staminaCost = AC6MechStaticValues.boostDodgeStaminaCost;
             RoR2.Skills.SkillDef Shield = Skills.CreateSkillDef(new SkillDefInfo
             {
                 skillName = "AC6MechAssaultArmor",
@@ -576,7 +576,7 @@ namespace AC6Mod.Mech
                 activationState = new SerializableEntityStateType(typeof(States.AssaultArmor)),
                 activationStateMachineName = "Body",
                 interruptPriority = AC6MechPriority.Activation(MechAction.AssaultArmor),
-                baseRechargeInterval = 12f,
+                baseRechargeInterval = AC6MechStaticValues.assaultArmorCooldown,
                 baseMaxStock = 1,
                 rechargeStock = 1,
                 requiredStock = 1,
