@@ -406,7 +406,7 @@ namespace AC6Mod.Mech {
                 return;
             }
             pressed = true;
-            zoomStart = pressTime + 2f; // the zoom starts two seconds after the press
+            zoomStart = pressTime + AC6MechStaticValues.spawnZoomDelaySeconds; // the zoom starts two seconds after the press
             if (Camera.IsOwnedLocally) {
                 Presses++;
             }
@@ -494,10 +494,10 @@ namespace AC6Mod.Mech {
 
         public bool Evaluate(in CameraState native, ref CameraState shot) {
             // Raised a metre above the head.
-            var start = HeadPosition() + Vector3.up * 1f;
+            var start = HeadPosition() + Vector3.up * AC6MechStaticValues.spawnCameraAboveHead;
             // The divisor is the one-second zoom length. For example, at 1.5 s after zoomStart,
             // progress is clamp(1.5 / 1) = 1.
-            float progress = pressed ? Mathf.Clamp01((Time.time - zoomStart) / Mathf.Max(0.0001f, 1f)) : 0f;
+            float progress = pressed ? Mathf.Clamp01((Time.time - zoomStart) / Mathf.Max(0.0001f, AC6MechStaticValues.spawnZoomOutSeconds)) : 0f;
             if (progress >= 1f) {
                 shot = native;
                 // A debug owner lets go once the zoom is done, while an entity-state owner stays

@@ -27,7 +27,7 @@ namespace AC6Mod.Mech
             this.frameCount = frameCount;
             // A negative value means "use the default" of 0.2 s. Zero is kept as an instant
             // return.
-            this.returnSeconds = returnSeconds < 0f ? 0.2f : returnSeconds;
+            this.returnSeconds = returnSeconds < 0f ? AC6MechStaticValues.cameraReturnSeconds : returnSeconds;
             stateHash = Animator.StringToHash(state);
         }
 

@@ -96,8 +96,8 @@ namespace AC6Mod.Mech
             }
             // These printed durations are fixed text. They have to be kept in step with the
             // intro's own timings by hand.
-            Print("[AC6] intro replay: hold " + hold.ToString("0.##") + " s, then " + 2f.ToString("0.##")
-                + " s wait + " + 1f.ToString("0.##") + " s zoom (ac6_cam_dump after it to check).");
+            Print("[AC6] intro replay: hold " + hold.ToString("0.##") + " s, then " + AC6MechStaticValues.spawnZoomDelaySeconds.ToString("0.##")
+                + " s wait + " + AC6MechStaticValues.spawnZoomOutSeconds.ToString("0.##") + " s zoom (ac6_cam_dump after it to check).");
         }
 
         [ConCommand(commandName = "ac6_cam_dump", flags = ConVarFlags.None,
@@ -113,8 +113,8 @@ namespace AC6Mod.Mech
             Print("  as a key: new CameraTrackKey(FRAME, " + F(offset.right) + ", " + F(offset.up) + ", " + F(offset.distance) + ", " + F(offset.fovMultiplier) + "),");
             // These printed values assume a standard depth of -11 and a fov of 60. For example, a
             // distance of +2 prints cameraDepth = -13, and x1.5 prints cameraFov = 90.
-            Print("  as a new standard: public const float cameraDepth = " + F(-11f - offset.distance) + ";  public const float cameraFov = "
-                + F(60f * offset.fovMultiplier) + ";  (right / up have no standard field)");
+            Print("  as a new standard: public const float cameraDepth = " + F(AC6MechStaticValues.cameraDepth - offset.distance) + ";  public const float cameraFov = "
+                + F(AC6MechStaticValues.cameraFov * offset.fovMultiplier) + ";  (right / up have no standard field)");
             Print("  pivot:    " + (standardState ? "standard (CameraPivot)" : "world pivot")
                 + ", " + Num(followForward) + " m from the standard pivot; pivotVerticalOffset " + Num(pivotUp) + " from the standard");
             Print("  moves running: " + (cam.Busy ? "yes" : "no") + ", shot: " + (cam.ShotActive ? "yes" : "no")

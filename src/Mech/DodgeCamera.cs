@@ -38,7 +38,7 @@ namespace AC6Mod.Mech
         /// With DashSeconds at 0.3 the lag lasts 0.5 s in all, the extra 0.2 s coming after the
         /// dash has ended.
         /// </summary>
-        private static float Delay => 0.2f + DashSeconds;
+        private static float Delay => AC6MechStaticValues.dodgeCameraCatchUpDelay + DashSeconds;
 
         private enum Phase { Off, Lag, CatchUp }
 

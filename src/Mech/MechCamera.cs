@@ -189,12 +189,12 @@ namespace AC6Mod.Mech
         /// </summary>
         public static CharacterCameraParamsData StandardData() => new CharacterCameraParamsData
         {
-            minPitch = -70f,
-            maxPitch = 70f,
-            wallCushion = 0.1f,
-            pivotVerticalOffset = 1.4f,
-            idealLocalCameraPos = new Vector3(0f, 0f, -11f),
-            fov = 60f,
+            minPitch = AC6MechStaticValues.cameraMinPitch,
+            maxPitch = AC6MechStaticValues.cameraMaxPitch,
+            wallCushion = AC6MechStaticValues.cameraWallCushion,
+            pivotVerticalOffset = AC6MechStaticValues.cameraVerticalOffset,
+            idealLocalCameraPos = new Vector3(0f, 0f, AC6MechStaticValues.cameraDepth),
+            fov = AC6MechStaticValues.cameraFov,
         };
 
         /// <summary>
@@ -225,7 +225,7 @@ namespace AC6Mod.Mech
                 return state.outer != null && ReferenceEquals(state.outer.state, state);
 
             // Anything else ends without telling anyone: it gets 3 s.
-            return now - since <= 3f;
+            return now - since <= AC6MechStaticValues.cameraBehaviourMaxSeconds;
         }
 
         /// <summary>Repeats <see cref="Mathf.SmoothStep"/> from 0 to 1.</summary>
@@ -403,10 +403,10 @@ namespace AC6Mod.Mech
         private void WriteParams(CameraOffset o)
         {
             CharacterCameraParamsData data = StandardData();
-            data.idealLocalCameraPos = new Vector3(o.right, o.up, -11f - o.distance);
+            data.idealLocalCameraPos = new Vector3(o.right, o.up, AC6MechStaticValues.cameraDepth - o.distance);
             // The offset's multiplier is clamped to 1..170 degrees first; the sprint division then
             // can take it below 1, e.g. 1 / 1.3 is about 0.77.
-            data.fov = Mathf.Clamp(60f * o.fovMultiplier, MinFov, MaxFov) / sprintFovMultiplier;
+            data.fov = Mathf.Clamp(AC6MechStaticValues.cameraFov * o.fovMultiplier, MinFov, MaxFov) / sprintFovMultiplier;
             ownParams.data = data;
         }
 
@@ -546,8 +546,8 @@ namespace AC6Mod.Mech
             Vector3 at = data.idealLocalCameraPos.value;
             // Inverts WriteParams: the sprint multiplier is multiplied back in, so the result is
             // the offset's own multiplier (clamped).
-            live = new CameraOffset(at.x, at.y, -11f - at.z, data.fov.value * sprintFovMultiplier / 60f);
-            verticalOffsetDelta = data.pivotVerticalOffset.value - 1.4f;
+            live = new CameraOffset(at.x, at.y, AC6MechStaticValues.cameraDepth - at.z, data.fov.value * sprintFovMultiplier / AC6MechStaticValues.cameraFov);
+            verticalOffsetDelta = data.pivotVerticalOffset.value - AC6MechStaticValues.cameraVerticalOffset;
 
             Transform pivot = targetParams != null ? targetParams.cameraPivotTransform : null;
             pivotIsStandard = pivot != null && ReferenceEquals(pivot, standardPivot);
