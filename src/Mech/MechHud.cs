@@ -159,10 +159,10 @@ namespace AC6Mod.Mech
             // Sizes are authored for a 2160-pixel-high view. At 1080 the scale is 0.5, giving 28
             // px text in a 56 px box.
             float scale = area.height / 2160f;
-            hintStyle.fontSize = Mathf.Max(1, Mathf.RoundToInt(56f * scale));
+            hintStyle.fontSize = Mathf.Max(1, Mathf.RoundToInt(AC6MechStaticValues.spawnHintFontSize * scale));
             float h = 112f * scale;
-            float cx = area.x + area.width * 0.5f;
-            float cy = area.y + area.height * 0.8f;
+            float cx = area.x + area.width * AC6MechStaticValues.spawnHintAnchorX;
+            float cy = area.y + area.height * AC6MechStaticValues.spawnHintAnchorY;
             Color prev = GUI.color;
             GUI.color = AC6MechStaticValues.spawnHintColor;
             GUI.Label(new Rect(cx - area.width * 0.5f, cy - h * 0.5f, area.width, h), Language.GetString("AC6_SPAWN_PRESS_HINT"), hintStyle);
@@ -191,12 +191,12 @@ namespace AC6Mod.Mech
                 return;
             }
 
-            float s = area.height / 2160f;
-            float w = 1400f * s;
-            float h = 10f * s;
+            float s = area.height / AC6MechStaticValues.staminaBarReferenceHeight;
+            float w = AC6MechStaticValues.staminaBarWidth * s;
+            float h = AC6MechStaticValues.staminaBarHeight * s;
             float b = 2f * s;
-            float x = area.x + area.width * 0.5f - w * 0.5f;
-            float y = area.y + area.height * 0.97f - h * 0.5f;
+            float x = area.x + area.width * AC6MechStaticValues.staminaBarAnchorX - w * 0.5f;
+            float y = area.y + area.height * AC6MechStaticValues.staminaBarAnchorY - h * 0.5f;
             float fraction = stamina.Fraction;
 
             Texture2D white = White();
@@ -206,14 +206,14 @@ namespace AC6Mod.Mech
             GUI.color = AC6MechStaticValues.staminaBarBackgroundColor;
             GUI.DrawTexture(new Rect(x, y, w, h), white);
             // Below 25% stamina the fill switches to the low colour.
-            GUI.color = fraction < 0.25f ? AC6MechStaticValues.staminaBarLowColor : AC6MechStaticValues.staminaBarFillColor;
+            GUI.color = fraction < AC6MechStaticValues.staminaBarLowThreshold ? AC6MechStaticValues.staminaBarLowColor : AC6MechStaticValues.staminaBarFillColor;
             GUI.DrawTexture(new Rect(x, y, w * fraction, h), white);
             GUI.color = prev;
         }
 
         void DrawLockDots(Rect area, Camera cam)
         {
-            float size = 14f * area.height / 2160f;
+            float size = AC6MechStaticValues.missileLockDotSize * area.height / 2160f;
             Color prev = GUI.color;
             GUI.color = AC6MechStaticValues.missileLockDotColor;
             drawn.Clear();
@@ -224,7 +224,7 @@ namespace AC6Mod.Mech
                 {
                     // Caps the dots at 8. break leaves only this source's list; later sources are
                     // cut off by the same check.
-                    if (count >= 8)
+                    if (count >= AC6MechStaticValues.missileLockMaxDots)
                     {
                         break;
                     }

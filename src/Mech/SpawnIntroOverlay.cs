@@ -133,9 +133,9 @@ namespace AC6Mod.Mech
         {
             // Ramps in over 0.3s at the clip's start and out over 0.3s before its end.
             float t = (float)player.time;
-            float length = player.length > 0 ? (float)player.length : 4.67f;
-            float ramp = Mathf.Max(0.0001f, 0.3f);
-            float alpha = 0.7f * Mathf.Clamp01(t / ramp) * Mathf.Clamp01((length - t) / ramp);
+            float length = player.length > 0 ? (float)player.length : AC6MechStaticValues.spawnIntroVideoFallbackSeconds;
+            float ramp = Mathf.Max(0.0001f, AC6MechStaticValues.spawnIntroDimFadeSeconds);
+            float alpha = AC6MechStaticValues.spawnIntroDimAlpha * Mathf.Clamp01(t / ramp) * Mathf.Clamp01((length - t) / ramp);
             if (alpha <= 0f) return;
             var oldColor = GUI.color;
             GUI.color = new Color(0f, 0f, 0f, alpha);
