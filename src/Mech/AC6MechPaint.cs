@@ -135,7 +135,7 @@ namespace AC6Mod.Mech
 
             // The id must match the one registered in OnStartServer; the colour is turned into a
             // Color32, so each channel is rounded to 8 bits.
-            conn.Send( (short) 19142, new PaintMessage
+            conn.Send( AC6MechStaticValues.customPaintMsgType, new PaintMessage
             {
                 userNetId = user.netId,
                 color = SavedColor
@@ -149,7 +149,7 @@ namespace AC6Mod.Mech
         {
             orig( self );
             // Registered after orig so the handler goes in once the server has started.
-            NetworkServer.RegisterHandler( (short) 19142, ServerHandlePaint );
+            NetworkServer.RegisterHandler( AC6MechStaticValues.customPaintMsgType, ServerHandlePaint );
         }
 
         private static void ServerHandlePaint( NetworkMessage netMsg )

@@ -124,7 +124,7 @@ namespace AC6Mod.Mech
             sliderTex = new Texture2D(1, 128, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp };
             // White (or near-black) reopens at full value instead of as a black preview.
             Color.RGBToHSV(AC6MechPaint.SavedColor, out h, out s, out v);
-            v = Mathf.Max(v, 0.05f);
+            v = Mathf.Max(v, AC6MechStaticValues.customPaintMinBrightness);
             openedFrame = Time.frameCount;
             Publish();
         }
@@ -165,17 +165,17 @@ namespace AC6Mod.Mech
             if (player.GetButtonDown(ActionUISubmit)) { Close(confirm: true); return; }
 
             var stick = new Vector2(player.GetAxis(ActionAimStickX), player.GetAxis(ActionAimStickY));
-            if (stick.magnitude > 0.15f)
-                SetFromWheel(Polar(h, s) + stick * 1.2f * Time.unscaledDeltaTime);
+            if (stick.magnitude > AC6MechStaticValues.customPaintStickDeadzone)
+                SetFromWheel(Polar(h, s) + stick * AC6MechStaticValues.customPaintStickSpeed * Time.unscaledDeltaTime);
             float dy = player.GetAxis(ActionUIVertical);
-            if (Mathf.Abs(dy) > 0.15f)
-                v = Mathf.Clamp(v + dy * 0.8f * Time.unscaledDeltaTime, 0.05f, 1f);
+            if (Mathf.Abs(dy) > AC6MechStaticValues.customPaintStickDeadzone)
+                v = Mathf.Clamp(v + dy * AC6MechStaticValues.customPaintBrightnessSpeed * Time.unscaledDeltaTime, AC6MechStaticValues.customPaintMinBrightness, 1f);
 
             if (mouse && evs.GetCursorPosition(out var cursor))
             {
                 var gui = new Vector2(cursor.x, Screen.height - cursor.y);
                 float wheel = Input.mouseScrollDelta.y;
-                if (wheel != 0f) v = Mathf.Clamp(v + wheel * 0.05f, 0.05f, 1f);
+                if (wheel != 0f) v = Mathf.Clamp(v + wheel * AC6MechStaticValues.customPaintScrollStep, AC6MechStaticValues.customPaintMinBrightness, 1f);
 
                 bool pressed = player.GetButtonDown(ActionUILMB);
                 if (pressed && sliderRect.Contains(gui)) draggingSlider = true;
@@ -183,7 +183,7 @@ namespace AC6Mod.Mech
                 if (!player.GetButton(ActionUILMB)) draggingSlider = false;
 
                 if (draggingSlider)
-                    v = Mathf.Clamp(1f - (gui.y - sliderRect.y) / sliderRect.height, 0.05f, 1f);
+                    v = Mathf.Clamp(1f - (gui.y - sliderRect.y) / sliderRect.height, AC6MechStaticValues.customPaintMinBrightness, 1f);
                 else
                 {
                     var d = (gui - wheelCenter) / wheelRadius;
@@ -226,12 +226,12 @@ namespace AC6Mod.Mech
                 coverRect = r;
             }
 
-            float cap = 44f * uiScale;
-            float gap = 40f * uiScale;
-            float pad = 60f * uiScale;
+            float cap = AC6MechStaticValues.customPaintSliderWidth * uiScale;
+            float gap = AC6MechStaticValues.customPaintSliderGap * uiScale;
+            float pad = AC6MechStaticValues.customPaintPanelGap * uiScale;
             wheelRadius = Mathf.Min(new[]
             {
-                380f * uiScale,
+                AC6MechStaticValues.customPaintWheelRadius * uiScale,
                 coverRect.height * 0.5f - pad,
                 (coverRect.width - cap - gap - 2f * pad) * 0.5f,
             });
@@ -266,7 +266,7 @@ namespace AC6Mod.Mech
             GUI.color = new Color(v, v, v, 1f);
             GUI.DrawTexture(new Rect(wheelCenter.x - wheelRadius, wheelCenter.y - wheelRadius, wheelRadius * 2f, wheelRadius * 2f), wheelTex);
             // Cursor ring: GUI y grows downward, the disc's +y up.
-            float ringSize = 26f * Screen.height / 2160f;
+            float ringSize = AC6MechStaticValues.customPaintReticleSize * Screen.height / 2160f;
             var p = Polar(h, s);
             var ringPos = wheelCenter + new Vector2(p.x, -p.y) * wheelRadius;
             GUI.color = v > 0.5f ? Color.black : Color.white;
