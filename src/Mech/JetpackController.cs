@@ -51,14 +51,14 @@ namespace AC6Mod.Mech
         /// is consumed when this is false.</summary>
         bool TryThrust() {
             // Hysteresis: once drained, thrust stays off until stamina climbs back to 10%.
-            if (depleted && stamina != null && stamina.Fraction >= 0.1f)
+            if (depleted && stamina != null && stamina.Fraction >= AC6MechStaticValues.boostResumeStaminaFraction)
                 depleted = false;
 
             bool grounded = motor.isGrounded;
             // Leaving the ground with jump held opens a 0.5s window of thrust that costs no
             // stamina, so the jump's own lift isn't charged.
             if (wasGrounded && !grounded && inputBank.jump.down)
-                jumpGrace = 0.5f;
+                jumpGrace = AC6MechStaticValues.jumpJetpackGraceSeconds;
             if (grounded)
                 jumpGrace = 0f;
             else if (jumpGrace > 0f)
@@ -73,7 +73,7 @@ namespace AC6Mod.Mech
 
             // Drains 40 per tick from the stamina controller; a failed drain latches depleted.
             if (jumpGrace <= 0f && stamina != null
-                && !stamina.TryDrainThisTick(40f)) {
+                && !stamina.TryDrainThisTick(AC6MechStaticValues.jetpackStaminaPerSecond)) {
                 depleted = true;
                 return false;
             }
@@ -82,8 +82,8 @@ namespace AC6Mod.Mech
             var vel = motor.velocity;
             // At 50Hz the climb adds 2 per tick; from vel.y 5 it goes 7, 9 … up to 20, while a
             // faster upward speed is kept as it is.
-            float climbed = vel.y + 100f * Time.fixedDeltaTime;
-            float ceiling = Mathf.Max(20f, vel.y);
+            float climbed = vel.y + AC6MechStaticValues.jetpackAcceleration * Time.fixedDeltaTime;
+            float ceiling = Mathf.Max(AC6MechStaticValues.jetpackMaxRiseSpeed, vel.y);
             vel.y = Mathf.Min(climbed, ceiling);
             motor.velocity = vel;
             return true;

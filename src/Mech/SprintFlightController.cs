@@ -56,7 +56,7 @@ namespace AC6Mod.Mech
         void FixedUpdate()
         {
             // Recovered enough stamina -> can fly again (no need to release sprint).
-            if (depleted && stamina != null && stamina.Fraction >= 0.1f)
+            if (depleted && stamina != null && stamina.Fraction >= AC6MechStaticValues.boostResumeStaminaFraction)
                 depleted = false;
 
             // After an interrupt, sprint must be released before flight can resume.
@@ -76,7 +76,7 @@ namespace AC6Mod.Mech
             bool wantFly = body && body.isSprinting && motor && inputBank && !depleted && !interrupted;
 
             // Already out of stamina and not yet in the air -> can't launch; let the sprint drop.
-            if (wantFly && !flying && stamina != null && stamina.Fraction < 0.05f)
+            if (wantFly && !flying && stamina != null && stamina.Fraction < AC6MechStaticValues.assaultBoostMinStaminaFraction)
             {
                 // Only the authority writes isSprinting. On other peers the sprint drop arrives
                 // through replication.
@@ -92,7 +92,7 @@ namespace AC6Mod.Mech
             // flight. Regen can't offset the drain, because every drain pushes regen back by 2.5
             // s.
             if (wantFly && !startup && body.hasEffectiveAuthority && stamina != null
-                && !stamina.TryDrainThisTick(25f))
+                && !stamina.TryDrainThisTick(AC6MechStaticValues.assaultBoostStaminaPerSecond))
             {
                 depleted = true;
                 wantFly = false;
@@ -107,7 +107,7 @@ namespace AC6Mod.Mech
         void Update()
         {
             // Out of stamina: stop telling the legs to sprint.
-            if (!flying && stamina != null && stamina.Fraction < 0.05f)
+            if (!flying && stamina != null && stamina.Fraction < AC6MechStaticValues.assaultBoostMinStaminaFraction)
             {
                 var an = ctx.Animator;
                 if (an != null) an.SetBool(pIsSprinting, false);
@@ -132,9 +132,9 @@ namespace AC6Mod.Mech
                 Vector3 machineRight = Vector3.Cross(Vector3.up, flat);
                 // The lean is the dot product of the aim with the mech's right, scaled by 2.5. An
                 // aim about 23.6 degrees off the heading (sin = 0.4) already saturates it to ±1.
-                turn = Mathf.Clamp(Vector3.Dot(aimFlat, machineRight) * 2.5f, -1f, 1f);
+                turn = Mathf.Clamp(Vector3.Dot(aimFlat, machineRight) * AC6MechStaticValues.assaultBoostBankGain, -1f, 1f);
             }
-            bank = Mathf.SmoothDamp(bank, turn, ref bankVel, 0.12f);
+            bank = Mathf.SmoothDamp(bank, turn, ref bankVel, AC6MechStaticValues.assaultBoostBankSmoothTime);
             anim.SetFloat(pRightSpeed, bank);
         }
 

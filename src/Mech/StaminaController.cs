@@ -20,7 +20,7 @@ namespace AC6Mod.Mech
         void Awake()
         {
             _motor = GetComponent<CharacterMotor>();
-            MaxStamina = 100f;
+            MaxStamina = AC6MechStaticValues.maxStamina;
             CurrentStamina = MaxStamina;
         }
 
@@ -74,7 +74,7 @@ namespace AC6Mod.Mech
         /// Every spend restarts the 2.5 s pause. This uses scaled Time.time, so the pause stretches
         /// when the game is slowed.
         /// </summary>
-        void SuppressRegen() { _regenSuppressedUntil = Time.time + 2.5f; }
+        void SuppressRegen() { _regenSuppressedUntil = Time.time + AC6MechStaticValues.staminaRegenDelay; }
 
         // ---- FixedUpdate: regen ----
 
@@ -84,7 +84,7 @@ namespace AC6Mod.Mech
 
             // Regen after a short pause since the last use.
             if (Time.time >= _regenSuppressedUntil)
-                CurrentStamina = Mathf.Min(MaxStamina, CurrentStamina + 90f * Time.fixedDeltaTime);
+                CurrentStamina = Mathf.Min(MaxStamina, CurrentStamina + AC6MechStaticValues.staminaRegenPerSecond * Time.fixedDeltaTime);
         }
     }
 }
