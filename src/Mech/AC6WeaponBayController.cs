@@ -302,7 +302,7 @@ namespace AC6Mod.Mech
                 return;  // retry next fixed update
             b.pending = false;
             b.swapping = true;
-            b.lockoutUntil = Time.fixedTime + 1f;
+            b.lockoutUntil = Time.fixedTime + AC6MechStaticValues.weaponBaySwapLockout;
         }
 
         private bool IsBusyUninterruptible(Bay b, EntityStateMachine handMachine, EntityStates.InterruptPriority swapPriority)

@@ -68,7 +68,7 @@ namespace AC6Mod.Mech {
             // While the 1s lockout runs, repeated toggle presses are dropped rather than queued.
             if (!CanToggle) return;
             auto = !auto;
-            lockoutUntil = Time.time + 1f;
+            lockoutUntil = Time.time + AC6MechStaticValues.autoMissileToggleLockout;
             // Dots are cleared on both edges, so a stale preview never survives a mode change.
             ClearDots();
         }
@@ -82,7 +82,7 @@ namespace AC6Mod.Mech {
             // Throttled ticks return before the dot refresh, so the dots keep their last state
             // until the next check.
             if (Time.fixedTime < nextCheck) return;
-            nextCheck = Time.fixedTime + 0.1f;
+            nextCheck = Time.fixedTime + AC6MechStaticValues.autoMissileCheckInterval;
 
             var skills = body.skillLocator;
             var machine = ctx.BodyMachine;
@@ -101,7 +101,7 @@ namespace AC6Mod.Mech {
 
             // Any shot this check hides the dots for 1s of fixed time, so the preview doesn't
             // flash over a salvo in flight.
-            if (fired) hideDotsUntil = Time.fixedTime + 1f;
+            if (fired) hideDotsUntil = Time.fixedTime + AC6MechStaticValues.autoMissileDotHideAfterFire;
             // The dots show as many locks as the largest missile count among the slots that
             // couldn't fire; with none waiting, they clear.
             if (previewLocks == 0 || Time.fixedTime < hideDotsUntil) {
