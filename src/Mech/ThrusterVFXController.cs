@@ -66,7 +66,7 @@ namespace AC6Mod.Mech
                     systems = clusterSystems.ToArray(),
                     active = false,
                     emit = false,
-                    lifetime = 2f,
+                    lifetime = AC6MechStaticValues.thrusterLifetimeBase,
                     appliedLifetime = -1f
                 };
                 mounts.Add(mount);
@@ -139,7 +139,7 @@ namespace AC6Mod.Mech
             for (int i = 0; i < mounts.Count; i++)
             {
                 mounts[i].emit = false;
-                mounts[i].lifetime = 2f;
+                mounts[i].lifetime = AC6MechStaticValues.thrusterLifetimeBase;
             }
 
             // When not alive nothing is requested, so every active mount stops below.
@@ -210,21 +210,21 @@ namespace AC6Mod.Mech
                 float right = f.inputRight;
                 // Opposite directions clamp to zero. For example, fwd = -0.6 lights BoostBack at
                 // 0.6 and gives BoostFwd 0, which is ignored.
-                AddProfile(ThrusterProfile.BoostFwd, Mathf.Clamp01(fwd), 2f);
-                AddProfile(ThrusterProfile.BoostBack, Mathf.Clamp01(-fwd), 2f);
-                AddProfile(ThrusterProfile.BoostLeft, Mathf.Clamp01(-right), 2f);
-                AddProfile(ThrusterProfile.BoostRight, Mathf.Clamp01(right), 2f);
+                AddProfile(ThrusterProfile.BoostFwd, Mathf.Clamp01(fwd), AC6MechStaticValues.thrusterLifetimeBase);
+                AddProfile(ThrusterProfile.BoostBack, Mathf.Clamp01(-fwd), AC6MechStaticValues.thrusterLifetimeBase);
+                AddProfile(ThrusterProfile.BoostLeft, Mathf.Clamp01(-right), AC6MechStaticValues.thrusterLifetimeBase);
+                AddProfile(ThrusterProfile.BoostRight, Mathf.Clamp01(right), AC6MechStaticValues.thrusterLifetimeBase);
             }
             else if (state == MechAnimFrame.sSprint)
             {
-                AddProfile(ThrusterProfile.AssaultBoost, 1f, 7f);
+                AddProfile(ThrusterProfile.AssaultBoost, 1f, AC6MechStaticValues.thrusterLifetimeAssaultBoost);
             }
             else if (state == MechAnimFrame.sJumpTakeoff)
             {
-                AddProfile(ThrusterProfile.JumpTakeoff, 1f, 2f);
+                AddProfile(ThrusterProfile.JumpTakeoff, 1f, AC6MechStaticValues.thrusterLifetimeBase);
             }
             if (f.jetpacking)
-                AddProfile(ThrusterProfile.Jetpack, 1f, 5f);
+                AddProfile(ThrusterProfile.Jetpack, 1f, AC6MechStaticValues.thrusterLifetimeJetpack);
 
             // Custom animation layers - one profile lit per layer, gated on that layer
             // actually playing its state (weight alone also runs on the transition).
@@ -249,7 +249,7 @@ namespace AC6Mod.Mech
             else
                 return false;
 
-            AddProfile(profile, 1f, 7f);
+            AddProfile(profile, 1f, AC6MechStaticValues.thrusterLifetimeDodge);
             return true;
         }
 
@@ -258,12 +258,12 @@ namespace AC6Mod.Mech
             // Needs both a positive weight and the layer actually in the given state.
             if (weight <= 0f || state != stateHash)
                 return;
-            AddProfile(profile, weight, 2f);
+            AddProfile(profile, weight, AC6MechStaticValues.thrusterLifetimeBase);
         }
         private void AddProfile(ThrusterProfile profile, float weight, float lifetime)
         {
             // Weights at or below 0.1 are ignored, so slight input doesn't light flames.
-            if (weight <= 0.1f)
+            if (weight <= AC6MechStaticValues.thrusterActiveWeight)
                 return;
             Mount[] located = profileMounts[(int)profile];
             if (located == null)
