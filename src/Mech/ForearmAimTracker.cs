@@ -42,7 +42,7 @@ namespace AC6Mod.Mech {
 			bool enabled = AC6MechConfig.forearmAimEnabled == null || AC6MechConfig.forearmAimEnabled.Value;
 			const float MaxDegrees = 15f;
 			// Frame-rate independent easing; at 60 fps about 18% of the gap closes per frame.
-			float speed = 1f - Mathf.Exp(-12f * deltaTime);
+			float speed = 1f - Mathf.Exp(-AC6MechStaticValues.forearmAimSmoothing * deltaTime);
 
 			float desired = 0f;
 			bool hasPitch = false;

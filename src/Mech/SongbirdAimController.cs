@@ -82,7 +82,7 @@ namespace AC6Mod.Mech
             bool targetSampled = false;
 
             // The applied yaw eases toward its target instead of snapping.
-            float blend = 1f - Mathf.Exp(-14f * Time.deltaTime);
+            float blend = 1f - Mathf.Exp(-AC6MechStaticValues.songbirdAimSmoothing * Time.deltaTime);
             foreach (Side side in sides)
             {
                 // A missing layer, bone or muzzle disables that side entirely.
@@ -160,7 +160,7 @@ namespace AC6Mod.Mech
             float sideSign = Vector3.Dot(Vector3.Cross(axis, current.normalized), Vector3.up) >= 0f ? 1f : -1f;
             // Biased by +15 and clamped to [-15, 35] before mirroring. With the target straight
             // ahead (0) the bend is 15; at -40 it clamps to -15; at +30 it clamps to 35.
-            return Mathf.Clamp(signed * sideSign + 15f, -15f, 35f) * sideSign;
+            return Mathf.Clamp(signed * sideSign + AC6MechStaticValues.songbirdAimPitchOffset, -AC6MechStaticValues.songbirdAimDownLimit, AC6MechStaticValues.songbirdAimUpLimit) * sideSign;
         }
     }
 }
