@@ -22,7 +22,7 @@ namespace AC6Mod.Mech {
                 if (purchase.displayNameToken != LegendaryChestToken && !purchase.name.StartsWith("GoldChest")) continue;
                 // Moved on the stage-start event, after the stage's interactables exist in the
                 // scene.
-                purchase.transform.SetPositionAndRotation(AC6MechStaticValues.abyssalChestPosition, Quaternion.Euler(0f, 4.77f, 0f));
+                purchase.transform.SetPositionAndRotation(AC6MechStaticValues.abyssalChestPosition, Quaternion.Euler(0f, AC6MechStaticValues.abyssalChestYaw, 0f));
                 Log.Verbose("[AC6] moved the Abyssal Depths legendary chest.");
                 return;
             }
