@@ -17,7 +17,7 @@ namespace AC6Mod.Mech {
                 "Hex RRGGBB primary colour for the Custom Paint skin (set by the character-select colour wheel). Empty = the mech's own colour");
             forearmAimEnabled = Config.BindAndOptions(tab, "Forearm Aim Tracking", true, "While a hand is shooting, pitch its forearm up/down to follow the reticle");
             // Bound with a range of 0 to 2 seconds.
-            pileBunkerSoundDelay = Config.BindAndOptions(tab, "Pile Bunker Sound Delay", 0.41f, 0f, 2f, "Seconds from the start of the pile bunker animation until its sound plays");
+            pileBunkerSoundDelay = Config.BindAndOptions(tab, "Pile Bunker Sound Delay", AC6MechStaticValues.pileBunkerSoundDelay, 0f, 2f, "Seconds from the start of the pile bunker animation until its sound plays");
             const string debugTab = "Debug";
             pileBunkerHitboxDebug = Config.BindAndOptions(debugTab, "Pile Bunker Hitbox", false, "Draw a red wireframe sphere showing the pile bunker melee hit volume when the thrust fires");
             taiYangHitboxDebug = Config.BindAndOptions(debugTab, "Tai-Yang Hitboxes", false, "Spawn a translucent red sphere showing each TAI-YANG-SHOU blast's hit volume as it detonates");
@@ -26,7 +26,7 @@ namespace AC6Mod.Mech {
                 "Write per-spawn, per-stage and per-action Info lines (sound loops, thruster setup, stage tweaks) to LogOutput.log");
             // No restart note: it can be changed in game.
             frameTimeSampler = Config.BindAndOptions(debugTab, "Frame Time Sampler", false,
-                $"In game, press {KeyCode.F8} to record the next {5f:0} seconds and log frame time + garbage stats (for performance baselines)");
+                $"In game, press {FrameTimeSampler.Key} to record the next {FrameTimeSampler.Seconds:0} seconds and log frame time + garbage stats (for performance baselines)");
             cameraTuning = Config.BindAndOptions(debugTab, "Camera Tuning", false,
                 "Enable the ac6_cam_* console commands (ac6_cam_offset, ac6_cam_clear, ac6_cam_hold, ac6_cam_catchup, ac6_cam_dump): live camera offsets on your own mech, printed as StaticValues lines");
         }
