@@ -176,12 +176,12 @@ namespace AC6Mod.Mech
             }
 
             // Lower and upper bounds of the speed along the line.
-            const float Time = 0.6f;
-            const float Acceleration = 4f;
+            const float LeashTime = 0.6f;
+            const float MaxGap = 4f;
 
-            // Lower bound: with gain 0.16 below Time, this is catchUp - (4 - d) / 0.6, so for d
+            // Lower bound: with gain 0.16 below LeashTime, this is catchUp - (4 - d) / 0.6, so for d
             // above 4 m the required speed must exceed the mech's own speed.
-            required = Mathf.Max(required, catchUp - (Acceleration - d) / Mathf.Max(Time, gain));
+            required = Mathf.Max(required, catchUp - (MaxGap - d) / Mathf.Max(LeashTime, gain));
             // The speed is never negative and never above the mech's speed plus d / gain.
             required = Mathf.Max(0f, Mathf.Min(required, catchUp + d / gain));
 
