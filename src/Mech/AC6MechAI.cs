@@ -139,7 +139,7 @@ namespace AC6Mod.Mech
                 if ( v.skillDef != null && AC6MechWeapons.bySkillDef.TryGetValue( v.skillDef, out var m ) )
                 {
                     // Only the first part of the lookup value is kept as the weapon.
-                    a.list.Add( ( slot, v.skillDef, m.Item1 ) );
+                    a.list.Add( ( slot, v.skillDef, m.def ) );
                 }
             }
         }

@@ -316,7 +316,7 @@ namespace AC6Mod.Mech
             var ls = ctx.BodyMachine;
             if (handDef != null
                 && AC6MechWeapons.bySkillDef.TryGetValue(handDef, out var hd)
-                && hd.Item1.fullBody
+                && hd.def.fullBody
                 && ls != null && !ls.IsInMainState()
                 && !ls.CanInterruptState(swapPriority))
                 return true;

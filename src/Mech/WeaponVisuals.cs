@@ -53,7 +53,7 @@ namespace AC6Mod.Mech
         {
             // Skills not in the weapon catalog show no mesh.
             if (def != null && AC6MechWeapons.bySkillDef.TryGetValue(def, out var pair))
-                SetActive(cl, stowed ? pair.Item1.StowMeshChild(hand) : pair.Item1.MeshChild(hand), true);
+                SetActive(cl, stowed ? pair.def.StowMeshChild(hand) : pair.def.MeshChild(hand), true);
         }
 
         // Every weapon mesh child in the catalogs, hand and back weapons alike (stow meshes included).
