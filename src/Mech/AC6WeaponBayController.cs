@@ -291,13 +291,13 @@ namespace AC6Mod.Mech
         private void TryStart(Bay b)
         {
             if (!Active || !b.HasBay) { b.pending = false; return; }
-            var ms = ctx.HandMachine(b.hand);
-            if (ms == null) { b.pending = false; return; }
+            var handMachine = ctx.HandMachine(b.hand);
+            if (handMachine == null) { b.pending = false; return; }
             var priority = AC6MechPriority.Activation(MechAction.WeaponSwap);
-            if (IsBusyUninterruptible(b, ms, priority)) return;
+            if (IsBusyUninterruptible(b, handMachine, priority)) return;
             // The state goes to the weapon not currently seated. If the machine rejects it,
             // pending stays set and FixedUpdate tries again.
-            if (!ms.SetInterruptState(new SwapWeapon { hand = b.hand, toWeapon2 = !b.swapped },
+            if (!handMachine.SetInterruptState(new SwapWeapon { hand = b.hand, toWeapon2 = !b.swapped },
                     priority))
                 return;  // retry next fixed update
             b.pending = false;
@@ -313,12 +313,12 @@ namespace AC6Mod.Mech
             // A full-body hand weapon stays pending while the body machine
             // cannot be interrupted.
             var handDef = b.InHand;
-            var ls = ctx.BodyMachine;
+            var bodyMachine = ctx.BodyMachine;
             if (handDef != null
-                && AC6MechWeapons.bySkillDef.TryGetValue(handDef, out var hd)
-                && hd.def.fullBody
-                && ls != null && !ls.IsInMainState()
-                && !ls.CanInterruptState(swapPriority))
+                && AC6MechWeapons.bySkillDef.TryGetValue(handDef, out var weapon)
+                && weapon.def.fullBody
+                && bodyMachine != null && !bodyMachine.IsInMainState()
+                && !bodyMachine.CanInterruptState(swapPriority))
                 return true;
             return false;
         }
