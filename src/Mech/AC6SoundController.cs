@@ -104,7 +104,7 @@ namespace AC6Mod.Mech {
 		private void StopBoostShot() {
 			if (boostShotId == 0) return;
 			// Fades the sound out over 150 ms.
-			AkSoundEngine.StopPlayingID(boostShotId, Mathf.RoundToInt(150f), AkCurveInterpolation.AkCurveInterpolation_Linear);
+			AkSoundEngine.StopPlayingID(boostShotId, 150, AkCurveInterpolation.AkCurveInterpolation_Linear);
 			boostShotId = 0;
 		}
 

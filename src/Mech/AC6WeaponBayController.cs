@@ -279,7 +279,6 @@ namespace AC6Mod.Mech
         // Swap presses are read while the body machine is outside its main state.
         private void PollQueuedPresses()
         {
-            var inputBank = this.inputBank;
             var machine = ctx.BodyMachine;
             if (inputBank == null || machine == null || machine.IsInMainState()) return;
             // No swaps during the spawn intro.
