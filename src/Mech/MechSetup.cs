@@ -540,7 +540,7 @@ namespace AC6Mod.Mech
 
         private static RoR2.Skills.SkillDef[] BuildUtilities()
         {
-            StaminaSkillDef Dodge = Skills.CreateSkillDef<StaminaSkillDef>(new SkillDefInfo
+            StaminaSkillDef dodge = Skills.CreateSkillDef<StaminaSkillDef>(new SkillDefInfo
             {
                 skillName = "AC6MechBoostDodge",
                 skillNameToken = TokenPrefix + "UTILITY_DODGE_NAME",
@@ -566,8 +566,8 @@ namespace AC6Mod.Mech
             });
             // Each dodge also needs 30 stamina on top of its one stock, which recharges every 0.2
             // s.
-            Dodge.staminaCost = AC6MechStaticValues.boostDodgeStaminaCost;
-            RoR2.Skills.SkillDef Shield = Skills.CreateSkillDef(new SkillDefInfo
+            dodge.staminaCost = AC6MechStaticValues.boostDodgeStaminaCost;
+            RoR2.Skills.SkillDef assaultArmor = Skills.CreateSkillDef(new SkillDefInfo
             {
                 skillName = "AC6MechAssaultArmor",
                 skillNameToken = TokenPrefix + "UTILITY_ASSAULTARMOR_NAME",
@@ -619,9 +619,9 @@ namespace AC6Mod.Mech
             autoMissile.manualNameToken = TokenPrefix + "UTILITY_AUTOMISSILE_MANUAL_NAME";
             // the weapon bay swap
             AC6MechWeaponBaySkills.utility = CreateWeaponBaySwapSkillDef("AC6MechWeaponBay", "UTILITY_WEAPONBAY", alwaysLeft: false);
-            BoostDodgeSkill = Dodge;
-            AssaultArmorSkill = Shield;
-            return new RoR2.Skills.SkillDef[] { Dodge, Shield, autoMissile, AC6MechWeaponBaySkills.utility };
+            BoostDodgeSkill = dodge;
+            AssaultArmorSkill = assaultArmor;
+            return new RoR2.Skills.SkillDef[] { dodge, assaultArmor, autoMissile, AC6MechWeaponBaySkills.utility };
         }
 
         // weapon bay loadout rows Primary2 / Secondary2: an empty choice plus every right / left
@@ -648,16 +648,16 @@ namespace AC6Mod.Mech
                 isCombatSkill = false,
                 cancelSprintingOnActivation = false,
             });
-            GenericSkill guns = Skills.CreateGenericSkillWithSkillFamily(BodyPrefab, "Primary2");
-            guns.loadoutTitleToken = TokenPrefix + "LOADOUT_PRIMARY2";
+            GenericSkill primary2 = Skills.CreateGenericSkillWithSkillFamily(BodyPrefab, "Primary2");
+            primary2.loadoutTitleToken = TokenPrefix + "LOADOUT_PRIMARY2";
             // "none" is added before the hand weapons, so it is the first variant in both weapon
             // bay rows.
-            Skills.AddSkillToFamily(guns.skillFamily, AC6MechWeaponBaySkills.none);
-            Skills.AddSkillsToFamily(guns.skillFamily, rightVariants.ToArray());
-            GenericSkill targets = Skills.CreateGenericSkillWithSkillFamily(BodyPrefab, "Secondary2");
-            targets.loadoutTitleToken = TokenPrefix + "LOADOUT_SECONDARY2";
-            Skills.AddSkillToFamily(targets.skillFamily, AC6MechWeaponBaySkills.none);
-            Skills.AddSkillsToFamily(targets.skillFamily, leftVariants.ToArray());
+            Skills.AddSkillToFamily(primary2.skillFamily, AC6MechWeaponBaySkills.none);
+            Skills.AddSkillsToFamily(primary2.skillFamily, rightVariants.ToArray());
+            GenericSkill secondary2 = Skills.CreateGenericSkillWithSkillFamily(BodyPrefab, "Secondary2");
+            secondary2.loadoutTitleToken = TokenPrefix + "LOADOUT_SECONDARY2";
+            Skills.AddSkillToFamily(secondary2.skillFamily, AC6MechWeaponBaySkills.none);
+            Skills.AddSkillsToFamily(secondary2.skillFamily, leftVariants.ToArray());
             AC6MechWeaponBaySkills.leftSwap = CreateWeaponBaySwapSkillDef("AC6MechWeaponBaySwapLeft", "UTILITY_WEAPONBAY_LEFT", alwaysLeft: true);
         }
 
