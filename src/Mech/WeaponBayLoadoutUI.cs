@@ -220,20 +220,20 @@ namespace AC6Mod.Mech {
             // Resolved after the repair, so the rules see the corrected extra-bay picks.
             var mode = WeaponBayRules.Resolve(Pick(locator.utility), primary, secondary, Pick(primary2), Pick(secondary2));
             // the rows themselves: found by title token on the LIVE panel
-            var row = FindRow(primary2.loadoutTitleToken);
-            var row2 = FindRow(secondary2.loadoutTitleToken);
+            var primary2Row = FindRow(primary2.loadoutTitleToken);
+            var secondary2Row = FindRow(secondary2.loadoutTitleToken);
             var specialRow = FindRow(SpecialRowToken);
-            if (row == null) WarnLookupOnce("the Primary 2 row (SlotLabel token " + primary2.loadoutTitleToken + ")");
-            if (row2 == null) WarnLookupOnce("the Secondary 2 row (SlotLabel token " + secondary2.loadoutTitleToken + ")");
+            if (primary2Row == null) WarnLookupOnce("the Primary 2 row (SlotLabel token " + primary2.loadoutTitleToken + ")");
+            if (secondary2Row == null) WarnLookupOnce("the Secondary 2 row (SlotLabel token " + secondary2.loadoutTitleToken + ")");
             if (specialRow == null) WarnLookupOnce("the Special row (SlotLabel token " + SpecialRowToken + ")");
 
-            SetRowActive(row, mode.utility);
-            SetRowActive(row2, mode.utility);
+            SetRowActive(primary2Row, mode.utility);
+            SetRowActive(secondary2Row, mode.utility);
             // The Special row is hidden only when the mode is Both.
             SetRowActive(specialRow, !mode.Both);
 
-            BlackOut(row, primary2.skillFamily, primary);
-            BlackOut(row2, secondary2.skillFamily, secondary);
+            BlackOut(primary2Row, primary2.skillFamily, primary);
+            BlackOut(secondary2Row, secondary2.skillFamily, secondary);
             // Rebuilt after the rows are shown or hidden and the buttons greyed, because it reads
             // activeSelf and interactable.
             RelinkNavigation();
