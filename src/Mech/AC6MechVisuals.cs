@@ -127,8 +127,8 @@ namespace AC6Mod.Mech
                     specialIndex = System.Array.IndexOf(skills, sl.special);
                     // The second primary and secondary slots are found by skillName. FindIndex
                     // gives -1 when absent, and Pick then returns null.
-                    primary2Index = System.Array.FindIndex(skills, g => g.skillName == "Primary2");
-                    secondary2Index = System.Array.FindIndex(skills, g => g.skillName == "Secondary2");
+                    primary2Index = System.Array.FindIndex(skills, g => g.skillName == AC6MechWeaponBaySkills.Primary2SkillName);
+                    secondary2Index = System.Array.FindIndex(skills, g => g.skillName == AC6MechWeaponBaySkills.Secondary2SkillName);
                 }
             }
 

@@ -118,8 +118,8 @@ namespace AC6Mod.Mech
                 right.slot = skillLocator.primary;
                 left.slot = skillLocator.secondary;
                 // The OTHER skill of each weapon, found by slot name.
-                right.slot2 = skillLocator.FindSkill("Primary2");
-                left.slot2 = skillLocator.FindSkill("Secondary2");
+                right.slot2 = skillLocator.FindSkill(AC6MechWeaponBaySkills.Primary2SkillName);
+                left.slot2 = skillLocator.FindSkill(AC6MechWeaponBaySkills.Secondary2SkillName);
             }
             RefreshMode();
         }

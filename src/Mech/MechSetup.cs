@@ -648,13 +648,13 @@ namespace AC6Mod.Mech
                 isCombatSkill = false,
                 cancelSprintingOnActivation = false,
             });
-            GenericSkill primary2 = Skills.CreateGenericSkillWithSkillFamily(BodyPrefab, "Primary2");
+            GenericSkill primary2 = Skills.CreateGenericSkillWithSkillFamily(BodyPrefab, AC6MechWeaponBaySkills.Primary2SkillName);
             primary2.loadoutTitleToken = TokenPrefix + "LOADOUT_PRIMARY2";
             // "none" is added before the hand weapons, so it is the first variant in both weapon
             // bay rows.
             Skills.AddSkillToFamily(primary2.skillFamily, AC6MechWeaponBaySkills.none);
             Skills.AddSkillsToFamily(primary2.skillFamily, rightVariants.ToArray());
-            GenericSkill secondary2 = Skills.CreateGenericSkillWithSkillFamily(BodyPrefab, "Secondary2");
+            GenericSkill secondary2 = Skills.CreateGenericSkillWithSkillFamily(BodyPrefab, AC6MechWeaponBaySkills.Secondary2SkillName);
             secondary2.loadoutTitleToken = TokenPrefix + "LOADOUT_SECONDARY2";
             Skills.AddSkillToFamily(secondary2.skillFamily, AC6MechWeaponBaySkills.none);
             Skills.AddSkillsToFamily(secondary2.skillFamily, leftVariants.ToArray());

@@ -183,8 +183,8 @@ namespace AC6Mod.Mech {
 
             // generic skills of the body prefab, positionally paired with the loadout's skill slots
             var skills = body.GetComponents<GenericSkill>().ToList();
-            var primary2 = skills.FirstOrDefault(g => g.skillName == "Primary2");
-            var secondary2 = skills.FirstOrDefault(g => g.skillName == "Secondary2");
+            var primary2 = skills.FirstOrDefault(g => g.skillName == AC6MechWeaponBaySkills.Primary2SkillName);
+            var secondary2 = skills.FirstOrDefault(g => g.skillName == AC6MechWeaponBaySkills.Secondary2SkillName);
             // Without both extra bays there is nothing to pair or hide.
             if (primary2 == null || secondary2 == null) return false;
 
