@@ -165,7 +165,7 @@ namespace AC6Mod.Mech
             float cy = area.y + area.height * AC6MechStaticValues.spawnHintAnchorY;
             Color prev = GUI.color;
             GUI.color = AC6MechStaticValues.spawnHintColor;
-            GUI.Label(new Rect(cx - area.width * 0.5f, cy - h * 0.5f, area.width, h), Language.GetString("AC6_SPAWN_PRESS_HINT"), hintStyle);
+            GUI.Label(new Rect(cx - area.width * 0.5f, cy - h * 0.5f, area.width, h), Language.GetString(AC6MechTokens.SpawnPressHint), hintStyle);
             GUI.color = prev;
         }
 
