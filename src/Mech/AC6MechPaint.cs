@@ -60,7 +60,7 @@ namespace AC6Mod.Mech
             if ( customSkinIndex < 0 )
             {
                 // Index of the skin within this body's skin list.
-                var body    = BodyCatalog.FindBodyIndex( "AC6MechBody" );
+                var body    = BodyCatalog.FindBodyIndex( MechSetup.BodyName );
                 var skinsOf = body != BodyIndex.None ? SkinCatalog.GetBodySkinDefs( body ) : null;
                 if ( skinsOf == null ) return false;
 

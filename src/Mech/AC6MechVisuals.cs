@@ -111,7 +111,7 @@ namespace AC6Mod.Mech
             if (bodyIndex == BodyIndex.None)
             {
                 // Lookup by body name, retried each call until the catalog has the body.
-                bodyIndex = BodyCatalog.FindBodyIndex("AC6MechBody");
+                bodyIndex = BodyCatalog.FindBodyIndex(MechSetup.BodyName);
             }
 
             if (skills == null)

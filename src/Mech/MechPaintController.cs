@@ -145,7 +145,7 @@ namespace AC6Mod.Mech
 
                 // Resolved on first use and then cached in the static field.
                 if (bodyIndex == BodyIndex.None)
-                    bodyIndex = BodyCatalog.FindBodyIndex("AC6MechBody");
+                    bodyIndex = BodyCatalog.FindBodyIndex(MechSetup.BodyName);
                 skinIndex = netLoadout.bodyLoadoutManager.GetSkinIndex(bodyIndex);
             }
 

@@ -175,7 +175,7 @@ namespace AC6Mod.Mech {
             var bodyIndex = user ? user.bodyIndexPreference : BodyIndex.None;
             // Any body other than the mech leaves every row as vanilla built it and START
             // unblocked.
-            if (profile == null || bodyIndex == BodyIndex.None || bodyIndex != BodyCatalog.FindBodyIndex("AC6MechBody")) return false;
+            if (profile == null || bodyIndex == BodyIndex.None || bodyIndex != BodyCatalog.FindBodyIndex(MechSetup.BodyName)) return false;
 
             var body = BodyCatalog.GetBodyPrefabBodyComponent(bodyIndex);
             var locator = body ? body.GetComponent<SkillLocator>() : null;
