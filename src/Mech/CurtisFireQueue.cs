@@ -3,7 +3,7 @@ using UnityEngine;
 namespace AC6Mod.Mech
 {
     /// <summary>
-    /// One back launcher's fire queue: each new shot's animation starts when
+    /// The Curtis gun's fire queue: each new shot's animation starts when
     /// the current animation finishes, so a rapid tap volley fires whole
     /// animations back to back.
     /// </summary>

@@ -71,7 +71,7 @@ namespace AC6Mod.Mech
                 || !inputBank.jump.down || body.isSprinting
                 || motor.disableAirControlUntilCollision || depleted) return false;
 
-            // Drains 40 per tick from the stamina controller; a failed drain latches depleted.
+            // Drains 40 per second from the stamina controller; a failed drain latches depleted.
             if (jumpGrace <= 0f && stamina != null
                 && !stamina.TryDrainThisTick(AC6MechStaticValues.jetpackStaminaPerSecond)) {
                 depleted = true;

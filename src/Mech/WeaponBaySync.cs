@@ -4,7 +4,7 @@ using UnityEngine.Networking;
 
 namespace AC6Mod.Mech
 {
-    // Which launchers are swapped, per hand, synced so every player sees the mech's loadout.
+    // Which hands are swapped, synced so every player sees the mech's loadout.
     [RequireComponent( typeof( NetworkIdentity ) )]
     public class WeaponBaySync : NetworkBehaviour
     {

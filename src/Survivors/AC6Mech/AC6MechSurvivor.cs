@@ -260,7 +260,7 @@ namespace AC6Mod.Survivors.AC6Mech
 
             AddPrimarySkills();
             AddSecondarySkills();
-            AddUtiitySkills();
+            AddUtilitySkills();
             AddSpecialSkills();
         }
 
@@ -365,7 +365,7 @@ namespace AC6Mod.Survivors.AC6Mech
             });
         }
 
-        private void AddUtiitySkills()
+        private void AddUtilitySkills()
         {
             Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Utility, false);
 

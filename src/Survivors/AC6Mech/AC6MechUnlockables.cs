@@ -18,7 +18,7 @@ namespace AC6Mod.Survivors.AC6Mech
         public static void Init()
         {
             // Needs MechSetup.Bundle loaded first. The achievement token must match AC6MechTokens.
-            masterySkinUnlockableDef = Content.CreateAndAddUnlockbleDef(
+            masterySkinUnlockableDef = Content.CreateAndAddUnlockableDef(
             "AC6_AC6MECH_masteryUnlockable",
             Tokens.GetAchievementNameToken("AC6_AC6MECH_masteryAchievement"),
             MechSetup.Bundle.LoadAsset<Sprite>("texMasteryAchievement"));
