@@ -217,7 +217,7 @@ namespace AC6Mod.Mech
         internal static bool OwnerRunning(object owner, float since, float now)
         {
             // The debug console keeps what it set until it clears it.
-            if (owner == DebugLayer) return true;
+            if (ReferenceEquals(owner, DebugLayer)) return true;
 
             // A state counts as running only while its state machine still holds exactly this
             // instance; a later state on the same machine ends it.
